@@ -117,7 +117,7 @@ internal sealed class CampaignBandRenderer : IDisposable
         _fillPaint.Color = colorOf(band.CampaignId);
         switch (band.Kind)
         {
-            case CampaignBandKind.Spine:
+            case CampaignBandKind.Start:
                 // มุมซ้ายโค้งครึ่งความสูง, มุมขวาเป็นเหลี่ยม
                 var r = rect.Height / 2f;
                 // The radius is half the band height. For example, an 8 px band gets 4,4 corners,

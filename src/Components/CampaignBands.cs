@@ -32,7 +32,7 @@ internal static class CampaignBandCalculator
     /// <returns>Band by task id; a missing entry means no band.</returns>
     public static Dictionary<int, CampaignBand> Compute(
         IEnumerable<GanttTask> tasks,
-        IReadOnlySet<string> campaignIds)
+        ISet<string> campaignIds)
     {
         ArgumentNullException.ThrowIfNull(tasks);
         ArgumentNullException.ThrowIfNull(campaignIds);
@@ -97,7 +97,7 @@ internal static class CampaignBandCalculator
                 if (campaignId != null && renderable.Contains(campaignId))
                 {
                     CampaignBandKind kind = string.Equals(previous, campaignId, StringComparison.Ordinal)
-                        ? CampaignBandKind.Continuation
+                        ? CampaignBandKind.Continue
                         : CampaignBandKind.Start;
                     result[task.Id] = new CampaignBand(campaignId, kind, task.PrimaryResourceId);
                 }
@@ -119,7 +119,7 @@ internal static class CampaignBandCalculator
     /// <param name="into">Set the campaign ids are added to.</param>
     public static void CollectCampaignIds(
         IReadOnlyDictionary<int, GanttTask> tasksById,
-        IReadOnlySet<int> selectedTaskIds,
+        ISet<int> selectedTaskIds,
         HashSet<string> into)
     {
         ArgumentNullException.ThrowIfNull(tasksById);

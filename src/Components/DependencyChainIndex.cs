@@ -19,7 +19,7 @@ internal sealed class DependencyChainIndex
     public int RebuildCount { get; private set; }
 
     /// <summary>All indexed links (matches the set shape of the direct-link key calculator).</summary>
-    public IReadOnlySet<(int, int)> Links => _links;
+    public ISet<(int, int)> Links => _links;
 
     public void EnsureBuilt(IList<GanttTask> tasks)
     {

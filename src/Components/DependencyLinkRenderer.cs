@@ -259,12 +259,12 @@ public sealed class DependencyLinkRenderer : IDisposable
 
     private DependencyDrawingContext CreateDrawingContext() => new(
         style: _style,
-        taskBounds: _currentTaskBounds!,
-        fanOutIndex: _linkIndex.FanOutIndex,
-        predecessorCounts: _linkIndex.PredecessorCounts,
+        currentTaskBounds: _currentTaskBounds!,
+        predDepIndex: _linkIndex.FanOutIndex,
+        predDepCount: _linkIndex.PredecessorCounts,
         hitSegments: _hitTester.Segments,
         prepareArrowDrawing: PrepareArrowDrawing,
-        drawArrow: (canvas, tipX, tipY, dirX, dirY, arrowPaint, _, _) =>
+        drawArrowHead: (canvas, tipX, tipY, dirX, dirY, arrowPaint, _, _) =>
             ArrowHeadDrawer.Draw(canvas, tipX, tipY, dirX, dirY, _style.ArrowSize, _style.ArrowStyle, arrowPaint)
     ) { RowHeight = RowHeight };
 
@@ -648,12 +648,12 @@ public sealed class DependencyLinkRenderer : IDisposable
     }
 
     /// <summary>可见连线过滤集合：非 null 时只绘制集合内的连线，并关闭 badge 渲染</summary>
-    private IReadOnlySet<(int Pred, int Succ)>? _visibleLinkFilter;
+    private ISet<(int Pred, int Succ)>? _visibleLinkFilter;
 
     /// <summary>设置可见连线过滤集合；传 null 取消过滤。下一次 Render 生效。</summary>
-    public void SetVisibleLinkFilter(IReadOnlySet<(int Pred, int Succ)>? keys)
+    public void SetVisibleLinkFilter(ISet<(int Pred, int Succ)>? keys)
         => _visibleLinkFilter = keys;
 
     /// <summary>测试用只读暴露：重构时字段名变化会编译失败</summary>
-    internal IReadOnlySet<(int Pred, int Succ)>? VisibleLinkFilter => _visibleLinkFilter;
+    internal ISet<(int Pred, int Succ)>? VisibleLinkFilter => _visibleLinkFilter;
 }

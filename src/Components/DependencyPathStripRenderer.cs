@@ -5,9 +5,7 @@ namespace SyncGantt.Components
     using SkiaSharp;
     using SyncGantt.Components.DependencyRouting;
     using SyncGantt.Components.Skia;
-    using SyncGantt.Localization;
     using SyncGantt.Models;
-    using SyncGantt.Models.Capabilities;
     using SyncGantt.Models.Timeline;
     using SyncGantt.Services;
     using SyncGantt.Utils;
@@ -341,6 +339,8 @@ namespace SyncGantt.Components
             // what makes EnsureChain rebuild on the next render.
             this._cachedTaskCount = -1;
         }
+
+        public bool DrawsOwnNonWorkingBackground => false;
 
         private void DrawCenteredMessage(SKCanvas canvas, string text, SKRect viewport, float centerY)
         {

@@ -92,10 +92,10 @@ internal sealed class GanttChartRenderer : IDisposable
     }
 
     /// <summary>Restricts dependency link rendering to the given set of visible links.</summary>
-    public void SetDependencyVisibleFilter(IReadOnlySet<(int Pred, int Succ)> keys)
+    public void SetDependencyVisibleFilter(ISet<(int Pred, int Succ)> keys)
         => _dependencyRenderer.SetVisibleLinkFilter(keys);
 
-    internal IReadOnlySet<(int, int)> DependencyVisibleFilter => _dependencyRenderer.VisibleLinkFilter;
+    internal ISet<(int, int)> DependencyVisibleFilter => _dependencyRenderer.VisibleLinkFilter;
 
     /// <summary>Shifts the task bar (_taskBars) and dependency link bounds immediately after a scroll, so the next
     /// MouseMove does not hit pre-shift coordinates.</summary>
@@ -108,10 +108,10 @@ internal sealed class GanttChartRenderer : IDisposable
     }
 
     /// <summary>Selected task(s) ids (for rendering highlights)</summary>
-    public IReadOnlySet<int>? SelectedTaskIds { get; set; }
+    public ISet<int>? SelectedTaskIds { get; set; }
 
     /// <summary>Optional preview selection ids, takes precedence over SelectedTaskIds when set (e.g. shift+drag rubber band live highlight).</summary>
-    public IReadOnlySet<int>? PreviewSelectedIds { get; set; }
+    public ISet<int>? PreviewSelectedIds { get; set; }
 
     /// <summary>Rubber band (drag) multi select hit mode</summary>
     public RectSelectMode RubberBandSelectMode { get; set; }
@@ -165,7 +165,7 @@ internal sealed class GanttChartRenderer : IDisposable
     public Func<Resource, IWorkCalendarService?>? ResourceCalendarResolver { get; set; }
 
     /// <summary>Set of task IDs whose children are collapsed. Empty = all expanded.</summary>
-    public IReadOnlySet<int>? CollapsedTaskIds { get; set; }
+    public ISet<int>? CollapsedTaskIds { get; set; }
 
     /// <summary>Summary bar render style.</summary>
     public SummaryBarStyle SummaryBarStyle
@@ -476,7 +476,7 @@ internal sealed class GanttChartRenderer : IDisposable
     public TaskTooltipSettings TaskTooltipSettings { get; set; } = TaskTooltipSettings.Default;
 
     /// <summary>Tooltip request built from the tooltip settings and the content resolver.</summary>
-    internal TaskTooltipRequest? TaskTooltipRequest =>
+    internal TaskTooltipRequest TaskTooltipRequest =>
         new TaskTooltipRequest(TaskTooltipSettings, TaskTooltipContentResolver);
 
     /// <summary>Row height (pixels) used for rendering and hit testing. Clamped to at least 1px.</summary>
@@ -844,7 +844,7 @@ internal sealed class GanttChartRenderer : IDisposable
 
     /// <summary>Highlights the lanes of movable resources (optionally tinting non-movable ones).</summary>
     public void RenderMovableResourceHighlight(SKCanvas canvas, System.Drawing.Rectangle viewport, int rowHeight,
-        IReadOnlySet<int> movableResourceIds, IList<Resource> resources, List<RowLayoutInfo>? rowLayouts,
+        ISet<int> movableResourceIds, IList<Resource> resources, List<RowLayoutInfo>? rowLayouts,
         bool tintNonMovable)
         => _interactionOverlayRenderer.RenderMovableResourceHighlight(canvas, viewport, rowHeight,
             movableResourceIds, resources, rowLayouts, ScrollY, tintNonMovable);
@@ -898,9 +898,8 @@ internal sealed class GanttChartRenderer : IDisposable
             // Holiday date callback (null when the holiday header is off).
             ShowHolidayHeader ? (date => _calendarService.GetDateType(date)) : null,
             _colorTheme.DayStyles,
-            tinyTextForeground: true,
-            todayInPeriod: todayInPeriod,
-            isAllDayNonWorkingForHeader: date => WorkingDayClassifier.IsAllDayNonWorking(_scaleManager.DisplayCalendars, date));
+            todayCircleDate: todayInPeriod,
+            isAllDayNonWorking: date => WorkingDayClassifier.IsAllDayNonWorking(_scaleManager.DisplayCalendars, date));
 
         // The seam is drawn in the header only when the band is hidden. Otherwise it is drawn
         // inside the band below.
@@ -934,7 +933,7 @@ internal sealed class GanttChartRenderer : IDisposable
         else
         {
             // View line only in header
-            _todayMarkerRenderer.RenderLine(canvas, viewport, scale, ppu, ScrollX, ViewStart, ViewEnd, isInHeader: true);
+            _todayMarkerRenderer.RenderLine(canvas, viewport, scale, ppu, ScrollX, ViewStart, ViewEnd, withTriangle: true);
         }
     }
 
@@ -1020,7 +1019,7 @@ internal sealed class GanttChartRenderer : IDisposable
         // Date boundary lines after the grid.
         RenderDateBoundaries(canvas, viewport, scale, ppu);
 
-        _todayMarkerRenderer.RenderLine(canvas, viewport, scale, ppu, ScrollX, ViewStart, ViewEnd, isInHeader: false);
+        _todayMarkerRenderer.RenderLine(canvas, viewport, scale, ppu, ScrollX, ViewStart, ViewEnd, withTriangle: false);
 
         // Guide lines — drawn after background/grid, before the tasks.
         RenderGuideLines(canvas, viewport, scale, ppu);
@@ -1175,7 +1174,7 @@ internal sealed class GanttChartRenderer : IDisposable
         _hiddenSeamRenderer.RenderBody(canvas, viewport, scale, ppu, ScrollX, HideNonWorking, ShowHiddenSeams);
         RenderDateBoundaries(canvas, viewport, scale, ppu);
 
-        _todayMarkerRenderer.RenderLine(canvas, viewport, scale, ppu, ScrollX, ViewStart, ViewEnd, isInHeader: false);
+        _todayMarkerRenderer.RenderLine(canvas, viewport, scale, ppu, ScrollX, ViewStart, ViewEnd, withTriangle: false);
 
         // Guide lines — drawn behind the lane task bars.
         RenderGuideLines(canvas, viewport, scale, ppu);
@@ -1257,7 +1256,7 @@ internal sealed class GanttChartRenderer : IDisposable
 
     /// <summary>Calculate row layout (considering overflow mode).</summary>
     public List<RowLayoutInfo> CalculateRowLayouts(List<Resource> resources, Dictionary<int, List<GanttTask>> resourceTasks,
-        IReadOnlySet<int>? alwaysLanedResourceIds = null, IReadOnlyList<RowLayoutInfo>? previousLayouts = null) =>
+        ISet<int>? alwaysLanedResourceIds = null, IReadOnlyList<RowLayoutInfo>? previousLayouts = null) =>
         _laneCalculationService.CalculateRowLayouts(resources, resourceTasks, RowHeight, alwaysLanedResourceIds, previousLayouts);
 
     public int GetTotalContentHeight(List<RowLayoutInfo> rowLayouts) =>
@@ -1277,8 +1276,8 @@ internal sealed class GanttChartRenderer : IDisposable
     {
         if (!ShowDateBoundaryLines) return;
         _gridRenderer.RenderDateBoundaries(canvas, viewport, scale, _scaleManager.GetAlignedViewEnd(), ScrollX, ppu,
-            dateBoundaryLineColor: _colorTheme.DateBoundaryLine,
-            dateUnitLineColor: _colorTheme.DateUnitLine);
+            boundaryColor: _colorTheme.DateBoundaryLine,
+            unitColor: _colorTheme.DateUnitLine);
     }
 
     /// <summary>Draws the border line at the top of the body viewport, up to the end of the timeline.</summary>

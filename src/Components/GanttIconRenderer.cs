@@ -1,6 +1,5 @@
 using System;
 using SkiaSharp;
-using SyncGantt.Data;
 
 namespace SyncGantt.Components
 {

@@ -389,7 +389,7 @@ internal sealed class GanttTimelineHeaderRenderer : System.IDisposable
             for (int i = 0; i < choices.Length; i++)
             {
                 var choice = choices[i];
-                if (choice == TimeAxisLabelLayout.Choice.Hidden)
+                if (choice == TimeAxisLabelLayout.Choice.None)
                 {
                     continue;
                 }

@@ -148,7 +148,7 @@ internal sealed class GridRenderer : IDisposable
                     var emphasized = linePixel >= boundaryPixel - ClosingBoundaryTolerancePx;
                     DevicePixelLine.FillVertical(canvas, linePixel,
                         viewport.Y, viewport.Y + viewport.Height, paint,
-                        emphasized, roundUp: true);
+                        emphasized, keepInsideClip: true);
                 }
                 else
                 {

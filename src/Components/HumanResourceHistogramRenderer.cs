@@ -1,6 +1,7 @@
 using SkiaSharp;
 using SyncGantt.Components.Skia;
 using SyncGantt.Models;
+using SyncGantt.Models.Timeline;
 
 namespace SyncGantt.Components;
 
@@ -281,6 +282,8 @@ public sealed class HumanResourceHistogramRenderer : IAuxChartRenderer, IAuxThem
         // next Render rebuilds it.
         _cachedData = null;
     }
+
+    public bool DrawsOwnNonWorkingBackground => false;
 
     private void EnsureData(AuxChartSyncState syncState)
     {

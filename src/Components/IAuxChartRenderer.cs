@@ -16,7 +16,6 @@ public interface IAuxChartRenderer : IDisposable
     /// <summary>
     /// 비근무시간 음영을 렌더러가 직접 그리는지 여부.
     /// true면 호스트가 공용 비근무시간 음영을 이 레인에 겹치지 않는다.
-    /// 기본값은 false.
     /// </summary>
-    bool DrawsOwnNonWorkingBackground => false;
+    bool DrawsOwnNonWorkingBackground { get; }
 }

@@ -170,7 +170,7 @@ internal sealed class InteractionOverlayRenderer : IDisposable
         SKCanvas canvas,
         Rectangle viewport,
         int rowHeight,
-        IReadOnlySet<int> movableResourceIds,
+        ISet<int> movableResourceIds,
         IList<Resource> resources,
         List<RowLayoutInfo>? rowLayouts,
         int scrollY,

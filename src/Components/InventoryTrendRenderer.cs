@@ -126,6 +126,8 @@ public sealed class InventoryTrendRenderer : IAuxChartRenderer, IDisposable, IAu
         _cachedData = null;
     }
 
+    public bool DrawsOwnNonWorkingBackground => false;
+
     private void DrawSeriesLine(SKCanvas canvas, InventoryTrendSeries series, Func<DateTime, float> X, Func<double, float> Y)
     {
         _linePath.Reset();

@@ -249,7 +249,7 @@ internal sealed class NonWorkingSegmentRenderer : IDisposable
             canvas.ClipRect(
                 new SKRect(left, taskY, right, taskY + taskH),
                 SKClipOperation.Difference,
-                doAntiAlias: false);
+                antialias: false);
         }
 
         var segmentWindows = task.EffectiveSegmentWindows;

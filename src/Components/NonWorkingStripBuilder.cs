@@ -33,7 +33,7 @@ internal static class NonWorkingStripBuilder
 
         // Second level does not render non-working time (!Showing2ndLevelNonWorking):
         // skip sub-day non-working segments but keep whole non-work days.
-        var suppressSubDayNonWorking = level is ZoomLevel.Year or ZoomLevel.Month or ZoomLevel.Week;
+        var suppressSubDayNonWorking = level is ZoomLevel.Quarter or ZoomLevel.Month or ZoomLevel.Week;
 
         var cur = viewStart.Date;
         while (cur <= viewEnd.Date)

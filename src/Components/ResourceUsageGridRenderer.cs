@@ -75,7 +75,7 @@ public sealed class ResourceUsageGridRenderer : IAuxChartRenderer, IDisposable, 
         var visible = AuxChartProjection.VisibleColumnRange(_cachedData.ResourceRows[0].Columns,
             viewport.Left, viewport.Right, syncState);
         // One visible column range is shared by all rows, as in the histogram.
-        int ci0 = visible.first, ci1 = visible.end;
+        int ci0 = visible.First, ci1 = visible.End;
 
         for (int ridx = 0; ridx < _cachedData.ResourceRows.Count; ridx++)
         {
@@ -179,6 +179,8 @@ public sealed class ResourceUsageGridRenderer : IAuxChartRenderer, IDisposable, 
         _cachedData = null;
         _selection.Reset();
     }
+
+    public bool DrawsOwnNonWorkingBackground => false;
 
     private void EnsureData(AuxChartSyncState syncState)
     {

@@ -1,4 +1,5 @@
 using SyncGantt.Components;
+using SyncGantt.Models;
 
 namespace SyncGantt.Components;
 

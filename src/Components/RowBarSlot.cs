@@ -1,3 +1,5 @@
+using SyncGantt.Models;
+
 namespace SyncGantt.Components;
 
 /// <summary>

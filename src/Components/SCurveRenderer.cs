@@ -149,6 +149,8 @@ public sealed class SCurveRenderer : IAuxChartRenderer, IDisposable, IAuxThemeCl
         _pointByDate = null;
     }
 
+    public bool DrawsOwnNonWorkingBackground => false;
+
     // ── 내부 데이터/캐시 로직 ──────────────────────────────────────────
 
     private void EnsureData(AuxChartSyncState syncState) {

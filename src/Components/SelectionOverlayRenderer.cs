@@ -29,7 +29,7 @@ namespace SyncGantt.Components
             SKCanvas canvas,
             Rectangle viewport,
             int rowHeight,
-            IReadOnlySet<int> selectedTaskIds,
+            ISet<int> selectedTaskIds,
             TaskBarHits taskBounds,
             SKColor selectedRowColor,
             IList<GanttTask> tasks,
@@ -190,7 +190,7 @@ namespace SyncGantt.Components
             Rectangle viewport,
             int selectedTaskIndex,
             IList<GanttTask> tasks,
-            IReadOnlySet<int> selectedTaskIds,
+            ISet<int> selectedTaskIds,
             TaskBarHits taskBounds,
             TaskBarStyle taskBarStyle)
         {
@@ -216,7 +216,7 @@ namespace SyncGantt.Components
             SKCanvas canvas,
             Rectangle viewport,
             IList<GanttTask> tasks,
-            IReadOnlySet<int> selectedTaskIds,
+            ISet<int> selectedTaskIds,
             TaskBarHits taskBounds,
             TaskBarStyle taskBarStyle)
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SkiaSharp;
 using SyncGantt.Components.Skia;
 using SyncGantt.Models;
+using SyncGantt.Models.Timeline;
 
 namespace SyncGantt.Components
 {
@@ -191,6 +192,8 @@ namespace SyncGantt.Components
 
         /// <summary>캐시된 데이터를 무효화한다(데이터 변경 시).</summary>
         public void InvalidateData() { _dataDirty = true; _cachedData = null; }
+
+        public bool DrawsOwnNonWorkingBackground => false;
 
         private void EnsureData(AuxChartSyncState syncState)
         {

@@ -1,6 +1,5 @@
 using SkiaSharp;
 using SyncGantt.Components.Skia;
-using SyncGantt.Converters;
 using SyncGantt.Models;
 
 namespace SyncGantt.Components;
@@ -54,7 +53,7 @@ internal sealed class TaskBarPainter : IDisposable
             resolvedFg,
             spacing,
             strokeWidth,
-            deviceRatio: deviceScale);
+            deviceScale: deviceScale);
         // A null result is not cached, so a pattern the factory cannot tile is attempted again on
         // every draw and the caller falls back to a bounds-based shader.
         if (shader is null)
@@ -137,7 +136,7 @@ internal sealed class TaskBarPainter : IDisposable
 
         var stripeRect = new SKRect(rect.Left, rect.Top, rect.Left + stripeWidth, rect.Bottom);
 
-        if (style.CornerStyle == CornerStyle.Sharp)
+        if (style.CornerStyle == CornerStyle.Rectangle)
         {
             // Sharp corners need no clip.
             canvas.DrawRect(stripeRect, _accentPaint);
@@ -203,7 +202,7 @@ internal sealed class TaskBarPainter : IDisposable
                     style.PatternForegroundColor,
                     geometry.Spacing,
                     geometry.StrokeWidth,
-                    bounds: rect))
+                    targetRect: rect))
                 {
                     // タイル生成対象外なので一時 shader で描く。作れなければ単色で塗る。
                     if (shader is not null)
@@ -294,7 +293,7 @@ internal sealed class TaskBarPainter : IDisposable
                 patternForeground,
                 geometry.Spacing,
                 geometry.StrokeWidth,
-                bounds: rect);
+                targetRect: rect);
 
             // null ならタイル生成対象外なのでフォールバック
             if (progressPattern is not null)

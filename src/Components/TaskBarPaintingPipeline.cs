@@ -22,7 +22,7 @@ internal static class TaskBarPaintingPipeline
 
     /// <summary>
     /// 解析 task 的里程碑着色：优先 task.BarColor → <paramref name="state"/> 非
-    /// <see cref="TaskBarState.Normal"/> 时取该态 Accent → 默认 <see cref="MilestoneDefaultColor"/>。
+    /// <see cref="TaskBarState.Default"/> 时取该态 Accent → 默认 <see cref="MilestoneDefaultColor"/>。
     /// <paramref name="state"/> 为 null 时按 task 推导状态。
     /// </summary>
     internal static SKColor ResolveMilestoneColor(GanttTask task, TaskBarState? state = null)
@@ -34,7 +34,7 @@ internal static class TaskBarPaintingPipeline
 
         var resolved = state ?? TaskBarStatePresets.DeriveState(task);
         // Normal-state milestones use the fixed default colour, not the preset accent.
-        return resolved == TaskBarState.Normal
+        return resolved == TaskBarState.Default
             ? MilestoneDefaultColor
             : TaskBarStatePresets.Light[resolved].Accent;
     }

@@ -116,7 +116,7 @@ public sealed class TaskBarPreviewRenderer : IDisposable
         _fillPaint.Shader = null;
         _fillPaint.Color = color;
 
-        if (style.CornerStyle == TaskBarCornerStyle.Square)
+        if (style.CornerStyle == CornerStyle.Rectangle)
         {
             canvas.DrawRect(stripeRect, _fillPaint);
         }
@@ -153,8 +153,8 @@ public sealed class TaskBarPreviewRenderer : IDisposable
                 style.FillPattern,
                 baseColor,
                 style.PatternForegroundColor,
-                geometry.PatternSpacing,
-                geometry.PatternStrokeWidth,
+                geometry.Spacing,
+                geometry.StrokeWidth,
                 rect,
                 TaskBarPatternFactory.GetDeviceScale(canvas));
 
@@ -205,8 +205,8 @@ public sealed class TaskBarPreviewRenderer : IDisposable
                 style.EffectiveProgressPattern,
                 _progressPaint.Color,
                 style.ProgressPatternForegroundColor ?? style.PatternForegroundColor,
-                progGeometry.PatternSpacing,
-                progGeometry.PatternStrokeWidth,
+                progGeometry.Spacing,
+                progGeometry.StrokeWidth,
                 progressRect,
                 TaskBarPatternFactory.GetDeviceScale(canvas));
 

@@ -136,7 +136,7 @@ internal sealed class TaskRenderer : IDisposable
         SKColor accentColor,
         TaskBarHits taskBounds,
         IWorkCalendarService? calendarService = null,
-        IReadOnlySet<int>? collapsedTaskIds = null,
+        ISet<int>? collapsedTaskIds = null,
         float? milestoneSize = null,
         RenderBandSet? partialRenderBands = null)
     {
@@ -294,7 +294,7 @@ internal sealed class TaskRenderer : IDisposable
         List<RowLayoutInfo>? rowLayouts = null,
         bool overlapMode = false,
         int? topTaskId = null,
-        IReadOnlySet<int>? collapsedTaskIds = null,
+        ISet<int>? collapsedTaskIds = null,
         float? milestoneSize = null,
         RenderBandSet? partialRenderBands = null)
     {
@@ -690,7 +690,7 @@ internal sealed class TaskRenderer : IDisposable
 
             // Outside icons are appended after the computed ranges, so the list is sorted again by
             // left edge.
-            blockedRanges.Sort((a, b) => a.left.CompareTo(b.left));
+            blockedRanges.Sort((a, b) => a.Start.CompareTo(b.Start));
         }
 
         return blockedRanges;

@@ -94,7 +94,7 @@ internal static class TaskStatusRuleResolver
     private static HashSet<string> ParseStatusTokens(string status)
     {
         var tokens = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-        var split = status.Split(TokenSeparators, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        var split = status.Split(TokenSeparators, StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim()).Where(t => t.Length > 0);
         foreach (var token in split)
         {
             tokens.Add(token);

@@ -21,10 +21,10 @@ internal sealed class TimelineScaleManager : IDisposable
     }
 
     public bool HideNonWorking { get; set; }
-    /// <summary>Policy for the effective pixels/unit of collapsed scales. <see cref="CollapsedWidthPolicy.Uniform"/>
+    /// <summary>Policy for the effective pixels/unit of collapsed scales. <see cref="CollapsedWidthPolicy.KeepDayWidth"/>
     /// scales the day width by a factor derived from the largest working hours per day of the displayed calendars.
-    /// <see cref="CollapsedWidthPolicy.Legacy"/> keeps the per-level widths unchanged.</summary>
-    public CollapsedWidthPolicy CollapsedWidthPolicy { get; set; } = CollapsedWidthPolicy.Uniform;
+    /// <see cref="CollapsedWidthPolicy.KeepWorkingHourWidth"/> keeps the per-level widths unchanged.</summary>
+    public CollapsedWidthPolicy CollapsedWidthPolicy { get; set; } = CollapsedWidthPolicy.KeepDayWidth;
     public TimelineZoomState ZoomState { get; }
     public int EffectivePixelsPerUnit { get; private set; }
     public int CurrentPixelsPerUnit => ZoomState.CurrentPixelsPerUnit;
@@ -231,13 +231,13 @@ internal sealed class TimelineScaleManager : IDisposable
     private double _dayWidthFactor = 1.0;
 
     /// <summary>The collapsed-scale day-width factor for the current policy and calendar(s): under
-    /// <see cref="CollapsedWidthPolicy.Uniform"/> it is derived from the largest pattern hours per day across the
-    /// displayed calendars; <see cref="CollapsedWidthPolicy.Legacy"/> → 1 (per-level widths unchanged). Memoized while
+    /// <see cref="CollapsedWidthPolicy.KeepDayWidth"/> it is derived from the largest pattern hours per day across the
+    /// displayed calendars; <see cref="CollapsedWidthPolicy.KeepWorkingHourWidth"/> → 1 (per-level widths unchanged). Memoized while
     /// the displayed calendars and their content versions are unchanged.</summary>
     private double ResolveDayWidthFactor()
     {
-        // Legacy and any other non-Uniform policy skip the calendar scan entirely.
-        if (CollapsedWidthPolicy != CollapsedWidthPolicy.Uniform)
+        // KeepWorkingHourWidth and any other non-KeepDayWidth policy skip the calendar scan entirely.
+        if (CollapsedWidthPolicy != CollapsedWidthPolicy.KeepDayWidth)
             return 1.0;
         IEnumerable<IWorkCalendarService> displayed = DisplayCalendars;
         // The factor is recomputed only when the displayed calendars or their content versions
@@ -260,7 +260,7 @@ internal sealed class TimelineScaleManager : IDisposable
     }
 
     /// <summary>Effective pixels/unit for a COLLAPSED zoom level from the normal one, multiplied by the collapsed scale's
-    /// <paramref name="dayWidthFactor"/> (1 = <see cref="CollapsedWidthPolicy.Legacy"/>, the per-level widths unchanged).</summary>
+    /// <paramref name="dayWidthFactor"/> (1 = <see cref="CollapsedWidthPolicy.KeepWorkingHourWidth"/>, the per-level widths unchanged).</summary>
     internal static int ComputeCollapsedPixelsPerUnit(int basePixelsPerUnit, ZoomLevel level, double dayWidthFactor)
     {
         // The divisor turns a normal per-unit width into a collapsed one. For example, Day at 48

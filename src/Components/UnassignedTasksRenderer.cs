@@ -680,6 +680,8 @@ public sealed class UnassignedTasksRenderer : IAuxChartRenderer, IDisposable, IA
     /// </summary>
     public void InvalidateData() { }
 
+    public bool DrawsOwnNonWorkingBackground => false;
+
     public void Dispose()
     {
         // A second Dispose call returns here, so no paint is freed twice.

@@ -475,7 +475,7 @@ internal sealed class AuxChartHost : AuxGanttPanelHostBase
     {
         if (!_filterResourceHistogramBySelection) return null;
         // 直接引用当前选择集合，避免快照复制。
-        IReadOnlySet<int> selectedIds = Context.SelectionService.SelectedTaskIds;
+        ISet<int> selectedIds = Context.SelectionService.SelectedTaskIds;
         // An empty selection returns null, which means no filter, rather than an empty set that
         // would filter out every resource.
         if (selectedIds.Count == 0) return null;  // 无选中时回退到全量

@@ -310,7 +310,7 @@ internal sealed class AuxLegendPanel : UserControl
     /// </summary>
     internal int AggregationCount { get; private set; }
 
-    public void InvalidatePanel(AuxChartSyncState syncState, int scrollY = 0, bool dataChanged = false)
+    public void InvalidatePanel(AuxChartSyncState syncState, int scrollY = 0, bool forceFull = false)
     {
         _syncState = syncState;
         _scrollY = scrollY;
@@ -318,7 +318,7 @@ internal sealed class AuxLegendPanel : UserControl
         // A legend-only pass (scroll, selection, repaint) must not walk every aggregation input:
         // re-aggregate only when the bucket key says the mode/counts/date bounds/unit changed.
         var key = AuxChartBucketKey.From(syncState);
-        if (dataChanged || _bucketKey != key)
+        if (forceFull || _bucketKey != key)
         {
             _bucketKey = key;
             Reaggregate(syncState);

@@ -14,7 +14,7 @@ namespace SyncGantt.Controls;
 internal sealed class CampaignHighlightCoordinator
 {
     private readonly Func<IEnumerable<GanttTask>> _tasksProvider;
-    private readonly Func<IReadOnlySet<int>> _selectionProvider;
+    private readonly Func<ISet<int>> _selectionProvider;
     private readonly Action _requestRepaint;
 
     private CampaignHighlightSettings _settings = CampaignHighlightSettings.Default;
@@ -46,7 +46,7 @@ internal sealed class CampaignHighlightCoordinator
 
     public CampaignHighlightCoordinator(
         Func<IEnumerable<GanttTask>> tasksProvider,
-        Func<IReadOnlySet<int>> selectionProvider,
+        Func<ISet<int>> selectionProvider,
         Action requestRepaint)
     {
         _tasksProvider = tasksProvider;
@@ -146,7 +146,7 @@ internal sealed class CampaignHighlightCoordinator
     /// <summary>캠페인의 하이라이트 색 — 단색 모드면 설정 색, 아니면 캠페인의 팔레트 색인 색.</summary>
     public SKColor ColorFor(string campaignId)
     {
-        if (_settings.ColorMode == CampaignHighlightColorMode.Solid)
+        if (_settings.ColorMode == CampaignBandColorMode.Solid)
             return _settings.SolidColor;
 
         EnsureSnapshot();
@@ -210,7 +210,7 @@ internal sealed class CampaignHighlightCoordinator
         }
         else
         {
-            IReadOnlySet<int> selected = _selectionProvider();
+            ISet<int> selected = _selectionProvider();
             if (selected.Count > 0)
                 CampaignBandCalculator.CollectCampaignIds(_tasksById, selected, _highlightScratch);
         }

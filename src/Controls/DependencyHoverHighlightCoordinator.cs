@@ -12,7 +12,7 @@ internal sealed class DependencyHoverHighlightCoordinator
     public bool Enabled { get; set; }
 
     public static bool IsSelectionDrivenMode(DependencyDisplayMode mode) =>
-        mode is DependencyDisplayMode.Selection or DependencyDisplayMode.SelectionExtended;
+        mode is DependencyDisplayMode.SelectedOnly or DependencyDisplayMode.SelectedChain;
 
     /// <summary>
     /// Returns true when the hovered task id changed (caller should invalidate).

@@ -17,14 +17,14 @@ internal sealed class GanttCanvasAccessibleObject : Control.ControlAccessibleObj
     /// </summary>
     private readonly Func<GanttChartRenderer> _getRenderer;
     private readonly Func<IEnumerable<GanttTask>> _getTasks;
-    private readonly Func<IReadOnlySet<int>> _getSelectedIds;
+    private readonly Func<ISet<int>> _getSelectedIds;
     private readonly Func<SkiaSharp.SKPoint> _getViewCenter;
 
     public GanttCanvasAccessibleObject(
         GanttChartControl control,
         Func<GanttChartRenderer> getRenderer,
         Func<IEnumerable<GanttTask>> getTasks,
-        Func<IReadOnlySet<int>> getSelectedIds,
+        Func<ISet<int>> getSelectedIds,
         Func<SkiaSharp.SKPoint> getViewCenter)
         : base(control)
     {

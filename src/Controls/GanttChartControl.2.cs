@@ -438,7 +438,7 @@ namespace SyncGantt.Controls
         internal void OpenPresetManager() => DialogProvider?.ManagePresets(this, _taskPresetService);
 
         /// <summary>Adds a task at the clicked position.</summary>
-        internal void AddTaskAt() => _commands.AddTaskAtClickedPosition();
+        internal void AddTaskAt() => _commands.AddTaskAtClickedPosition(null);
 
         /// <summary>Edits the clicked task.</summary>
         internal void EditTaskById() => _commands.EditClickedTask();
@@ -487,9 +487,9 @@ namespace SyncGantt.Controls
         /// <returns>True if anything was serialized and persisted.</returns>
         private bool SerializeRowsForNonOverlapModes(TaskMoveMode mode)
         {
-            // Only Vertical and Horizontal modes forbid overlapping bars on a row; every other
+            // Only Manual and Auto modes forbid overlapping bars on a row; every other
             // mode returns false without touching the tasks.
-            if (mode is not (TaskMoveMode.Vertical or TaskMoveMode.Horizontal)) return false;
+            if (mode is not (TaskMoveMode.Manual or TaskMoveMode.Auto)) return false;
             // Resolving overlaps edits and persists task data, which a read-only chart must not
             // do.
             if (_isReadOnly) return false;

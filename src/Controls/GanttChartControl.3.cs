@@ -9,7 +9,6 @@ using SyncGantt.Models;
 using SyncGantt.Models.Events;
 using SyncGantt.Services;
 using SyncGantt.Utils;
-using SyncGantt.Utils.Rendering;
 
 namespace SyncGantt.Controls
 {
@@ -561,7 +560,7 @@ namespace SyncGantt.Controls
 
         private void ApplyDependencyHighlight(
             DependencyDisplayMode mode,
-            IReadOnlySet<(int, int)> keys)
+            ISet<(int, int)> keys)
         {
             _dependencyDisplayMode = mode;
             _renderer.ShowDependencyLinks = true;
@@ -640,7 +639,7 @@ namespace SyncGantt.Controls
 
         public void SetFullBarColorMode(bool fullBar)
         {
-            _renderer.BarFillMode = fullBar ? BarFillMode.Full : BarFillMode.ForceProgress;
+            _renderer.BarFillMode = fullBar ? BarFillMode.Full : BarFillMode.AccentStripe;
             InvalidateGantt();
         }
 
@@ -846,7 +845,7 @@ namespace SyncGantt.Controls
         {
             _taskResizeHandler.TimeSnapSettings = settings?.Clone() ?? new ResizeTimeSnapSettings();
             // Snap settings do not change the timeline scale, so no remeasure is needed.
-            InvalidateGantt(remeasureTimeline: false);
+            InvalidateGantt(contentChanged: false);
         }
 
         public ResizeTimeSnapSettings GetResizeTimeSnapSettings()

@@ -5,20 +5,15 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Collections.Concurrent;
-using SyncGantt.Commands;
 using SyncGantt.Models;
-using SyncGantt.Models.Calendars;
 using SyncGantt.Models.Events;
-using SyncGantt.Renderers;
 using SyncGantt.Services;
-using SyncGantt.Services.Input;
 using SyncGantt.Services.Lens;
 using SkiaSharp;
 using SkiaSharp.Views.Desktop;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using SyncGantt.Models.Snapshots;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Reactive;
@@ -39,11 +34,11 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
 
     public GanttTask? GetSelectedTask() => _selectionService.SelectedTask;
 
-    public IReadOnlySet<int> GetSelectedTaskIds() => _selectionService.SelectedTaskIds;
+    public ISet<int> GetSelectedTaskIds() => _selectionService.SelectedTaskIds;
 
     public List<GanttTask> GetSelectedTasks()
     {
-        IReadOnlySet<int> ids = _selectionService.SelectedTaskIds;
+        ISet<int> ids = _selectionService.SelectedTaskIds;
         if (ids.Count == 0)
         {
             return new List<GanttTask>();
@@ -109,7 +104,7 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
 
         // Without dependency resolution each task is only recalculated on its own calendar; with
         // it, conflicts and successors are pushed through the drag commit context.
-        var ctx = resolveDependencies ? BuildDragCommitContext() : null;
+        var ctx = resolveDependencies ? BuildDragCommitContext(0) : null;
         var allTasks = ctx != null ? GetCurrentDisplayTasks() : null;
 
         foreach (var task in targets)
@@ -141,7 +136,7 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
         _rowLayoutsDirty = true;
         RefreshDependencyConflicts();
         _tasks.ResetBindings();
-        InvalidateGantt(scheduleDirtyTasks: true);
+        InvalidateGantt(contentChanged: true);
     }
 
     public bool AddTask(GanttTask task)
@@ -339,7 +334,7 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
         if (anyCanceled)
         {
             GanttCanvas.Cursor = ResolveIdleCursor();
-            InvalidateGantt(scheduleDirtyTasks: true);
+            InvalidateGantt(contentChanged: true);
         }
     }
 
@@ -624,7 +619,7 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
             if (!_selectionService.SelectedTaskIds.Contains(task.Id)
                 && !_mouseShortcuts.IsHeld(MouseModifierRole.ToggleSelection, ActiveModifiers()))
                 _selectionService.Select(task);
-            var args = ContextMenuRequestFactory.CreateForChart(null, task.Id, null, _selectionService.SelectedTaskIds, e.Location, GanttCanvas.PointToScreen(e.Location));
+            var args = ContextMenuRequestFactory.CreateForChart(null, task.Id, null, _selectionService.SelectedTaskIds, e.Location, GanttCanvas.PointToScreen(e.Location), null);
             ContextMenuRequested?.Invoke(this, args);
             if (!args.Cancel && UseBuiltInContextMenu)
                 _contextMenuManager.ShowTaskContextMenu(GanttCanvas, e.Location, task.Id, task.Name);

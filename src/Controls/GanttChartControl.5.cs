@@ -1,4 +1,3 @@
-using Svg.Skia;
 using SyncGantt.Controls;
 using SkiaSharp;
 using SkiaSharp.Views.Desktop;
@@ -16,14 +15,10 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using NodaTime;
 using SyncGantt.Components;
-using SyncGantt.Debugging;
 using SyncGantt.Models;
 using SyncGantt.Models.Events;
-using SyncGantt.Rendering;
-using SyncGantt.Serialization;
 using SyncGantt.Services;
 using SyncGantt.Services.Lens;
-using SyncGantt.Services.StorageProvider;
 
 namespace SyncGantt.Controls;
 
@@ -50,7 +45,7 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
 
         if (overResourceCanvas)
         {
-            int ghostWidthPx = ResolveDragGhostWidth(drag.Id, isSubResourceProbe: true);
+            int ghostWidthPx = ResolveDragGhostWidth(drag.Id, fromMain: true);
             Point anchor = ResolveMainDragAnchor(drag.Id);
             _moveCoordinator.ShowGhost(drag, screenPt, ghostWidthPx, anchor);
             GanttCanvas.Cursor = Cursors.Hand;
@@ -243,9 +238,9 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
     }
 
     private bool IsCursorInsideAnyAuxCanvas(Point screenPt) =>
-        ContainsAuxCanvas(_auxHost.ChartControl, screenPt)
-        || ContainsAuxCanvas(_orderHost.ChartControl, screenPt)
-        || ContainsAuxCanvas(_unassignedHost.ChartControl, screenPt);
+        IsOverAuxDragSurface(_auxHost.ChartControl, screenPt)
+        || IsOverAuxDragSurface(_orderHost.ChartControl, screenPt)
+        || IsOverAuxDragSurface(_unassignedHost.ChartControl, screenPt);
 
     private void OnGanttCanvasPreviewKeyDown(object? sender, PreviewKeyDownEventArgs e)
     {
@@ -434,7 +429,7 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
     }
 
     /// <summary>선택 작업에 해당하는 그리드 행을 격행으로 표시 (Gantt 차트·선 강조와 독립)</summary>
-    private void SyncGridSelection(IReadOnlySet<int> selectedTaskIds)
+    private void SyncGridSelection(ISet<int> selectedTaskIds)
     {
         _selectionSync.SyncGridSelection(selectedTaskIds);
     }
@@ -524,7 +519,7 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
         int splitW = mainHostOuterW - VerticalScrollBarGutterWidth;
         int splitH = parent?.ClientSize.Height ?? Height;
 
-        MainSplitContainer.SetBounds(left: 0, top: 0, width: splitW, height: splitH);
+        MainSplitContainer.SetBounds(x: 0, y: 0, width: splitW, height: splitH);
         NormalizeSplitterMinSizes();
 
         int minSum = MainSplitContainer.Panel1MinSize + MainSplitContainer.Panel2MinSize +

@@ -10,7 +10,6 @@ using SyncGantt.Models;
 using SyncGantt.Utils;
 using SyncGantt.Services;
 using SyncGantt.Components;
-using SyncGantt.Components.Tooltips;
 
 namespace SyncGantt.Controls
 {
@@ -646,8 +645,7 @@ namespace SyncGantt.Controls
                 return;
             }
 
-            var request = _renderer.TaskTooltipRequest;
-            if (!request.Enabled)
+            if (_renderer.TaskTooltipRequest is not { Enabled: true } request)
             {
                 return;
             }

@@ -452,7 +452,7 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
     }
     bool IGanttRenderHost.IsTaskTreeMode => TaskGridView.IsTaskTreeMode;
     List<GanttTask> IGanttRenderHost.TreeDisplayTasks => TaskGridView.GetTreeDisplayTasks();
-    IReadOnlySet<int> IGanttRenderHost.CollapsedTaskIds => _expansionState.CollapsedTaskIds;
+    ISet<int> IGanttRenderHost.CollapsedTaskIds => _expansionState.CollapsedTaskIds;
     List<GanttTask> IGanttRenderHost.RenderTasks => GetRenderTasks();
     List<Resource> IGanttRenderHost.OrderedResourcesForLayout => GetOrderedResourcesForLayout();
     TaskMoveMode IGanttRenderHost.TaskMoveMode => _taskMoveMode;

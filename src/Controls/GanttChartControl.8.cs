@@ -1,11 +1,9 @@
 using SyncGantt.Components;
-using SyncGantt.Controller;
 using SyncGantt.Models;
 using SyncGantt.Models.Events;
 using SyncGantt.Models.Timeline;
 using SyncGantt.Services;
 using SyncGantt.Services.Lens;
-using SyncGantt.Services.Minimap;
 using SyncGantt.Utils;
 using System;
 using System.Collections.Generic;
@@ -333,7 +331,7 @@ namespace SyncGantt.Controls
         internal void OnTaskTreeRowsChanged()
         {
             UpdateScrollBars();
-            InvalidateGantt(forceFullRebuild: true);
+            InvalidateGantt(contentChanged: true);
             // In resource mode the rows are not a task tree, so no tree-based selection release or
             // rebuild close is done here.
             if (!TaskGridView.IsTaskTreeMode)
@@ -383,7 +381,7 @@ namespace SyncGantt.Controls
             _rowLayoutsDirty = true;
 
             UpdateScrollBars();
-            InvalidateGantt(forceFullRebuild: true);
+            InvalidateGantt(contentChanged: true);
         }
 
         internal List<GanttTask> GetRenderTasks()
@@ -464,7 +462,7 @@ namespace SyncGantt.Controls
             }
 
             UpdateScrollBars();
-            InvalidateGantt(forceFullRebuild: true);
+            InvalidateGantt(contentChanged: true);
             // Selection is pushed to the grid explicitly once the rows exist, since the sync was
             // suppressed during the build.
             SyncGridSelection(_selectionService.SelectedTaskIds);
@@ -501,7 +499,7 @@ namespace SyncGantt.Controls
             ReleaseBreakSelectionOutside(activeResourceIds);
 
             UpdateScrollBars();
-            InvalidateGantt(forceFullRebuild: true);
+            InvalidateGantt(contentChanged: true);
         }
 
         /// <summary>

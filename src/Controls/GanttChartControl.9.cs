@@ -2,14 +2,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using SyncGantt.Commands;
 using SyncGantt.Components;
-using SyncGantt.Counters;
 using SyncGantt.Models;
 using SyncGantt.Services;
-using SyncGantt.Settings;
 using SyncGantt.Utils;
-using SyncGantt.Windows;
 
 namespace SyncGantt.Controls
 {
@@ -276,13 +272,13 @@ namespace SyncGantt.Controls
         #endregion
 
         /// <summary>선택된 각 작업의 재배치 가능 자원 집합을 구합니다.</summary>
-        private List<IReadOnlySet<int>> ResolveSelectedMovableResourceSets()
+        private List<ISet<int>> ResolveSelectedMovableResourceSets()
         {
             // Returns one movable-resource set per selected task, in _tasks order rather than
             // selection order. Grid selection takes priority; the unassigned panel's selection is
             // consulted only when no grid task is selected. Returns an empty list when neither has
             // a selection.
-            var sets = new List<IReadOnlySet<int>>();
+            var sets = new List<ISet<int>>();
             var selected = _selectionService.SelectedTaskIds;
             if (selected.Count > 0)
             {

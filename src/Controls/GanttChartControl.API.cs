@@ -5,10 +5,8 @@ using System.Linq;
 using SkiaSharp;
 
 using SyncGantt.Models;
-using SyncGantt.Renderers;
 using SyncGantt.Services;
 using SyncGantt.Services.Lens;
-using SyncGantt.Services.Timeline;
 using SyncGantt.Models.Timeline;
 using SyncGantt.Utils;
 
@@ -98,8 +96,8 @@ public partial class GanttChartControl
             // Starting from the current style keeps colour, stroke and dash values; only the
             // display mode and, when given, the height ratio are replaced.
             var s = GetNonWorkingSegmentStyle();
-            s.DisplayMode = wrapper.NonWorkingDisplayMode.Value;
-            s.HeightRatio = wrapper.NonWorkingHeightRatio ?? s.HeightRatio;
+            s = s with { DisplayMode = wrapper.NonWorkingDisplayMode.Value };
+            s = s with { HeightRatio = wrapper.NonWorkingHeightRatio ?? s.HeightRatio };
             ApplyNonWorkingSegmentStyle(s);
         }
         // As with the other "== true" checks, false in the wrapper does not hide an already
@@ -179,14 +177,14 @@ public partial class GanttChartControl
     public void SetHiddenSeamMode(HiddenSeamMode mode)
     {
         _renderer.HiddenSeamMode = mode;
-        InvalidateGantt(rebuildTimeline: true);
+        InvalidateGantt(contentChanged: true);
     }
 
     public void SetShowHiddenSeams(bool show)
     {
         _renderer.ShowHiddenSeams = show;
         UpdateScrollBars();
-        InvalidateGantt(rebuildTimeline: true);
+        InvalidateGantt(contentChanged: true);
     }
 
     public TaskBarStyle TaskBarStyle => _renderer.TaskBarStyle;
@@ -448,7 +446,7 @@ public partial class GanttChartControl
     /// <summary>
     /// 태스크 → 이동 허용 리소스 id 집합.
     /// </summary>
-    public Func<GanttTask, IReadOnlySet<int>?>? MovableResourceResolver { get; set; }
+    public Func<GanttTask, ISet<int>?>? MovableResourceResolver { get; set; }
 
     public Func<DragPreviewRequest, DragPreviewResult?>? DragPreviewResolver { get; set; }
 
@@ -480,7 +478,7 @@ public partial class GanttChartControl
     /// <summary>
     /// 태스크 id로 이동 가능 리소스를 판정한다. 배치된 태스크가 없으면 미배정 주차본으로 판정한다.
     /// </summary>
-    private IReadOnlySet<int>? ResolveMovableResourceIdsByTaskId(int taskId)
+    private ISet<int>? ResolveMovableResourceIdsByTaskId(int taskId)
     {
         var task = _tasks.FirstOrDefault(t => t.Id == taskId);
         if (task != null)
@@ -496,18 +494,18 @@ public partial class GanttChartControl
     private bool TaskOrParkedExists(int taskId)
         => _tasks.Any(t => t.Id == taskId) || UnassignedParking.Find(taskId) != null;
 
-    internal void BeginDragHighlight(IReadOnlySet<int>? movableIds) =>
+    internal void BeginDragHighlight(ISet<int>? movableIds) =>
         _movableHighlight.BeginDrag(movableIds);
 
     internal void EndDragHighlight() => _movableHighlight.EndDrag();
 
-    internal IReadOnlySet<int>? ResolveMovableResourceIds(GanttTask task) =>
+    internal ISet<int>? ResolveMovableResourceIds(GanttTask task) =>
         MovableResourceResolver?.Invoke(task);
 
     /// <summary>
     /// 미배정 주차본은 <see cref="ParkedTaskMovableResolver"/>로 판정한다.
     /// </summary>
-    internal IReadOnlySet<int>? ResolveMovableResourceIds(ParkedTask parked)
+    internal ISet<int>? ResolveMovableResourceIds(ParkedTask parked)
     {
         // Without a movable-resource resolver no parked task can be judged, so null is returned.
         if (MovableResourceResolver is null) return null;

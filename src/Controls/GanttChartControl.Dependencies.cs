@@ -51,6 +51,6 @@ public partial class GanttChartControl
         // Conflicts are recomputed before invalidating so the next paint reflects the new link
         // set.
         RefreshDependencyConflicts();
-        InvalidateGantt(scheduleDirtyTasks: true);
+        InvalidateGantt(contentChanged: true);
     }
 }

@@ -17,12 +17,13 @@ using SyncGantt.Services;
 using SyncGantt.Services.Lens;
 using SyncGantt.Utils;
 using NodaTime;
+using Timer = System.Windows.Forms.Timer;
 
 namespace SyncGantt.Controls
 {
     public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUnparkContext, IAuxGanttHostContext, IGanttMenuHost, IGanttRenderHost, ISelectionSyncHost
     {
-        private const string OwnCalendarSuffixFormat = "@res{0}";
+        private const string OwnCalendarSuffixFormat = "#res{0}";
         private SplitSetHighlightCoordinator _splitSetHighlight;
         private CampaignHighlightCoordinator _campaignHighlight;
         SyncGantt.Components.GanttChartRenderer _renderer;
@@ -65,7 +66,7 @@ namespace SyncGantt.Controls
         private List<DependencyViolationState> _pendingDependencyViolations;
         private MouseEventProcessor _mouseEventProcessor;
         private ViewportFramePresenter _framePresenter;
-        private InteractionMode _interactionMode = InteractionMode.Normal;
+        private InteractionMode _interactionMode = InteractionMode.Pointer;
         private bool _isPanning = false;
         private int _panStartMouseX, _panStartMouseY;
         private int _panStartScrollX, _panStartScrollY;
@@ -132,7 +133,7 @@ namespace SyncGantt.Controls
         public void SetResourceBreaks(int resourceId, IEnumerable<WorkBreak> breaks)
         {
             ArgumentNullException.ThrowIfNull(breaks);
-            if (_breakEdit.SetBreaks(resourceId, breaks))
+            if (_breakEdit.SetBreaks(resourceId, breaks, false))
             {
                 RaiseBreakSelectionChanged(null);
             }
@@ -373,9 +374,9 @@ namespace SyncGantt.Controls
         private void ApplyCalendarBlockEdit(Resource resource, WorkBreak? removed, WorkBreak? added, string name)
         {
             WorkCalendar baseCalendar = ResolveBreakEditBaseCalendar(resource, out string baseId);
-            // Each resource edits its own copy of the calendar, named as the base id plus "@res"
+            // Each resource edits its own copy of the calendar, named as the base id plus "#res"
             // and the resource id, with invariant culture. Resource 42 on base "Std" edits
-            // "Std@res42". The suffix check stops a second edit from appending the suffix again.
+            // "Std#res42". The suffix check stops a second edit from appending the suffix again.
             string ownSuffix = String.Format(CultureInfo.InvariantCulture, OwnCalendarSuffixFormat, resource.Id);
             if (!baseId.EndsWith(ownSuffix, StringComparison.Ordinal))
             {
@@ -589,7 +590,7 @@ namespace SyncGantt.Controls
             }
             // A true result from SetBreaks means the selection was dropped, so listeners are told
             // the selection is now empty.
-            if (_breakEdit.SetBreaks(resourceId, list))
+            if (_breakEdit.SetBreaks(resourceId, list, false))
             {
                 RaiseBreakSelectionChanged(null);
             }
@@ -617,9 +618,9 @@ namespace SyncGantt.Controls
         private void InitializeCampaignHighlight()
         {
             _campaignHighlight = new CampaignHighlightCoordinator(
-                getTasks: CampaignTaskSource,
-                getSelectedTaskIds: () => _selectionService.SelectedTaskIds,
-                invalidate: () => InvalidateGantt());
+                tasksProvider: CampaignTaskSource,
+                selectionProvider: () => _selectionService.SelectedTaskIds,
+                requestRepaint: () => InvalidateGantt());
         }
 
         /// <summary>

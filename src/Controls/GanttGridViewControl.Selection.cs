@@ -10,12 +10,12 @@ public partial class GanttGridViewControl
         dataGridView1.ClearSelection();
     }
 
-    public void SetSelectedTaskIds(IReadOnlySet<int> selectedTaskIds)
+    public void SetSelectedTaskIds(ISet<int> selectedTaskIds)
     {
         SelectRowsById<GanttTask>(selectedTaskIds, t => t.Id);
     }
 
-    public void SetSelectedResourceIds(IReadOnlySet<int> resourceIds)
+    public void SetSelectedResourceIds(ISet<int> resourceIds)
     {
         SelectRowsById<Resource>(resourceIds, r => r.Id);
     }
@@ -41,7 +41,7 @@ public partial class GanttGridViewControl
     /// <summary>
     /// Row.Selected changes can feed back into selection handlers, so nested calls return at once.
     /// </summary>
-    private void SelectRowsById<T>(IReadOnlySet<int> ids, Func<T, int> idSelector) where T : class
+    private void SelectRowsById<T>(ISet<int> ids, Func<T, int> idSelector) where T : class
     {
         if (_suppressSelectionSync) return;   // 재진입 방지
         _suppressSelectionSync = true;

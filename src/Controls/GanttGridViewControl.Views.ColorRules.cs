@@ -4,7 +4,7 @@ namespace SyncGantt.Controls;
 
 public partial class GanttGridViewControl
 {
-    public void ApplyMovableResourceHighlight(IReadOnlySet<int> movableIds, bool tintNonMovable = true)
+    public void ApplyMovableResourceHighlight(ISet<int> movableIds, bool tintNonMovable = true)
     {
         // Ignored outside resource mode.
         if (_resourceDataSource == null) return; // 리소스 모드 아님 → 무시

@@ -179,7 +179,7 @@ public partial class GanttGridViewControl
     /// 원본 순서를 유지하며 표시 ID 집합에 든 리소스만 고른다 — 집합이 비었으면 원본 전체.
     /// </summary>
     internal static List<Resource> ComposeOrderedVisibleResources(
-        IReadOnlyList<Resource> ordered, IReadOnlySet<int>? visibleIds)
+        IReadOnlyList<Resource> ordered, ISet<int>? visibleIds)
     {
         // An empty set means show all, and a copy is returned so callers cannot change the source.
         if (visibleIds == null || visibleIds.Count == 0) return new List<Resource>(ordered);

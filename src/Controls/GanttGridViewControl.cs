@@ -630,6 +630,8 @@ namespace SyncGantt.Controls
                     headerCell.HeaderTextBoxEnabled = _headerFilterVisible;
                     // FilterTextBox에도 동일 텍스트 브리지 주입 — 그리드 텍스트 경로 단일화.
                     headerCell.TextBridge = _textBridge;
+                    // 헤더 우클릭 메뉴: 모든 필터 클리어
+                    headerCell.ContextMenuStrip = columnHeaderContextMenu;
                 }
             }
             dataGridView1.Invalidate();

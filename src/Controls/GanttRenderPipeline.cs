@@ -296,9 +296,9 @@ namespace SyncGantt.Controls
                 IsBodyShiftSafe
             );
 
-            // None means the buffer already covers the viewport, so the offsets are left alone and
+            // Reuse means the buffer already covers the viewport, so the offsets are left alone and
             // the next blit still applies only a delta.
-            if (ensureResult == BaseLayerUpdateKind.None)
+            if (ensureResult == BaseLayerUpdateKind.Reuse)
             {
                 profiler.RecordCacheHit();
                 return;

@@ -181,7 +181,7 @@ internal sealed class GanttTaskCommandService
             _host.RefreshDependencyConflicts();
         }
         _host.ResetTaskBindings();
-        _host.InvalidateGantt(affectsDataView: true);
+        _host.InvalidateGantt(contentChanged: true);
     }
 
     public void EditClickedTask()

@@ -15,7 +15,7 @@ internal sealed class GanttToolTip : ToolTip
         Weight: GanttTypography.Weight(GanttTypographyRole.Body),
         Italic: false,
         Color: null,
-        Antialias: true);
+        IsBuiltInDefault: true);
     private const int PaddingX = 8;
     private const int PaddingY = 6;
     private readonly Color _textColor = ColorTranslator.FromHtml("#1A1D23");
@@ -63,7 +63,7 @@ internal sealed class GanttToolTip : ToolTip
             return;
         }
         _bridge.DrawText(graphics, text, TextBounds(bounds), _style, _style.Size,
-            _textColor, ContentAlignment.TopLeft, wordWrap: false);
+            _textColor, ContentAlignment.TopLeft, ellipsis: false);
     }
 
     private void OnPopup(object? sender, PopupEventArgs e)

@@ -77,7 +77,7 @@ internal abstract class HeaderedAuxGanttHostBase : AuxGanttPanelHostBase
         catch { }
     }
 
-    protected SkiaTextLabel CreateHeaderLabel(string text, string accessibleName, string accessibleDescription)
+    protected SkiaTextLabel CreateHeaderLabel(string text, string accessibleName, string? accessibleDescription = null)
     {
         var label = new SkiaTextLabel
         {

@@ -33,7 +33,7 @@ internal interface IGanttRenderHost
     void ApplyCollapsedCalendarsIfNeeded();
     bool IsTaskTreeMode { get; }
     List<GanttTask> TreeDisplayTasks { get; }
-    IReadOnlySet<int> CollapsedTaskIds { get; }
+    ISet<int> CollapsedTaskIds { get; }
     List<GanttTask> RenderTasks { get; }
     List<Resource> OrderedResourcesForLayout { get; }
     TaskMoveMode TaskMoveMode { get; }

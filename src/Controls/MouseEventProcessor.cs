@@ -110,9 +110,9 @@ internal sealed class MouseEventProcessor
     public Func<bool>? IsEditingAllowed { get; init; }
     public required Action<int> ToggleTaskExpansion { get; init; }
     public Action? OnTaskDataChanged { get; init; }
-    public Func<GanttTask, IReadOnlySet<int>>? GetMovableResources { get; init; }
+    public Func<GanttTask, ISet<int>>? GetMovableResources { get; init; }
     public Action<int?> ReportHoveredTask { get; init; }
-    public Action<IReadOnlySet<int>>? OnMovableHighlightStart { get; init; }
+    public Action<ISet<int>>? OnMovableHighlightStart { get; init; }
     public Action? OnMovableHighlightEnd { get; init; }
     public Action? OnTaskDragStarted { get; init; }
 
@@ -1038,7 +1038,7 @@ internal sealed class MouseEventProcessor
                     return;
                 }
 
-                IReadOnlySet<int>? movableIds = GetMovableResources?.Invoke(task);
+                ISet<int>? movableIds = GetMovableResources?.Invoke(task);
 
                 // 클릭점의 표시 막대 rect를 구해 드래그 시작에 전달한다.
                 // 찾지 못하면 빈 rect가 전달된다.
@@ -1130,7 +1130,7 @@ internal sealed class MouseEventProcessor
     /// </summary>
     internal IReadOnlyList<DragCompanion> BuildDragCompanions(GanttTask anchor, float anchorX, float anchorY)
     {
-        IReadOnlySet<int> selectedIds = _selectionService.SelectedTaskIds;
+        ISet<int> selectedIds = _selectionService.SelectedTaskIds;
         // 1건(단일) 또는 앵커 미포함 — 일괄 이동 비적용.
         if (selectedIds.Count < 2 || !selectedIds.Contains(anchor.Id))
         {

@@ -6,7 +6,7 @@ namespace SyncGantt.Controls;
 internal static class MovableResourceDropPolicy
 {
     /// <summary>Whether target resource row may receive a drop for <paramref name="movableResourceIds"/>.</summary>
-    public static bool IsDropAllowed(IReadOnlySet<int>? movableResourceIds, int? targetResourceId)
+    public static bool IsDropAllowed(ISet<int>? movableResourceIds, int? targetResourceId)
     {
         if (movableResourceIds == null)
             return true; // dragging without primary Movable anchor — unchanged legacy policy

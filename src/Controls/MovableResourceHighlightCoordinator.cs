@@ -13,15 +13,15 @@ namespace SyncGantt.Controls;
 /// </remarks>
 internal sealed class MovableResourceHighlightCoordinator
 {
-    private readonly Func<int, IReadOnlySet<int>?> _resolveByTaskId;
+    private readonly Func<int, ISet<int>?> _resolveByTaskId;
     private readonly Func<int, bool> _taskExists;
-    private readonly Func<IEnumerable<IReadOnlySet<int>?>> _resolveSelection;
-    private readonly Action<IReadOnlySet<int>?, bool> _applyGridIndicator;
+    private readonly Func<IEnumerable<ISet<int>?>> _resolveSelection;
+    private readonly Action<ISet<int>?, bool> _applyGridIndicator;
     private readonly Action _requestRepaint;
 
-    private IReadOnlySet<int>? _dragIds;
-    private IReadOnlySet<int>? _pinIds;
-    private IReadOnlySet<int>? _selectionIds;
+    private ISet<int>? _dragIds;
+    private ISet<int>? _pinIds;
+    private ISet<int>? _selectionIds;
 
     // Defaults are replaced by ApplySettings; keep non-null for earlier channel handlers in constructor wiring.
     private MovableResourceHighlightSettings _settings = MovableResourceHighlightSettings.Default;
@@ -37,10 +37,10 @@ internal sealed class MovableResourceHighlightCoordinator
     private bool _selectionStale = true;
 
     public MovableResourceHighlightCoordinator(
-        Func<int, IReadOnlySet<int>?> resolveByTaskId,
+        Func<int, ISet<int>?> resolveByTaskId,
         Func<int, bool> taskExists,
-        Func<IEnumerable<IReadOnlySet<int>?>> resolveSelection,
-        Action<IReadOnlySet<int>?, bool> applyGridIndicator,
+        Func<IEnumerable<ISet<int>?>> resolveSelection,
+        Action<ISet<int>?, bool> applyGridIndicator,
         Action requestRepaint)
     {
         _resolveByTaskId = resolveByTaskId;
@@ -53,7 +53,7 @@ internal sealed class MovableResourceHighlightCoordinator
     public MovableResourceHighlightSettings Settings => _settings;
 
     /// <summary>Movable set for the chart resource column / resource cards (drag > pin, else nothing).</summary>
-    public IReadOnlySet<int>? ActiveResourceIds
+    public ISet<int>? ActiveResourceIds
     {
         get
         {
@@ -69,7 +69,7 @@ internal sealed class MovableResourceHighlightCoordinator
         _dragIds != null ? _settings.TintNonMovableRowsWhileDragging : _settings.TintNonMovableRowsWhilePinned;
 
     /// <summary>Movable set for the grid indicator, which extends selection-only marking to drag and pin.</summary>
-    public IReadOnlySet<int>? GridResourceIds
+    public ISet<int>? GridResourceIds
     {
         get
         {
@@ -115,7 +115,7 @@ internal sealed class MovableResourceHighlightCoordinator
         }
     }
 
-    public void BeginDrag(IReadOnlySet<int>? movableIds)
+    public void BeginDrag(ISet<int>? movableIds)
     {
         // Compared by reference, so passing an equal set that is a different instance still
         // resyncs the surfaces.
@@ -143,7 +143,7 @@ internal sealed class MovableResourceHighlightCoordinator
 
         // Duplicates are removed before combining, so one task listed twice is resolved only once.
         int[] distinctTaskIds = taskIds.Distinct().ToArray();
-        IReadOnlySet<int>? combined = MovableResourceSetCombiner.Combine(
+        ISet<int>? combined = MovableResourceSetCombiner.Combine(
             distinctTaskIds.Select(_resolveByTaskId),
             _settings.MultiTaskCombineMode);
         // When nothing combines, the call returns false and leaves any earlier pin in place.
@@ -184,7 +184,7 @@ internal sealed class MovableResourceHighlightCoordinator
             }
         }
 
-        IReadOnlySet<int>? combined = MovableResourceSetCombiner.Combine(
+        ISet<int>? combined = MovableResourceSetCombiner.Combine(
             _pinnedTaskIds.Select(_resolveByTaskId),
             _settings.MultiTaskCombineMode);
         if (combined == null)
@@ -223,7 +223,7 @@ internal sealed class MovableResourceHighlightCoordinator
     private bool IsSelectionChannelShown =>
         _settings.Enabled && _settings.ShowInGridWhileSelected && _dragIds == null && _pinIds == null;
 
-    private IReadOnlySet<int>? SelectionIds
+    private ISet<int>? SelectionIds
     {
         get
         {

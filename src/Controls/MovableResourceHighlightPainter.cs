@@ -19,7 +19,7 @@ internal sealed class MovableResourceHighlightPainter
     private const int IndicatorWidth = 6;
 
     private readonly DataGridView _dataGridView;
-    private IReadOnlySet<int>? _movableResourceIds;
+    private ISet<int>? _movableResourceIds;
     private bool _tintNonMovable = true;
 
     public MovableResourceHighlightPainter(DataGridView dataGridView)
@@ -30,7 +30,7 @@ internal sealed class MovableResourceHighlightPainter
 
     public bool IsActive => _movableResourceIds != null;
 
-    public void Apply(IReadOnlySet<int>? movableIds, bool tintNonMovable)
+    public void Apply(ISet<int>? movableIds, bool tintNonMovable)
     {
         _movableResourceIds = movableIds;
         _tintNonMovable = tintNonMovable;

@@ -23,7 +23,7 @@ internal sealed record DragCompanion
     public float BarHeight { get; init; }
     public float BarWidth { get; init; }
     /// <summary>Class 1 with Movable enabled: non-anchor drop target must be a Movable resource; null if ungated.</summary>
-    public IReadOnlySet<int>? MovableResourceIds { get; init; }
+    public ISet<int>? MovableResourceIds { get; init; }
 }
 
 /// <summary>
@@ -44,10 +44,10 @@ internal static class MultiSelectDragPlan
     /// <summary>Selected, non-summary tasks other than the anchor, with their original layout captured.</summary>
     public static List<DragCompanion> BuildCompanions(
         GanttTask anchor,
-        IReadOnlySet<int> selectedTaskIds,
+        ISet<int> selectedTaskIds,
         IReadOnlyList<GanttTask> displayTasks,
         Func<int, SKRect?> resolveBounds,
-        Func<GanttTask, IReadOnlySet<int>?>? resolveMovableResources = null)
+        Func<GanttTask, ISet<int>?>? resolveMovableResources = null)
     {
         var companions = new List<DragCompanion>();
         // An anchor outside the selection moves alone, so no companions are built.

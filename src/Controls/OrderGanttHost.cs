@@ -24,7 +24,7 @@ internal sealed class OrderGanttHost : HeaderedAuxGanttHostBase
         SplitContainer panelSplit,
         SplitContainer innerSplit,
         SplitterSyncGate splitterGate)
-        : base(context, panelSplit, innerSplit, answerLabelMinWidth: 70, headerHorizontalPadding: 60)
+        : base(context, panelSplit, innerSplit, defaultHeight: 70, minHeight: 60)
     {
         _splitterGate = splitterGate;
     }
@@ -157,10 +157,10 @@ internal sealed class OrderGanttHost : HeaderedAuxGanttHostBase
             Context.ResourceView,
             Context.GetCurrentDisplayTasks(),
             Context.CalendarService,
-            capacityPoints: null);
+            resourceCapacities: null);
         ApplyCurrentTimeline();
         State.UpdateSelection(Context.SelectionService.SelectedTask);
-        Push(forceRepaint: true);
+        Push(dataChanged: true);
         UpdateHeaderLabel();
     }
 
@@ -171,7 +171,7 @@ internal sealed class OrderGanttHost : HeaderedAuxGanttHostBase
             return;
 
         State.UpdateSelection(Context.SelectionService.SelectedTask);
-        Push(forceRepaint: false);
+        Push(dataChanged: false);
         UpdateHeaderLabel();
     }
 

@@ -228,7 +228,7 @@ internal sealed class ParkUnparkInteraction : IDisposable
     /// </summary>
     private void AbandonDropWithoutParking()
     {
-        _context.InvalidateGantt(refreshUnassigned: false);
+        _context.InvalidateGantt(contentChanged: false);
     }
 
     private bool TryCommitPark(GanttTask task, DateTime? overrideStart = null, DateTime? overrideEnd = null)
@@ -260,7 +260,7 @@ internal sealed class ParkUnparkInteraction : IDisposable
         // Makes the side area visible so the user can see where the parked task went.
         if (!_context.UnassignedHost.IsVisible)
             _context.UnassignedHost.SetVisible(true);
-        _context.InvalidateGantt(refreshUnassigned: true);
+        _context.InvalidateGantt(contentChanged: true);
     }
 
     // ── Park 라이프사이클 이벤트 헬퍼 ──
@@ -357,7 +357,7 @@ internal sealed class ParkUnparkInteraction : IDisposable
             NotifyUnparkModified(parked.Task, before);
 
         _context.NotifyTaskDataChanged();
-        _context.InvalidateGantt(refreshUnassigned: true);
+        _context.InvalidateGantt(contentChanged: true);
     }
 
     public void UnparkAtDropPosition(int taskId, Point cursorScreen, Point anchor)
@@ -383,7 +383,7 @@ internal sealed class ParkUnparkInteraction : IDisposable
         // side area is unchanged.
         if (!_context.IsUnparkDropAllowed(parked, drop.TargetResource?.Id))
         {
-            _context.InvalidateGantt(refreshUnassigned: false);
+            _context.InvalidateGantt(contentChanged: false);
             return;
         }
 
@@ -392,7 +392,7 @@ internal sealed class ParkUnparkInteraction : IDisposable
         // differ from what is drawn.
         if (!restoreResult.Success)
         {
-            _context.InvalidateGantt(refreshUnassigned: true);
+            _context.InvalidateGantt(contentChanged: true);
             return;
         }
         // The service may hand the restored task a new ID, so the task is looked up by
@@ -401,7 +401,7 @@ internal sealed class ParkUnparkInteraction : IDisposable
         var task = _context.Tasks.FirstOrDefault(t => t.Id == newId);
         if (task == null)
         {
-            _context.InvalidateGantt(refreshUnassigned: true);
+            _context.InvalidateGantt(contentChanged: true);
             return;
         }
 
@@ -422,7 +422,7 @@ internal sealed class ParkUnparkInteraction : IDisposable
         NotifyUnparkModified(task, before);
 
         _context.NotifyTaskDataChanged();
-        _context.InvalidateGantt(refreshUnassigned: true);
+        _context.InvalidateGantt(contentChanged: true);
     }
 
     // ── Unpark 라이프사이클 이벤트 헬퍼 ──

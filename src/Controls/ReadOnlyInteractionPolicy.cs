@@ -12,6 +12,14 @@ public static class ReadOnlyInteractionPolicy
     /// <summary>True when <paramref name="command"/> edits data and must not run in read-only mode.</summary>
     public static bool IsEditingCommand(KeyboardCommandType command) =>
         command is
+            KeyboardCommandType.MoveTaskBackwardByDay or
+            KeyboardCommandType.MoveTaskForwardByDay or
+            KeyboardCommandType.MoveTaskBackwardByHour or
+            KeyboardCommandType.MoveTaskForwardByHour or
+            KeyboardCommandType.MoveTaskBackwardByMinute or
+            KeyboardCommandType.MoveTaskForwardByMinute or
+            KeyboardCommandType.DeleteSelectedTask or
+            KeyboardCommandType.EditSelectedTask or
             KeyboardCommandType.AddTaskInline or
             KeyboardCommandType.EditInline or
             KeyboardCommandType.InsertTask or

@@ -18,7 +18,7 @@ internal sealed class RubberBandSelectionHandler
     // The selection present when the drag began (the "base"), frozen at Start.
     // Frozen so composition never compounds from an already-composed selection.
     // Empty when the base selection was empty or the drag was cancelled.
-    public IReadOnlySet<int> BaseSelectionSnapshot { get; private set; } = EmptySet;
+    public ISet<int> BaseSelectionSnapshot { get; private set; } = EmptySet;
 
     /// <summary>
     /// A single shared empty set; it is never mutated, so returning it from several places is fine.
@@ -39,7 +39,7 @@ internal sealed class RubberBandSelectionHandler
         }
     }
 
-    public void Start(int x, int y, Keys modifiers, IReadOnlySet<int> baseSelection)
+    public void Start(int x, int y, Keys modifiers, ISet<int> baseSelection)
     {
         IsActive = true;
         StartX = x;
@@ -86,10 +86,10 @@ internal sealed class RubberBandSelectionHandler
 
     private static readonly Models.MouseShortcutSettings DefaultShortcuts = Models.MouseShortcutSettings.CreateDefault();
 
-    public static HashSet<int> ComposeSelection(IReadOnlySet<int> baseSelection, IEnumerable<int> candidates, Keys modifiers) =>
+    public static HashSet<int> ComposeSelection(ISet<int> baseSelection, IEnumerable<int> candidates, Keys modifiers) =>
         ComposeSelection(baseSelection, candidates, modifiers, DefaultShortcuts);
 
-    public static HashSet<int> ComposeSelection(IReadOnlySet<int> baseSelection, IEnumerable<int> candidates, Keys modifiers, Models.MouseShortcutSettings shortcuts)
+    public static HashSet<int> ComposeSelection(ISet<int> baseSelection, IEnumerable<int> candidates, Keys modifiers, Models.MouseShortcutSettings shortcuts)
     {
         // Reuses the caller's HashSet without copying; the set operations below only read it.
         var candidateSet = candidates as HashSet<int> ?? new HashSet<int>(candidates);

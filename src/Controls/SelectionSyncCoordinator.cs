@@ -38,7 +38,7 @@ internal sealed class SelectionSyncCoordinator
     public Resource? ClickedResource { get; set; }
 
     /// <summary>차트 선택(외부) → 테이블 행 강조. 그동안 억제 플래그를 켜고, 끝나면 원래 값으로 되돌린다.</summary>
-    public void SyncGridSelection(IReadOnlySet<int> selectedTaskIds)
+    public void SyncGridSelection(ISet<int> selectedTaskIds)
     {
         GanttGridViewControl? grid = _host.Grid;
         if (grid == null) return;

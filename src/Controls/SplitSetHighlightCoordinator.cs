@@ -12,7 +12,7 @@ namespace SyncGantt.Controls;
 internal sealed class SplitSetHighlightCoordinator
 {
     private readonly Func<IReadOnlyList<GanttTask>> _taskSource;
-    private readonly Func<IReadOnlySet<int>> _selectedIds;
+    private readonly Func<ISet<int>> _selectedIds;
     private readonly Func<int?> _parkedSelectedId;
     private readonly Func<int, GanttTask?> _findParkedTask;
     private readonly Action _requestRepaint;
@@ -25,7 +25,7 @@ internal sealed class SplitSetHighlightCoordinator
 
     public SplitSetHighlightCoordinator(
         Func<IReadOnlyList<GanttTask>> taskSource,
-        Func<IReadOnlySet<int>> selectedIds,
+        Func<ISet<int>> selectedIds,
         Func<int?> parkedSelectedId,
         Func<int, GanttTask?> findParkedTask,
         Action requestRepaint)

@@ -14,14 +14,14 @@ internal sealed class TaskAccessibleObject : AccessibleObject
     private readonly Control _control;
     private readonly GanttTask _task;
     private readonly Func<int, SkiaSharp.SKRect?> _tryGetBounds;
-    private readonly Func<IReadOnlySet<int>> _getSelectedIds;
+    private readonly Func<ISet<int>> _getSelectedIds;
 
     public TaskAccessibleObject(
         AccessibleObject parent,
         Control control,
         GanttTask task,
         Func<int, SkiaSharp.SKRect?> tryGetBounds,
-        Func<IReadOnlySet<int>> getSelectedIds)
+        Func<ISet<int>> getSelectedIds)
     {
         _parent = parent;
         _control = control;

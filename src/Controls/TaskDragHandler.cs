@@ -3,7 +3,6 @@ using System.Linq;
 using SyncGantt.Components;
 using SyncGantt.Models;
 using SyncGantt.Services;
-using SyncGantt.Themes;
 using WinKeys = System.Windows.Forms.Keys;
 
 namespace SyncGantt.Controls;
@@ -40,7 +39,7 @@ internal sealed class TaskDragHandler
     /// ドラッグ中に担当変更が許可されているリソースIDセット。
     /// nullなら制限なし（通常タスク）。空の場合は変更先なし（独立タスク）。
     /// </summary>
-    public IReadOnlySet<int>? MovableResourceIds { get; private set; }
+    public ISet<int>? MovableResourceIds { get; private set; }
 
     /// <summary>ドラッグ開始時のスクロール X オフセット（ピクセル）</summary>
     public int DragOriginalScrollX { get; private set; }
@@ -70,7 +69,7 @@ internal sealed class TaskDragHandler
     /// ドラッグ開始（カーソルを掴む）。手離しコミット or 手離しなしのキャンセルが完結するまで
     /// <see cref="IsDragging"/> は true を維持する。
     /// </summary>
-    public void TryStartDrag(GanttTask task, int mouseX, int mouseY, IReadOnlySet<int>? movableResourceIds = null,
+    public void TryStartDrag(GanttTask task, int mouseX, int mouseY, ISet<int>? movableResourceIds = null,
         int scrollX = 0, int scrollY = 0, float barLeft = 0, float barTop = 0,
         float barHeight = 0, float barWidth = 0, DragSnapContext? snapContext = null,
         WinKeys modifiers = WinKeys.None, IReadOnlyList<DragCompanion>? companions = null)

@@ -170,7 +170,7 @@ internal sealed class TaskResizeHandler
             ResizeTask,
             conflictCandidates,
             calendar,
-            restoreRequestedDates: () =>
+            onManualConflict: () =>
             {
                 ResizeTask.StartDate = originalStart;
                 ResizeTask.EndDate = originalEnd;

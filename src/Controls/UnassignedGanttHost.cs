@@ -30,7 +30,7 @@ internal sealed class UnassignedGanttHost : HeaderedAuxGanttHostBase
         Action onInitialized,
         Action<UnassignedTaskSelectionChangedEventArgs> raiseSelectionChanged,
         Action? onSelectionStateChanged = null)
-        : base(context, panelSplit, innerSplit, minHeight: 90, headerMinHeight: 60)
+        : base(context, panelSplit, innerSplit, defaultHeight: 90, minHeight: 60)
     {
         _rightSplit = rightSplit;
         _parking = parking;
@@ -450,7 +450,7 @@ internal sealed class UnassignedGanttHost : HeaderedAuxGanttHostBase
         if (Chart?.ActiveRenderer is UnassignedTasksRenderer rendererRef)
         {
             rendererRef.ApplyFontSettings(Context.FontSettings);
-            Chart.InvalidateChart(displayTasksChanged: false);
+            Chart.InvalidateChart(dataChanged: false);
         }
     }
 

@@ -43,7 +43,7 @@ internal sealed class ViewportFramePresenter
         _canPresentNow = canPresentNow;
         _invalidateMain = invalidateMain;
         _presentAllPanes = presentAllPanes;
-        _clockMs = clockMs ?? (() => Environment.TickCount64);
+        _clockMs = clockMs ?? (() => System.Diagnostics.Stopwatch.GetTimestamp() / (System.Diagnostics.Stopwatch.Frequency / 1000));
     }
 
     /// <summary>

@@ -90,7 +90,7 @@ public sealed class AuxChartSyncState
     public GanttTask? SelectedTask { get; private set; }
     /// <summary>다중 선택 집합.
     /// <c>null</c>=단일 선택 또는 비선택.</summary>
-    public IReadOnlySet<int>? SelectedTaskIds { get; private set; }
+    public ISet<int>? SelectedTaskIds { get; private set; }
     /// <summary>
     /// Goes up on every real selection change so that side charts can compare versions instead of
     /// comparing task objects or id sets.
@@ -106,7 +106,7 @@ public sealed class AuxChartSyncState
     }
 
     /// <param name="selectedTaskIds">null 또는 빈 집합이면 null로 저장.</param>
-    public void UpdateSelection(GanttTask? selectedTask, IReadOnlySet<int>? selectedTaskIds)
+    public void UpdateSelection(GanttTask? selectedTask, ISet<int>? selectedTaskIds)
     {
         // 빈 집합은 null로 정규화.
         var normalizedIds = selectedTaskIds is { Count: > 0 } ? selectedTaskIds : null;

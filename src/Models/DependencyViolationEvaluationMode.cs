@@ -1,5 +1,3 @@
-using SyncGantt.Models.Units;
-
 namespace SyncGantt.Models;
 
 public enum DependencyViolationEvaluationMode

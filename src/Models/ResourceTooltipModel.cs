@@ -19,31 +19,6 @@ public enum ResourceTooltipField
 }
 
 /// <summary>
-/// Tooltip에 표시되는 개별 항목 하나.
-/// 자원의 Attributes 경로를 지정해 자유롭게 확장할 수 있습니다.
-/// </summary>
-public sealed class ResourceTooltipItem
-{
-    /// <summary>표시 레이블 (예: "자원코드").</summary>
-    public string? Label { get; set; }
-
-    /// <summary>
-    /// 값 출력 포맷 (예: "자원코드: {Code}", "자원명: {Name}").
-    /// 지원 토큰: {Code}, {Name}, {DivisionCode}, {DivisionName}.
-    /// </summary>
-    public string FormatTemplate { get; set; } = string.Empty;
-
-    /// <summary>출력 순서. 낮을수록 위에 표시됩니다.</summary>
-    public int Order { get; set; }
-
-    /// <summary>
-    /// Shallow copy is enough here because every field is a string or an int, so the clone shares
-    /// no mutable state with the original.
-    /// </summary>
-    public ResourceTooltipItem Clone() => (ResourceTooltipItem)MemberwiseClone();
-}
-
-/// <summary>
 /// 자원 막대 hover 시 표시되는 tooltip 설정.
 /// 기본값은 자원코드 / 자원명 / 부서코드 / 부서명 4줄.
 /// </summary>

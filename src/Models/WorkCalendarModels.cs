@@ -2,8 +2,6 @@ using NodaTime;
 
 namespace SyncGantt.Models;
 
-public enum BreakOrigin { Supplied, BimodalWorkday }
-
 public sealed record WorkBreak(DateTime Start, DateTime End, string? BreakType = null, string? Key = null, BreakOrigin Origin = BreakOrigin.Supplied);
 
 public class WorkCalendar

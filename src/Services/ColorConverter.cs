@@ -14,6 +14,8 @@ namespace SyncGantt.Services
             var text = reader.GetString();
             if (string.IsNullOrEmpty(text))
                 return SKColors.Transparent;
+            // Write puts alpha last (#RRGGBBAA) while TryParse reads eight digits as #AARRGGBB.
+            if (text.Length == 9 && text[0] == '#') text = "#" + text.Substring(7, 2) + text.Substring(1, 6);
             if (!SKColor.TryParse(text, out var color))
                 return SKColors.Transparent;
             return color;

@@ -4,7 +4,7 @@ namespace SyncGantt.Services;
 
 /// <summary>
 /// 호스트가 사용자 지정 의존성 위반 판정을 `DependencyViolationEvaluationMode`로 선택하도록 합니다. 기본값인
-/// <see cref="DependencyViolationEvaluationMode.BuiltIn"/>, <see cref="Resolver"/> 델리게이트, 또는 외부에 따라
+/// <see cref="DependencyViolationEvaluationMode.Auto"/>, <see cref="Resolver"/> 델리게이트, 또는 외부에 따라
 /// <see cref="Describe">위반 설명</see>과 <see cref="Refresh">재계산 흐름</see>이 결정됩니다.
 /// </summary>
 public sealed class DependencyViolationCoordinator
@@ -26,7 +26,7 @@ public sealed class DependencyViolationCoordinator
     public DependencyViolationEvaluationMode EvaluationMode { get; set; }
 
     /// <summary>
-    /// <see cref="DependencyViolationEvaluationMode.BuiltIn"/> 규칙보다 우선하는 호스트 판정 델리게이트입니다.
+    /// <see cref="DependencyViolationEvaluationMode.Auto"/> 규칙보다 우선하는 호스트 판정 델리게이트입니다.
     /// </summary>
     public Func<DependencyViolationContext, bool>? Resolver
     {
@@ -107,7 +107,7 @@ public sealed class DependencyViolationCoordinator
             if (EvaluationMode == DependencyViolationEvaluationMode.External)
                 return null; // 외부가 판정: `IsViolated`는 마지막 적용 상태 값을 유지합니다.
 
-            return _resolverEvaluator ?? LagConstraintViolationEvaluator.Instance;
+            return (IDependencyViolationEvaluator?)_resolverEvaluator ?? LagConstraintViolationEvaluator.Instance;
         }
     }
 
@@ -116,5 +116,5 @@ public sealed class DependencyViolationCoordinator
     /// 대체하므로 위반 여부와 문구가 서로 어긋날 수 있어, `BuiltIn` 모드가 아니거나 `Resolver`가 설정된
     /// 경우에는 상세 문구를 쓰지 않고 정형화된 문구를 사용합니다.
     /// </summary>
-    private bool UsesBuiltInRule => EvaluationMode == DependencyViolationEvaluationMode.BuiltIn && _resolverEvaluator == null;
+    private bool UsesBuiltInRule => EvaluationMode == DependencyViolationEvaluationMode.Auto && _resolverEvaluator == null;
 }

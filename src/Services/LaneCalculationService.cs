@@ -274,7 +274,7 @@ namespace SyncGantt.Services
             IList<Models.Resource> resources,
             Dictionary<int, List<Models.GanttTask>> resourceTasks,
             int baseRowHeight,
-            IReadOnlySet<int>? alwaysLanedResourceIds = null,
+            ISet<int>? alwaysLanedResourceIds = null,
             IReadOnlyList<RowLayoutInfo>? previousLayouts = null)
         {
             var layouts = new List<RowLayoutInfo>();

@@ -9,15 +9,15 @@ internal static class MovableResourceSetCombiner
     /// Null set means "any resource". Returns null for an empty input; in Union mode any null set
     /// makes the result null, while Intersect ignores null sets.
     /// </summary>
-    public static IReadOnlySet<int>? Combine(
-        IEnumerable<IReadOnlySet<int>?> sets,
+    public static ISet<int>? Combine(
+        IEnumerable<ISet<int>?> sets,
         MovableResourceSetCombineMode mode)
     {
         HashSet<int>? merged = null;
         bool sawSet = false;
         bool sawEveryAsNull = false;
 
-        foreach (IReadOnlySet<int>? set in sets)
+        foreach (ISet<int>? set in sets)
         {
             sawSet = true;
             if (set == null)

@@ -8,9 +8,9 @@ internal static class ParkedTaskMovableResolver
     /// <summary>
     /// Runs the resolver against the task's allocations from before it was parked.
     /// </summary>
-    public static IReadOnlySet<int>? Resolve(
+    public static ISet<int>? Resolve(
         ParkedTask parked,
-        Func<GanttTask, IReadOnlySet<int>?> resolver)
+        Func<GanttTask, ISet<int>?> resolver)
     {
         ArgumentNullException.ThrowIfNull(parked);
         ArgumentNullException.ThrowIfNull(resolver);

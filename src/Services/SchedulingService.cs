@@ -17,7 +17,8 @@ namespace SyncGantt.Services
             if (task.Mode == SchedulingMode.Manual) return;
 
             // A zero duration marks a milestone, and its end collapses to the snapped start.
-            bool isMilestone = task.Duration == TimeSpan.Zero;
+            var duration = task.Duration;
+            bool isMilestone = duration == TimeSpan.Zero;
             var start = calendarService.IsWorking(task.StartDate)
                 ? task.StartDate
                 : calendarService.SnapToNextWorking(task.StartDate);
@@ -31,13 +32,13 @@ namespace SyncGantt.Services
 
             if (task.Mode == SchedulingMode.EffortBased)
             {
-                var end = calendarService.AddEffortHours(start, task.EffortHours);
+                var end = TaskScheduleCalculator.ComputeEndDate(task.Mode, start, duration, task.EffortHours, task.WorkingDuration, calendarService);
                 task.EndDate = end;
                 task.WorkingDuration = calendarService.GetWorkingDuration(start, end);
             }
             else
             {
-                var end = calendarService.AddWorkingDuration(start, task.WorkingDuration);
+                var end = TaskScheduleCalculator.ComputeEndDate(task.Mode, start, duration, task.EffortHours, task.WorkingDuration, calendarService);
                 task.EndDate = end;
                 // In duration mode, effort is derived from the working span, the reverse of the
                 // effort-based branch.

@@ -42,13 +42,13 @@ internal static class TaskBarStyleEditApplier
             return new TaskBarStyleEditContext(
                 globalStyle, null, globalMode, SKColor.Parse("#3D6BFF"),
                 true, SKColor.Parse("#1F43BE"), true, SKColor.Parse("#3D6BFF"), true,
-                stateAwarePreviewEnabled: false,
-                csStandard: globalStyle,
-                hasStyleOverride: false,
-                standStateName: "기본",
-                targetCount: 0,
-                targetName: null,
-                progressLayout: progressLayout);
+                IsTaskScope: false,
+                GlobalStyle: globalStyle,
+                HasStyleOverride: false,
+                StateName: "기본",
+                TargetCount: 0,
+                PrimaryTaskName: null,
+                GlobalProgressLayout: progressLayout);
 
         return new TaskBarStyleEditContext(
             primary.BarStyleOverride ?? globalStyle,
@@ -60,13 +60,13 @@ internal static class TaskBarStyleEditApplier
             !primary.ProgressColor.HasValue,
             TaskBarPaintingPipeline.ResolveAccentStripeColor(primary),
             !primary.AccentStripeColor.HasValue,
-            stateAwarePreviewEnabled: true,
-            csStandard: globalStyle,
-            hasStyleOverride: primary.BarStyleOverride != null,
-            standStateName: TaskBarStatePresets.GetStateDisplayName(TaskBarStatePresets.DeriveState(primary)),
-            targetCount: targetCount,
-            targetName: primary.Name,
-            progressLayout: progressLayout);
+            IsTaskScope: true,
+            GlobalStyle: globalStyle,
+            HasStyleOverride: primary.BarStyleOverride != null,
+            StateName: TaskBarStatePresets.GetStateDisplayName(TaskBarStatePresets.DeriveState(primary)),
+            TargetCount: targetCount,
+            PrimaryTaskName: primary.Name,
+            GlobalProgressLayout: progressLayout);
     }
 
     /// <summary>

@@ -20,7 +20,7 @@ public sealed class TaskExpansionState
     private readonly HashSet<int> _collapsedTaskIds = new();
 
     /// <summary>접힌 작업 TaskId 스냅샷(열거 전용 — 직렬화 대상 아님).</summary>
-    public IReadOnlySet<int> CollapsedTaskIds => _collapsedTaskIds;
+    public ISet<int> CollapsedTaskIds => _collapsedTaskIds;
 
     /// <summary>해당 요약 작업이 펼쳐져 있는지. 기본값 true(펼침).</summary>
     public bool IsExpanded(int taskId) => !_collapsedTaskIds.Contains(taskId);

@@ -102,7 +102,7 @@ public class TaskHierarchyService : ITaskHierarchyService
     /// picks up tasks no root reaches, which are members of parent cycles, unless a collapsed
     /// ancestor hides them.
     /// </summary>
-    public List<GanttTask> GetVisibleTasks(IReadOnlyList<GanttTask> allTasks, IReadOnlySet<int> collapsedTaskIds)
+    public List<GanttTask> GetVisibleTasks(IReadOnlyList<GanttTask> allTasks, ISet<int> collapsedTaskIds)
     {
         ArgumentNullException.ThrowIfNull(allTasks);
         ArgumentNullException.ThrowIfNull(collapsedTaskIds);
@@ -155,7 +155,7 @@ public class TaskHierarchyService : ITaskHierarchyService
     private static void AddSubtree(
         GanttTask task,
         IReadOnlyDictionary<int, List<GanttTask>> childrenIndex,
-        IReadOnlySet<int> collapsedTaskIds,
+        ISet<int> collapsedTaskIds,
         List<GanttTask> result,
         HashSet<int> visited)
     {
@@ -169,7 +169,7 @@ public class TaskHierarchyService : ITaskHierarchyService
                 AddSubtree(child, childrenIndex, collapsedTaskIds, result, visited);
     }
 
-    private static bool HasCollapsedAncestor(GanttTask task, Dictionary<int, GanttTask> byId, IReadOnlySet<int> collapsedTaskIds)
+    private static bool HasCollapsedAncestor(GanttTask task, Dictionary<int, GanttTask> byId, ISet<int> collapsedTaskIds)
     {
         var seen = new HashSet<int> { task.Id };
         var current = task;

@@ -362,7 +362,7 @@ public sealed class TaskIconImageCache : IDisposable
         // A viewBox may be separated by spaces, commas or both.
         var tokens = viewBoxText.Split(
             new[] { ' ', ',', '\t', '\r', '\n' },
-            StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            StringSplitOptions.RemoveEmptyEntries);
 
         if (tokens.Length != 4)
             return false;

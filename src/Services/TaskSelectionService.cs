@@ -31,7 +31,7 @@ namespace SyncGantt.Services
         /// <summary>
         /// Shared empty snapshot so clearing raises the event without allocating; never mutated.
         /// </summary>
-        private static readonly IReadOnlySet<int> EmptySet = new HashSet<int>();
+        private static readonly ISet<int> EmptySet = new HashSet<int>();
 
         public event EventHandler<TaskSelectionChangedEventArgs>? SelectionChanged;
 
@@ -50,7 +50,7 @@ namespace SyncGantt.Services
         public bool HasSelection => _selectedTask != null;
 
         /// <inheritdoc />
-        public IReadOnlySet<int> SelectedTaskIds => _selectedTaskIds;
+        public HashSet<int> SelectedTaskIds => _selectedTaskIds;
 
         /// <inheritdoc />
         public int SelectedCount => _selectedTaskIds.Count;
@@ -354,7 +354,7 @@ namespace SyncGantt.Services
 
         private int? FindTargetResourceIdInTaskOrder(
             IList<GanttTask> tasks,
-            IReadOnlySet<int> currentResourceIds,
+            ISet<int> currentResourceIds,
             int direction)
         {
             // Up scans tasks before the selected index, down scans after it; the first resource id
@@ -790,7 +790,7 @@ namespace SyncGantt.Services
             var ids = _selectedTaskIds.Count == 0
                 ? EmptySet
                 : _selectedTaskIds.Count == 1
-                    ? (IReadOnlySet<int>)new HashSet<int> { _selectedTaskIds.First() }
+                    ? (ISet<int>)new HashSet<int> { _selectedTaskIds.First() }
                     : new HashSet<int>(_selectedTaskIds);
             SelectionChanged?.Invoke(this, new TaskSelectionChangedEventArgs(
                 previousTask, currentTask, previousIndex, currentIndex, ids, changeType));

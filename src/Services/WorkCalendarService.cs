@@ -13,7 +13,7 @@ public class WorkCalendarService : IWorkCalendarService
     /// Keyed by date only; entries are valid only for the current _calendar, so SetCalendar must
     /// clear the cache.
     /// </summary>
-    private readonly Dictionary<DateOnly, List<ResolvedWorkSegment>> _cache = new();
+    private readonly Dictionary<DateTime, List<ResolvedWorkSegment>> _cache = new();
     private readonly DateTimeZone _timeZone;
     private WorkCalendar _calendar;
 
@@ -70,7 +70,7 @@ public class WorkCalendarService : IWorkCalendarService
 
     public IReadOnlyList<ResolvedWorkSegment> GetResolvedSegments(DateTime date)
     {
-        var key = DateOnly.FromDateTime(date.Date);
+        var key = date.Date;
         if (_cache.TryGetValue(key, out var cached)) return cached;
 
         var localDate = LocalDate.FromDateTime(date.Date);

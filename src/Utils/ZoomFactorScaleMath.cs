@@ -13,7 +13,7 @@ namespace SyncGantt.Utils
             return scale > 0.0f ? scale : Identity;
         }
 
-        public static int ToLogicalLength(int deviceLength, float scale)
+        public static int ToLogicalLength(this int deviceLength, float scale)
         {
             var normalized = Normalize(scale);
             return normalized == Identity
@@ -21,7 +21,7 @@ namespace SyncGantt.Utils
                 : Math.Max(1, (int)Math.Ceiling(deviceLength / normalized));
         }
 
-        public static int ToLogicalPosition(int devicePosition, float scale)
+        public static int ToLogicalPosition(this int devicePosition, float scale)
         {
             var normalized = Normalize(scale);
             return normalized == Identity

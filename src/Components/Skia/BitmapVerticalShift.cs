@@ -40,11 +40,7 @@ internal static class BitmapVerticalShift
 
     private static Span<byte> GetWritableSpan(SKBitmap bitmap)
     {
-        // Skia exposes the pixels read-only; the span is reinterpreted over the same memory so the
-        // rows can be written in place.
-        ReadOnlySpan<byte> readOnly = bitmap.GetPixelSpan();
-        return MemoryMarshal.CreateSpan(
-            ref MemoryMarshal.GetReference(readOnly),
-            readOnly.Length);
+        // The span wraps the bitmap's own pixel memory, so the rows are written in place.
+        return bitmap.GetPixelSpan();
     }
 }

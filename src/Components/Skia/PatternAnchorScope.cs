@@ -24,6 +24,15 @@ internal readonly ref struct PatternAnchorScope
         canvas.Translate(anchor.X, anchor.Y);
     }
 
+    /// <summary>
+    /// Maps a rect given before the translation into the anchored space, so it lands where it was.
+    /// </summary>
+    public SKRect Localize(SKRect rect)
+    {
+        rect.Offset(-_anchor.X, -_anchor.Y);
+        return rect;
+    }
+
     public void Dispose()
     {
         _canvas.RestoreToCount(_saveCount);

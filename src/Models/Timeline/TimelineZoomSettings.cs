@@ -117,7 +117,9 @@ public static class TimelineZoomSettings
     {
         // ISO weeks run from 1 to 52 or 53. The first days of January can fall in the last week of
         // the previous year, which this number alone does not show.
-        return ISOWeek.GetWeekOfYear(date);
+        // The ISO week is the week of its Thursday under the first-four-day rule (net48 has no ISOWeek).
+        var thursday = date.Date.AddDays(3 - ((int)date.DayOfWeek + 6) % 7);
+        return CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(thursday, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
     }
 
     /// <summary>

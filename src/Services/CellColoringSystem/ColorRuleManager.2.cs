@@ -115,37 +115,37 @@ public sealed class ColorRuleManager
     {
         new ColumnInfo
         {
-            // The column key is taken with nameof, so renaming the FakeResource property changes
+            // The column key is taken with nameof, so renaming the Resource property changes
             // the key that rules store in ColumnName.
-            Name = nameof(FakeResource.Name),
+            Name = nameof(Resource.Name),
             DisplayName = "리소스명",
             DataType = typeof(string),
             SupportedOperators = [ComparisonOperator.Equals, ComparisonOperator.Contains, ComparisonOperator.StartsWith, ComparisonOperator.EndsWith, ComparisonOperator.Between]
         },
         new ColumnInfo
         {
-            Name = nameof(FakeResource.Department),
+            Name = nameof(Resource.Department),
             DisplayName = "부서",
             DataType = typeof(string),
             SupportedOperators = [ComparisonOperator.Equals, ComparisonOperator.GreaterThan, ComparisonOperator.LessThan, ComparisonOperator.GreaterThanOrEqual, ComparisonOperator.LessThanOrEqual, ComparisonOperator.Between]
         },
         new ColumnInfo
         {
-            Name = nameof(FakeResource.StartDate),
+            Name = nameof(Resource.StartDate),
             DisplayName = "시작일",
             DataType = typeof(DateTime),
             SupportedOperators = [ComparisonOperator.Equals, ComparisonOperator.GreaterThan, ComparisonOperator.LessThan, ComparisonOperator.GreaterThanOrEqual, ComparisonOperator.LessThanOrEqual, ComparisonOperator.Between]
         },
         new ColumnInfo
         {
-            Name = nameof(FakeResource.EndDate),
+            Name = nameof(Resource.EndDate),
             DisplayName = "종료일",
             DataType = typeof(DateTime),
             SupportedOperators = [ComparisonOperator.Equals, ComparisonOperator.GreaterThan, ComparisonOperator.LessThan, ComparisonOperator.GreaterThanOrEqual, ComparisonOperator.LessThanOrEqual, ComparisonOperator.Between]
         },
         new ColumnInfo
         {
-            Name = nameof(FakeResource.Capacity),
+            Name = nameof(Resource.Capacity),
             DisplayName = "용량(일)",
             DataType = typeof(double),
             SupportedOperators = [ComparisonOperator.Equals, ComparisonOperator.GreaterThan, ComparisonOperator.LessThan, ComparisonOperator.GreaterThanOrEqual, ComparisonOperator.LessThanOrEqual, ComparisonOperator.Between]

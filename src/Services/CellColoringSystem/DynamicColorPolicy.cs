@@ -19,7 +19,7 @@ public sealed class DynamicColorPolicy : ICellColorPolicy
 
     public string PolicyName => "Dynamic";
 
-    public IReadOnlySet<string> SupportedColumns { get; private set; } = new HashSet<string>();
+    public ISet<string> SupportedColumns { get; private set; } = new HashSet<string>();
 
     public DynamicColorPolicy(BindingList<ColorRule> rules)
     {

@@ -48,9 +48,9 @@ namespace SyncGantt.Services.FilterService
         /// </summary>
         public string? BuildFilterExpression(string columnName, FilterState state, IEnumerable<FilterItem> allItems)
         {
-            // Any mode other than CheckBox is treated as a text search here, so a new FilterMode
+            // Any mode other than CheckBoxList is treated as a text search here, so a new FilterMode
             // value would fall into this branch too.
-            if (state.Mode != FilterMode.CheckBox)
+            if (state.Mode != FilterMode.CheckBoxList)
             {
                 // 文字列検索条件式生成に委譲
                 return _expressionBuilder.BuildTextSearchExpression(
@@ -279,7 +279,7 @@ namespace SyncGantt.Services.FilterService
         {
             // An empty SelectedValues is treated as no saved selection and drops to the text or
             // select-all branch, not an all-unchecked list.
-            if (state.Mode == FilterMode.CheckBox && state.SelectedValues.Any())
+            if (state.Mode == FilterMode.CheckBoxList && state.SelectedValues.Any())
             {
                 // チェックボックスモード: 選択値リストベースの復元
                 foreach (var item in items)
@@ -326,13 +326,13 @@ namespace SyncGantt.Services.FilterService
         /// </summary>
         public void UpdateState(FilterState state, IEnumerable<FilterItem> items, FilterMode mode)
         {
-            // The mode is always stored, but SelectedValues is rebuilt only in CheckBox mode and
+            // The mode is always stored, but SelectedValues is rebuilt only in CheckBoxList mode and
             // otherwise keeps its earlier contents.
             state.Mode = mode;
             
             // SelectedValues is built from checked items, not visible ones, so a checked item
             // hidden by list search is still selected.
-            if (mode == FilterMode.CheckBox)
+            if (mode == FilterMode.CheckBoxList)
             {
                 // チェックボックスモードでは表示状態ではなく選択状態を使用
                 state.SelectedValues = GetCheckedValues(items);

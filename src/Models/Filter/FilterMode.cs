@@ -1,0 +1,12 @@
+namespace SyncGantt.Models.Filter;
+
+/// <summary>How a column filter selects rows: by a check list of values, or by a text condition.</summary>
+public enum FilterMode
+{
+    CheckBoxList,
+    TextSearch,
+    /// <summary>
+    /// CheckBox is another name for CheckBoxList.
+    /// </summary>
+    CheckBox = CheckBoxList,
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace SyncGantt.Services.Lens;
+
+/// <summary>
+/// A timer started by <see cref="ISystemClock.Schedule"/>; Dispose cancels it if it has not fired.
+/// </summary>
+public interface ITimerHandle : IDisposable
+{
+    /// <summary>
+    /// True until the timer fires or is disposed.
+    /// </summary>
+    bool IsPending { get; }
+}
