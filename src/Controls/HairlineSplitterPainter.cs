@@ -52,7 +52,7 @@ internal static class HairlineSplitterPainter
     internal static int DeviceLineWidth(Control control)
     {
         // At least one device pixel, scaled for DPI.
-        return Math.Max(1, control.LogicalToDeviceUnits(1));
+        return Math.Max(1, MonoWinForms.LogicalToDeviceUnits(control, 1));
     }
 
     private static void OnLayoutChanged(object? sender, EventArgs e)

@@ -29,14 +29,13 @@ internal static class PanelCardChrome
         panel.Paint += OnPaint;
         panel.HandleCreated -= OnMetricsChanged;
         panel.HandleCreated += OnMetricsChanged;
-        panel.DpiChangedAfterParent -= OnMetricsChanged;
-        panel.DpiChangedAfterParent += OnMetricsChanged;
+        MonoWinForms.OnDpiChangedAfterParent(panel, OnMetricsChanged);
         // Padding sets the inset, so hosted content docked inside never covers the border.
         SyncMetrics(panel);
     }
 
     /// <summary>The border width in device pixels for <paramref name="control"/>'s monitor, at least 1.</summary>
-    internal static int DeviceBorderWidth(Control control) => Math.Max(1, control.LogicalToDeviceUnits(1));
+    internal static int DeviceBorderWidth(Control control) => Math.Max(1, MonoWinForms.LogicalToDeviceUnits(control, 1));
 
     /// <summary>
     /// The four device-pixel bands of a <paramref name="width"/>-wide border around a control of

@@ -98,7 +98,18 @@ internal static class GanttFonts
         family ??= FontFamily.GenericSansSerif;
         if (!family.IsStyleAvailable(style)) style &= ~FontStyle.Italic;
         if (!family.IsStyleAvailable(style)) style = FontStyle.Regular;
-        return new Font(family, size, style, unit);
+        var font = new Font(family, size, style, unit);
+        try
+        {
+            _ = font.Height;
+            return font;
+        }
+        catch (ArgumentException)
+        {
+            // libgdiplus (Mono) lists a private family but cannot draw with it: the generic family stands in.
+            font.Dispose();
+            return new Font(FontFamily.GenericSansSerif, size, style, unit);
+        }
     }
 
     /// <summary>

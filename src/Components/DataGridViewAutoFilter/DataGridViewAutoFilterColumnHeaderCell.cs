@@ -84,7 +84,8 @@ public class DataGridViewAutoFilterColumnHeaderCell : DataGridViewColumnHeaderCe
         }
 
         var layout = ComputeLayout(cellBounds, cellStyle);
-        // Background and borders take the whole cell; the caption and sort glyph only the title band.
+        var rightToLeft = DataGridView.RightToLeft == RightToLeft.Yes;
+        // Background and borders take the whole cell; the sort glyph only the title band.
         base.Paint(graphics, clipBounds, cellBounds, rowIndex, dataGridViewElementState, value, formattedValue,
             errorText, cellStyle, advancedBorderStyle, paintParts & ~DataGridViewPaintParts.ContentForeground);
         if ((paintParts & DataGridViewPaintParts.ContentForeground) == 0) return;
@@ -93,10 +94,18 @@ public class DataGridViewAutoFilterColumnHeaderCell : DataGridViewColumnHeaderCe
         {
             // Without the filter band the button shares the title row, so the caption gives way to it.
             var room = layout.ButtonBounds.Width + HeaderCellLayoutMath.FilterBoxMargin;
-            title = new Rectangle(DataGridView.RightToLeft == RightToLeft.Yes ? title.X + room : title.X, title.Y, title.Width - room, title.Height);
+            title = new Rectangle(rightToLeft ? title.X + room : title.X, title.Y, title.Width - room, title.Height);
         }
-        base.Paint(graphics, clipBounds, title, rowIndex, dataGridViewElementState, value, formattedValue,
+        base.Paint(graphics, clipBounds, title, rowIndex, dataGridViewElementState, value, null,
             errorText, cellStyle, advancedBorderStyle, DataGridViewPaintParts.ContentForeground);
+
+        // The caption goes through the grid's text bridge like the cells, clear of the sort glyph.
+        var font = cellStyle.Font ?? DataGridView.Font;
+        var glyphRoom = SortGlyphDirection == SortOrder.None ? 0 : 16;
+        var caption = Rectangle.Inflate(title, -3, 0);
+        caption = new Rectangle(rightToLeft ? caption.X + glyphRoom : caption.X, caption.Y, caption.Width - glyphRoom, caption.Height);
+        DrawText(graphics, formattedValue as string ?? string.Empty, caption, font, cellStyle.ForeColor,
+            SkiaTextBridge.ToContentAlignment(cellStyle.Alignment, rightToLeft));
 
         if (layout.ShowFilterBox)
         {
@@ -104,14 +113,8 @@ public class DataGridViewAutoFilterColumnHeaderCell : DataGridViewColumnHeaderCe
             graphics.FillRectangle(Brushes.White, layout.FilterBoxBounds);
             graphics.DrawRectangle(border, layout.FilterBoxBounds.X, layout.FilterBoxBounds.Y,
                 layout.FilterBoxBounds.Width - 1, layout.FilterBoxBounds.Height - 1);
-            var text = _state?.HeaderFilterText ?? string.Empty;
-            var textBounds = Rectangle.Inflate(layout.FilterBoxBounds, -3, 0);
-            var font = cellStyle.Font ?? DataGridView.Font;
-            if (TextBridge != null)
-                TextBridge.DrawText(graphics, text, textBounds, font, cellStyle.ForeColor);
-            else
-                TextRenderer.DrawText(graphics, text, font, textBounds, cellStyle.ForeColor,
-                    TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+            DrawText(graphics, _state?.HeaderFilterText ?? string.Empty, Rectangle.Inflate(layout.FilterBoxBounds, -3, 0),
+                font, cellStyle.ForeColor, ContentAlignment.MiddleLeft);
         }
 
         if (!layout.ButtonBounds.IsEmpty)
@@ -128,6 +131,17 @@ public class DataGridViewAutoFilterColumnHeaderCell : DataGridViewColumnHeaderCe
                 new Point(center.X, center.Y + half / 2 + 1),
             });
         }
+    }
+
+    private void DrawText(Graphics graphics, string text, Rectangle bounds, Font font, Color color, ContentAlignment alignment)
+    {
+        if (TextBridge != null)
+        {
+            TextBridge.DrawText(graphics, text, bounds, font, color, alignment);
+            return;
+        }
+        // Without a bridge (a grid other than GanttGridViewControl) GDI draws the text.
+        TextRenderer.DrawText(graphics, text, font, bounds, color, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
     }
 
     protected override void OnMouseClick(DataGridViewCellMouseEventArgs e)
