@@ -50,23 +50,22 @@ public partial class GanttGridViewControl
             dataGridView1.ClearSelection();
             // An empty id set still clears the current selection.
             if (ids.Count == 0) return;
-            DataGridViewRow? firstMatch = null;
-            foreach (DataGridViewRow row in dataGridView1.Rows)
-            {
-                if (row.DataBoundItem is T entity && ids.Contains(idSelector(entity)))
-                {
-                    row.Selected = true;
-                    // CurrentCell can only be set on a visible row, so hidden matches are selected
-                    // but never made current.
-                    if (row.Visible && firstMatch is null) firstMatch = row;
-                }
-            }
+            // CurrentCell can only be set on a visible row, so hidden matches are selected
+            // but never made current.
+            DataGridViewRow? firstMatch = dataGridView1.Rows.Cast<DataGridViewRow>()
+                .FirstOrDefault(row => row.Visible && row.DataBoundItem is T entity && ids.Contains(idSelector(entity)));
             if (firstMatch is not null)
             {
-                // 첫 번째 보이는 일치 행으로 CurrentCell 동기화
+                // 첫 번째 보이는 일치 행으로 CurrentCell 동기화. Set before the rows are selected:
+                // Mono's CurrentCell setter replaces the selection with the current row.
                 var column = ResolveCurrentCellColumn();
                 if (column is not null)
                     dataGridView1.CurrentCell = dataGridView1[column.Index, firstMatch.Index];
+            }
+            foreach (DataGridViewRow row in dataGridView1.Rows)
+            {
+                if (row.DataBoundItem is T entity && ids.Contains(idSelector(entity)))
+                    row.Selected = true;
             }
         }
         finally { _suppressSelectionSync = false; }

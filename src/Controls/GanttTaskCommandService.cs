@@ -38,6 +38,9 @@ internal sealed class GanttTaskCommandService
         preset?.ApplyTo(newTask);
 
         _host.Tasks.Add(newTask);
+        // The new allocation is linked to its resource first, so the task takes that resource's calendar.
+        _host.MarkResourceAllocationsDirty();
+        _host.EnsureResourceAllocationsLinked();
 
         WorkCalendar map = _host.MapService.GetCalendarForTask(newTask);
         IWorkCalendarService calendar = _host.CalendarCache.GetOrCreate(map);

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Text.Json.Serialization;
 
 
 namespace SyncGantt.Models;
@@ -175,6 +176,7 @@ public sealed class Resource : INotifyPropertyChanged, IExtraValues
     /// <summary>
     /// 이 자원의 작업 할당 목록.
     /// </summary>
+    [JsonIgnore]
     public List<ResourceAllocation> Allocations { get; set; } = new();
 
     /// <summary>속성 변경 알림 이벤트</summary>

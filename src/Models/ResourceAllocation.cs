@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.ComponentModel;
+using System.Text.Json.Serialization;
 
 namespace SyncGantt.Models;
 
@@ -77,6 +78,7 @@ public sealed class ResourceAllocation : INotifyPropertyChanged
     }
 
     /// <summary>할당된 자원.</summary>
+    [JsonIgnore]
     public Resource? Resource
     {
         get => _resource;
@@ -91,6 +93,7 @@ public sealed class ResourceAllocation : INotifyPropertyChanged
     }
 
     /// <summary>할당된 작업.</summary>
+    [JsonIgnore]
     public GanttTask? Task
     {
         get => _task;

@@ -67,9 +67,11 @@ namespace SyncGantt.Services
                 if (task.StartDate < prevEnd)
                 {
                     var calendarService = calendarResolver(task);
+                    var duration = task.Duration;
                     task.StartDate = calendarService.MoveToNextWorking(prevEnd, TimeSpan.Zero);
-                    // Unlike RowOverlapResolver, the end is not moved first, so for a Manual task
-                    // only the start changes.
+                    // As in RowOverlapResolver, the end moves with the start, so a Manual task keeps
+                    // its length.
+                    task.EndDate = task.StartDate + duration;
                     Recalculate(task, calendarService); 
                 }
 

@@ -137,6 +137,7 @@ public class SppDataConverterService
         {
             alloc.Resource = resource;
             alloc.Task = task;
+            resource?.Allocations.Add(alloc);
         }
     }
 

@@ -23,19 +23,27 @@ public class ViewTests
 
         chart.ActiveModifiers = () => Keys.None;
         var wider = chart.GetPixelsPerUnit();
-        Assert.True(chart.ZoomOutStep() < wider);
-        Assert.Equal(chart.GetPixelsPerUnit(), chart.ZoomInStep());
+        var narrower = chart.ZoomOutStep();
+        Assert.True(narrower < wider);
+        var px = chart.ZoomInStep();
+        Assert.True(px > narrower);
+        Assert.Equal(px, chart.GetPixelsPerUnit());
 
         chart.SetZoom(ZoomLevel.Hour);
         Assert.Equal(ZoomLevel.Hour, host.Renderer.ZoomState.CurrentLevel);
-        var hourBar = host.Bar(1).Width;
+        var hourDay = DayWidth(host);
         chart.SetZoom(ZoomLevel.Day);
-        Assert.True(host.Bar(1).Width < hourBar, "a coarser level draws the same task narrower");
+        Assert.True(DayWidth(host) < hourDay, "a coarser level draws a day narrower");
 
         Assert.True(chart.FitDateRangeIntoView(new DateTime(2026, 12, 14), new DateTime(2026, 12, 30)));
         var range = chart.GetVisibleDateRange();
-        Assert.True(range.Start <= new DateTime(2026, 12, 14) && range.End >= new DateTime(2026, 12, 30), $"{range.Start} - {range.End}");
+        var pixel = TimeSpan.FromTicks((range.End - range.Start).Ticks / host.Canvas.Width);
+        Assert.InRange(new DateTime(2026, 12, 14) - range.Start, -pixel, pixel);
+        Assert.True(range.End >= new DateTime(2026, 12, 30) - pixel, $"{range.Start} - {range.End}");
     }
+
+    private static double DayWidth(ChartHost host) =>
+        (host.Renderer.DateTimeToUnits(new DateTime(2026, 12, 16)) - host.Renderer.DateTimeToUnits(new DateTime(2026, 12, 15))) * host.Renderer.EffectivePixelsPerUnit;
 
     [Fact]
     public void DisplayZoomFactorScalesChartAndGridRowsAlike()

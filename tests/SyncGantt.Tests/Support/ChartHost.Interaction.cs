@@ -1,0 +1,41 @@
+using System.Diagnostics;
+
+namespace SyncGantt.Tests.Support;
+
+internal sealed partial class ChartHost
+{
+    /// <summary>
+    /// Moves the mouse over the canvas and waits until the chart has seen it: the chart samples canvas moves every
+    /// 16 ms and handles the last one on the UI thread's message loop.
+    /// </summary>
+    public void MoveTo(Point at, MouseButtons button = MouseButtons.Left)
+    {
+        Mouse("MouseMove", at, button);
+        var watch = Stopwatch.StartNew();
+        while (watch.ElapsedMilliseconds < 40)
+        {
+            Application.DoEvents();
+            Thread.Sleep(5);
+        }
+    }
+
+    /// <summary>A left-button drag whose moves reach the chart's sampled move handler; holds <paramref name="modifiers"/> throughout.</summary>
+    public void Gesture(Point from, Point to, Keys modifiers = Keys.None, int steps = 3, bool release = true)
+    {
+        Chart.ActiveModifiers = () => modifiers;
+        MoveTo(from, MouseButtons.None);
+        Mouse("MouseDown", from);
+        for (int i = 1; i <= steps; i++)
+        {
+            MoveTo(new Point(from.X + (to.X - from.X) * i / steps, from.Y + (to.Y - from.Y) * i / steps));
+        }
+
+        if (release)
+        {
+            Mouse("MouseUp", to);
+        }
+
+        Chart.ActiveModifiers = () => Keys.None;
+        Pump();
+    }
+}

@@ -1,0 +1,65 @@
+using SyncGantt.Controls;
+
+namespace SyncGantt.Tests.Support;
+
+/// <summary>Context menu, lens, break-edit and panel access for the tests of those parts.</summary>
+internal sealed partial class ChartHost
+{
+    /// <summary>The canvas point at <paramref name="time"/> on the time scale as drawn (hidden non-working time left out) in the lane of the task <paramref name="rowOfTask"/>.</summary>
+    public Point At(DateTime time, int rowOfTask)
+    {
+        var bar = Bar(rowOfTask);
+        return new Point((int)Math.Ceiling(Renderer.CurrentScale.DateTimeToUnitPosition(time) * Renderer.EffectivePixelsPerUnit - Renderer.ScrollX), (int)bar.MidY);
+    }
+
+    /// <summary>A point in the lane of task <paramref name="rowOfTask"/>, at noon three days after the day the last task of that lane ends (clear of its links).</summary>
+    public Point FreeSpotAfter(int rowOfTask, out DateTime time)
+    {
+        var resource = Chart.GetTasks().Single(t => t.Id == rowOfTask).AssignedResourceIds.First();
+        var lastEnd = Chart.GetTasks().Where(t => t.AssignedResourceIds.Contains(resource)).Max(t => t.EndDate);
+        time = lastEnd.Date.AddDays(3).AddHours(12);
+        return At(time, rowOfTask);
+    }
+
+    /// <summary>Moves the mouse over the canvas without a button, as a hover.</summary>
+    public void Hover(Point at)
+    {
+        Mouse("MouseMove", at, MouseButtons.None);
+        Pump();
+    }
+
+    /// <summary>The first canvas point, scanning the body in 2-pixel steps, that <paramref name="match"/> accepts.</summary>
+    public Point FindPoint(Func<int, int, bool> match, int? top = null, int? bottom = null)
+    {
+        Pump();
+        for (int y = top ?? Renderer.EffectiveHeaderHeight; y < (bottom ?? Canvas.Height); y += 2)
+        {
+            for (int x = 0; x < Canvas.Width; x += 2)
+            {
+                if (match(x, y)) return new Point(x, y);
+            }
+        }
+
+        throw new InvalidOperationException("no point on the canvas matches");
+    }
+
+    internal GanttTooltipManager Tooltips => Field<GanttTooltipManager>(Chart, "_tooltipManager");
+
+    internal GanttContextMenuManager Menus => Field<GanttContextMenuManager>(Chart, "_contextMenuManager");
+
+    /// <summary>
+    /// Right-clicks the canvas as WinForms delivers it, which opens the chart's task menu, then clicks
+    /// the menu item held in the manager's field <paramref name="item"/> and closes the menu.
+    /// </summary>
+    public void MenuCommand(Point at, string item) => MenuCommand(at, () => Field<ToolStripMenuItem>(Menus, item));
+
+    public void MenuCommand(Point at, Func<ToolStripItem> item)
+    {
+        Mouse("MouseMove", at, MouseButtons.None);
+        Mouse("MouseDown", at, MouseButtons.Right);
+        Mouse("MouseUp", at, MouseButtons.Right);
+        item().PerformClick();
+        Menus.TaskMenu.Close();
+        Pump();
+    }
+}

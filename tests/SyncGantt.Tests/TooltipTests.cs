@@ -1,0 +1,70 @@
+using SyncGantt.Controls;
+using SyncGantt.Models;
+using SyncGantt.Tests.Support;
+using static SyncGantt.Tests.Support.ChartHost;
+
+namespace SyncGantt.Tests;
+
+public class TooltipTests
+{
+    [Fact]
+    public void TaskBarAndViolatedLinkShowTheirTooltips()
+    {
+        using var host = new ChartHost();
+        host.Hover(Center(host.Bar(1)));
+        Assert.Contains("A-100 Cut", host.Tooltips.CurrentTaskTooltipText);
+
+        // The weld is moved to start before the cut ends: its FS link is violated, and hovering the link says so.
+        host.Chart.ShowDependencyViolations = true;
+        var weld = host.Chart.GetTasks().Single(t => t.Id == 2).Clone();
+        weld.StartDate = weld.StartDate.AddDays(-2);
+        weld.EndDate = weld.EndDate.AddDays(-2);
+        Assert.True(host.Chart.UpdateTask(weld));
+        var onLink = host.FindPoint((x, y) => host.Renderer.GetTaskAt(x, y) == null
+            && host.Renderer.TryHitDependency(x, y, out var p, out var s) && (p, s) == (1, 2));
+        host.Hover(onLink);
+        Assert.Equal(TooltipKind.DependencyViolation, host.Tooltips.VisibleKind);
+        Assert.Equal("FS 의존성 위반", ChartHost.Field<string>(host.Tooltips, "_lastTooltipText"));
+
+        // Moving off every bar and line hides it again.
+        host.Hover(host.FindPoint((x, y) => host.Renderer.GetTaskAt(x, y) == null && !host.Renderer.TryHitDependency(x, y, out _, out _)));
+        Assert.Equal(TooltipKind.None, host.Tooltips.VisibleKind);
+    }
+
+    [Fact]
+    public void GuideLineAndHiddenGapShowTheirTooltips()
+    {
+        using var host = new ChartHost();
+        var freeze = new DateTime(2026, 12, 18, 12, 30, 0);
+        host.Chart.SetGuideLines(new[] { new GuideLine { Date = freeze, Label = "Freeze" } });
+        var line = host.At(freeze, rowOfTask: 1);
+        host.Hover(host.FindPoint((x, y) => Math.Abs(x - line.X) <= 2 && host.Renderer.GetTaskAt(x, y) == null
+            && !host.Renderer.TryHitDependency(x, y, out _, out _)));
+        Assert.Equal("Freeze\n2026-12-18 12:30", host.Tooltips.CurrentGuideLineTooltipText);
+
+        // With non-working time hidden, the seam in the header tells what it hides: Sunday the 20th,
+        // which none of the calendars works.
+        host.Chart.SetHideNonWorking(true);
+        var header = new Rectangle(0, 0, host.Canvas.Width, host.Renderer.EffectiveHeaderHeight);
+        var seam = host.FindPoint((x, y) => host.Renderer.TryHitHiddenGapAt(x, header, out var gap, out _, out _, out _)
+            && gap.Start.Date == new DateTime(2026, 12, 20), top: 2, bottom: 4);
+        host.Hover(seam);
+        Assert.Equal(TooltipKind.HiddenGap, host.Tooltips.VisibleKind);
+        Assert.Contains("12-20", ChartHost.Field<string>(host.Tooltips, "_lastTooltipText"));
+    }
+
+    [Fact]
+    public void GridRowShowsItsResourceTooltip()
+    {
+        using var host = new ChartHost();
+        var grid = host.Grid;
+        var controller = ChartHost.Field<ResourceRowTooltipController>(host.Chart.GetGanttGridView(), "_tooltipController");
+        var row = grid.GetRowDisplayRectangle(1, false);
+        host.Mouse("MouseMove", new Point(row.Left + 20, row.Top + row.Height / 2), MouseButtons.None, target: grid);
+        Assert.Equal(2, controller.ShownResourceId);
+        Assert.Contains("Welding line", controller.CurrentText);
+
+        host.Mouse("MouseMove", new Point(row.Left + 20, grid.Height - 2), MouseButtons.None, target: grid);
+        Assert.Null(controller.CurrentText);
+    }
+}
