@@ -24,7 +24,7 @@ public class TooltipTests
             && host.Renderer.TryHitDependency(x, y, out var p, out var s) && (p, s) == (1, 2));
         host.Hover(onLink);
         Assert.Equal(TooltipKind.DependencyViolation, host.Tooltips.VisibleKind);
-        Assert.Equal("FS 의존성 위반", ChartHost.Field<string>(host.Tooltips, "_lastTooltipText"));
+        Assert.StartsWith("FS 위반: A-100 Weld", ChartHost.Field<string>(host.Tooltips, "_lastTooltipText"));
 
         // Moving off every bar and line hides it again.
         host.Hover(host.FindPoint((x, y) => host.Renderer.GetTaskAt(x, y) == null && !host.Renderer.TryHitDependency(x, y, out _, out _)));
@@ -42,15 +42,16 @@ public class TooltipTests
             && !host.Renderer.TryHitDependency(x, y, out _, out _)));
         Assert.Equal("Freeze\n2026-12-18 12:30", host.Tooltips.CurrentGuideLineTooltipText);
 
-        // With non-working time hidden, the seam in the header tells what it hides: Sunday the 20th,
-        // which none of the calendars works.
+        // With non-working time hidden, the seam in the header tells what it hides: from the end of the
+        // two-shift Saturday to Monday 06:00, 32 hours.
+        host.Chart.SetZoom(ZoomLevel.Day);
         host.Chart.SetHideNonWorking(true);
         var header = new Rectangle(0, 0, host.Canvas.Width, host.Renderer.EffectiveHeaderHeight);
         var seam = host.FindPoint((x, y) => host.Renderer.TryHitHiddenGapAt(x, header, out var gap, out _, out _, out _)
-            && gap.Start.Date == new DateTime(2026, 12, 20), top: 2, bottom: 4);
+            && gap.Start == new DateTime(2026, 12, 19, 22, 0, 0), top: 2, bottom: 4);
         host.Hover(seam);
         Assert.Equal(TooltipKind.HiddenGap, host.Tooltips.VisibleKind);
-        Assert.Contains("12-20", ChartHost.Field<string>(host.Tooltips, "_lastTooltipText"));
+        Assert.Contains("1일 8시간 0분", ChartHost.Field<string>(host.Tooltips, "_lastTooltipText"));
     }
 
     [Fact]

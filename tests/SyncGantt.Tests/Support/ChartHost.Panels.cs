@@ -21,10 +21,19 @@ internal sealed partial class ChartHost
         return At(time, rowOfTask);
     }
 
-    /// <summary>Moves the mouse over the canvas without a button, as a hover.</summary>
+    /// <summary>
+    /// Moves the mouse over the canvas without a button, as a hover, and waits out the control's 16 ms
+    /// sampling of mouse moves so the move is handled.
+    /// </summary>
     public void Hover(Point at)
     {
         Mouse("MouseMove", at, MouseButtons.None);
+        for (int i = 0; i < 5; i++)
+        {
+            System.Threading.Thread.Sleep(10);
+            Application.DoEvents();
+        }
+
         Pump();
     }
 
@@ -42,6 +51,24 @@ internal sealed partial class ChartHost
 
         throw new InvalidOperationException("no point on the canvas matches");
     }
+
+    /// <summary>Runs the message loop until <paramref name="done"/> holds or half a second has passed.</summary>
+    public bool WaitFor(Func<bool> done)
+    {
+        var until = DateTime.UtcNow.AddMilliseconds(500);
+        while (!done() && DateTime.UtcNow < until)
+        {
+            System.Threading.Thread.Sleep(5);
+            Application.DoEvents();
+        }
+
+        Pump();
+        return done();
+    }
+
+    internal SyncGantt.Services.Lens.LensPreviewController Lens => Field<SyncGantt.Services.Lens.LensPreviewController>(Chart, "_lensController");
+
+    internal SyncGantt.Components.LensPreviewRenderer LensRenderer => Field<SyncGantt.Components.LensPreviewRenderer>(Chart, "_lensRenderer");
 
     internal GanttTooltipManager Tooltips => Field<GanttTooltipManager>(Chart, "_tooltipManager");
 

@@ -1,0 +1,106 @@
+using SyncGantt.Models;
+using SyncGantt.Models.Events;
+using SyncGantt.Tests.Support;
+
+namespace SyncGantt.Tests;
+
+public class TaskEditTests
+{
+    private static readonly TimeSpan Pixelish = TimeSpan.FromHours(1.5);
+
+    [Fact]
+    public void DraggingABarMovesItPushesSuccessorsAndEscCancels()
+    {
+        using var host = new ChartHost();
+        var chart = host.Chart;
+        chart.SchedulePropagationMode = SchedulePropagationMode.Successors;
+        var modifying = new List<TaskModifyingEventArgs>();
+        var modified = new List<TaskModifiedEventArgs>();
+        chart.TaskModifying += (_, e) => modifying.Add(e);
+        chart.TaskModified += (_, e) => modified.Add(e);
+        var cut = chart.GetTaskById(9);
+        var weld = chart.GetTaskById(10);
+        var (start, span, weldStart) = (cut.StartDate, cut.Duration, weld.StartDate);
+
+        var from = ChartHost.Center(host.Bar(9));
+        var day = host.At(start.AddDays(1), 9).X - host.At(start, 9).X;
+        host.Gesture(from, new Point(from.X + day, from.Y));
+
+        Assert.InRange(cut.StartDate - start.AddDays(1), -Pixelish, Pixelish);
+        Assert.Equal(span, cut.Duration);
+        Assert.True(weld.StartDate >= cut.EndDate && weld.StartDate > weldStart, $"the FS successor follows: {weld.StartDate} after {cut.EndDate}");
+        var asked = Assert.Single(modifying, e => e.TaskId == 9);
+        Assert.Equal((TaskModificationKind.Move, start, cut.StartDate), (asked.Kind, asked.OriginalStart, asked.ProposedStart));
+        var told = Assert.Single(modified, e => e.TaskId == 9);
+        Assert.Equal((start, cut.StartDate), (told.OldStart, told.NewStart));
+
+        // A host that refuses the move keeps the task where it is; so does Esc in the middle of a drag.
+        var moved = cut.StartDate;
+        EventHandler<TaskModifyingEventArgs> refuse = (_, e) => e.Cancel = true;
+        chart.TaskModifying += refuse;
+        from = ChartHost.Center(host.Bar(9));
+        host.Gesture(from, new Point(from.X + day, from.Y));
+        Assert.Equal(moved, cut.StartDate);
+        chart.TaskModifying -= refuse;
+
+        host.Gesture(from, new Point(from.X + day, from.Y), release: false);
+        host.Key(Keys.Escape);
+        host.Mouse("MouseUp", new Point(from.X + day, from.Y));
+        host.Pump();
+        Assert.Equal(moved, cut.StartDate);
+        Assert.Single(modified, e => e.TaskId == 9);
+    }
+
+    [Fact]
+    public void BarsSnapToThePredecessorAndResizeByEitherEdge()
+    {
+        using var host = new ChartHost();
+        var chart = host.Chart;
+        var pred = chart.GetTaskById(1);
+        var task = chart.GetTaskById(2);
+        var end = task.EndDate;
+        chart.SetDragSnapSettings(new DragSnapSettings { SnapToPredecessor = true, SnapThresholdPixels = 10 });
+        var from = ChartHost.Center(host.Bar(2));
+        var gap = host.At(task.StartDate, 2).X - host.At(pred.EndDate, 2).X;
+        host.Gesture(from, new Point(from.X - gap - 3, from.Y));
+        Assert.Equal(pred.EndDate, task.StartDate);
+        Assert.Equal(end - (task.StartDate - pred.EndDate), task.EndDate - TimeSpan.Zero);
+
+        var cut = chart.GetTaskById(9);
+        var (start, finish) = (cut.StartDate, cut.EndDate);
+        var bar = host.Bar(9);
+        var day = host.At(start.AddDays(1), 9).X - host.At(start, 9).X;
+        host.Gesture(new Point((int)bar.Right - 1, (int)bar.MidY), new Point((int)bar.Right - 1 + day, (int)bar.MidY));
+        Assert.Equal(start, cut.StartDate);
+        Assert.InRange(cut.EndDate - finish.AddDays(1), -Pixelish, Pixelish);
+
+        bar = host.Bar(9);
+        finish = cut.EndDate;
+        host.Gesture(new Point((int)bar.Left + 1, (int)bar.MidY), new Point((int)bar.Left + 1 + day, (int)bar.MidY));
+        Assert.Equal(finish, cut.EndDate);
+        Assert.InRange(cut.StartDate - start.AddDays(1), -Pixelish, Pixelish);
+    }
+
+    [Fact]
+    public void KeysMoveTheSelectedTaskByADayAnHourAndAMinute()
+    {
+        using var host = new ChartHost();
+        var task = host.Chart.GetTaskById(9);
+        var (start, span) = (task.StartDate, task.Duration);
+        host.Chart.SelectTaskById(9);
+
+        var map = ChartHost.Field<SyncGantt.Services.ResourceCalendarMapService>(host.Chart, "_mapService");
+        var dbg = $"{task.ResourceAllocations[0].Resource?.Name} {map.GetCalendarForTask(task).Id} {string.Join(",", map.GetRegisteredCalendarIds())}";
+        host.Key(Keys.Control | Keys.Right);
+        Assert.True(start.AddDays(1) == task.StartDate, dbg + " " + task.StartDate);
+        host.Key(Keys.Shift | Keys.Right);
+        Assert.Equal(start.AddDays(1).AddHours(1), task.StartDate);
+        host.Key(Keys.Alt | Keys.Right);
+        Assert.Equal(start.AddDays(1).AddHours(1).AddMinutes(1), task.StartDate);
+        host.Key(Keys.Alt | Keys.Left);
+        host.Key(Keys.Shift | Keys.Left);
+        host.Key(Keys.Control | Keys.Left);
+        Assert.Equal(start, task.StartDate);
+        Assert.Equal(span, task.Duration);
+    }
+}
