@@ -335,7 +335,8 @@ namespace SyncGantt.Controls
 
         private void OnLensStateChanged(object? sender, EventArgs e)
         {
-            InvalidateGantt();
+            // A repaint only: a content change would close the lens that just changed state.
+            InvalidateGantt(false);
             // Read through the null-conditional because a state change can arrive while the
             // controller is being replaced.
             var state = _lensController?.State;

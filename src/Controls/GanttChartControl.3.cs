@@ -241,6 +241,9 @@ namespace SyncGantt.Controls
             // The hierarchy is flattened before the loop, so every nested task is also
             // recalculated against its calendar and added to the list.
             _hierarchyService.Flatten(taskList);
+            // Allocations read from JSON hold only ids; they are linked to their resources before
+            // each task looks up its resource's calendar.
+            _resourceBacking.EnsureAllocationsLinked(taskList);
             foreach (var task in taskList)
             {
                 var taskCalendar = _mapService.GetCalendarForTask(task);
@@ -377,7 +380,10 @@ namespace SyncGantt.Controls
 
         public void MapResource(int resourceId, string calendarId)
         {
-            _mapService.MapResource(resourceId, calendarId);
+            // A loaded resource takes the id onto itself too, since its own CalendarId is read before the map.
+            var resource = _resourceBacking.FindById(resourceId);
+            if (resource != null) _mapService.MapResource(resource, calendarId);
+            else _mapService.MapResource(resourceId, calendarId);
 
             _calendarChanges.Commit(new CalendarChangedEventArgs
             {

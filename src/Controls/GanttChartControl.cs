@@ -324,6 +324,11 @@ namespace SyncGantt.Controls
             {
                 present.Add(resource.Id);
                 WorkCalendar baseCalendar = ResolveBreakEditBaseCalendar(resource, out string baseId);
+                // Blocks already edited into the resource's own copy are shown from that copy.
+                if (!_breakEdit.IsCalendarManaged(resource.Id) && _mapService.TryGetCalendarById(baseId + String.Format(CultureInfo.InvariantCulture, OwnCalendarSuffixFormat, resource.Id), out WorkCalendar own))
+                {
+                    (baseCalendar, baseId) = (own, own.Id);
+                }
                 if (!derivedByBaseId.TryGetValue(baseId, out List<WorkBreak>? derived))
                 {
                     derived = CalendarBreakDerivation.Derive(

@@ -85,6 +85,7 @@ namespace SyncGantt.Controls
             dataGridView1.CellPainting += OnCellTextPainting;
             dataGridView1.CellMouseDown += OnTaskTreeCellMouseDown;
             dataGridView1.CellMouseDown += OnResourceRowRightMouseDown;
+            DataGridViewAutoFilterColumnHeaderCell.RouteMonoHeaderClicks(dataGridView1);
             dataGridView1.MouseWheel += DataGridView1_MouseWheel;
             AttachBottomGutter();
             // 가로 스크롤 시 컬럼 헤더 영역을 다시 그린다

@@ -76,6 +76,9 @@ internal sealed class GanttTaskCommandService
         }
 
         _host.Tasks.Add(task);
+        // The new allocation is linked to its resource first, so the task takes that resource's calendar.
+        _host.MarkResourceAllocationsDirty();
+        _host.EnsureResourceAllocationsLinked();
 
         WorkCalendar map = _host.MapService.GetCalendarForTask(task);
         IWorkCalendarService calendar = _host.CalendarCache.GetOrCreate(map);

@@ -7,8 +7,4 @@ public enum InteractionMode
     Panning,
     LinkCreation,
     BreakEdit,
-    /// <summary>
-    /// Normal is another name for Pointer.
-    /// </summary>
-    Normal = Pointer,
 }

@@ -12,8 +12,4 @@ public enum TaskBarState
     Delayed,
     Violation,
     Critical,
-    /// <summary>
-    /// Normal is another name for Default.
-    /// </summary>
-    Normal = Default,
 }

@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Text.RegularExpressions;
 using SyncGantt.Models;
 
 namespace SyncGantt.Utils
@@ -119,6 +120,16 @@ namespace SyncGantt.Utils
             // one bad condition does not abort the whole filter.
             try
             {
+                // "(LEN(ISNULL([Col],''))=0)" tests for a blank cell and "...>0" for a filled one, as
+                // FilterExpressionBuilder writes them for IsEmpty, IsNotEmpty and the blank list item.
+                var blank = Regex.Match(condition, @"^\(LEN\(ISNULL\(\[(.+)\],''\)\)([=>])0\)$");
+                if (blank.Success)
+                {
+                    object? value = typeof(T).GetProperty(blank.Groups[1].Value)?.GetValue(item)
+                        ?? ((item as IExtraValues)?.Extras.TryGetValue(blank.Groups[1].Value, out string? extra) == true ? extra : null);
+                    return string.IsNullOrEmpty(Convert.ToString(value)) == (blank.Groups[2].Value == "=");
+                }
+
                 // 조건식 유형 확인 (<=, >=, <>, =, >, <, LIKE 등)
                 var (fieldName, operatorStr, valueStr) = ParseCondition(condition);
 
@@ -322,6 +333,9 @@ namespace SyncGantt.Utils
             }
         }
 
+        /// <summary>A LIKE pattern's bracketed literals ("[_]", "[%]", "[*]", "[[]") as plain characters.</summary>
+        private static string UnescapeLike(string pattern) => Regex.Replace(pattern, @"\[(.)\]", "$1");
+
         /// <summary>
         /// 문자열 값 비교
         /// </summary>
@@ -339,23 +353,23 @@ namespace SyncGantt.Utils
                 // 와일드카드 패턴 처리 (SQL의 LIKE와 유사)
                 if (valueStr.StartsWith('%') && valueStr.EndsWith('%'))
                 {
-                    string pattern = valueStr.Trim('%');
+                    string pattern = UnescapeLike(valueStr.Trim('%'));
                     return actualValue.Contains(pattern, StringComparison.OrdinalIgnoreCase);
                 }
                 else if (valueStr.EndsWith('%'))
                 {
-                    string pattern = valueStr.TrimEnd('%');
+                    string pattern = UnescapeLike(valueStr.TrimEnd('%'));
                     return actualValue.StartsWith(pattern, StringComparison.OrdinalIgnoreCase);
                 }
                 else if (valueStr.StartsWith('%'))
                 {
-                    string pattern = valueStr.TrimStart('%');
+                    string pattern = UnescapeLike(valueStr.TrimStart('%'));
                     return actualValue.EndsWith(pattern, StringComparison.OrdinalIgnoreCase);
                 }
                 else
                 {
                     // 정확한 일치 비교
-                    return actualValue.Equals(valueStr, StringComparison.OrdinalIgnoreCase);
+                    return actualValue.Equals(UnescapeLike(valueStr), StringComparison.OrdinalIgnoreCase);
                 }
             }
             else if (operatorStr.Equals("NOT LIKE", StringComparison.OrdinalIgnoreCase))
@@ -363,7 +377,7 @@ namespace SyncGantt.Utils
                 // NOT LIKE는 LIKE의 반대
                 if (valueStr.StartsWith('%') && valueStr.EndsWith('%'))
                 {
-                    string pattern = valueStr.Trim('%');
+                    string pattern = UnescapeLike(valueStr.Trim('%'));
                     return !actualValue.Contains(pattern, StringComparison.OrdinalIgnoreCase);
                 }
             }

@@ -7,48 +7,53 @@ namespace SyncGantt.Tests;
 public class AppearanceTests
 {
     [Fact]
-    public void Probe()
+    public void StylesColoursCaptionsIconsAndLinksShowOnTheBars()
     {
         using var host = new ChartHost();
-        var log = new List<string>();
         var tasks = host.Chart.GetTasks().ToDictionary(t => t.Id);
-        void Colors(string tag, Bitmap b, SKRect r)
-        {
-            var colors = new Dictionary<Color,int>();
-            for (int y=(int)r.Top;y<(int)r.Bottom;y++) for (int x=(int)r.Left;x<(int)r.Right;x++) { var p=b.GetPixel(x,y); colors[p]=colors.TryGetValue(p,out var n)?n+1:1; }
-            log.Add($"{tag} {r}: {string.Join(",", colors.OrderByDescending(k=>k.Value).Take(8).Select(k=>k.Key.Name+"x"+k.Value))}");
-        }
-        var b3 = host.Bar(3); var b1 = host.Bar(1); var b2 = host.Bar(2);
-        Colors("bar3", host.Snapshot(), b3);
-        Colors("bar1", host.Snapshot(), b1);
-        host.Chart.SetTaskBarFillColor(SKColors.Red);
+        var (cut, weld, assemble) = (host.Bar(1), host.Bar(2), host.Bar(3));
+
+        tasks[3].BarColor = SKColors.Red;
         host.Chart.SetTaskBarStyle(new TaskBarStyle { FillPattern = FillPatternType.VerticalStripe, PatternForegroundColor = SKColors.Blue });
-        Colors("bar3 red+pattern", host.Snapshot(), b3);
-        host.Chart.SetTaskProgressFillColor(SKColors.Lime);
+        var shot = host.Snapshot();
+        Assert.True(ChartHost.Count(shot, assemble, Color.Red) > 100, "the task's own bar colour");
+        Assert.True(ChartHost.Count(shot, assemble, Color.Blue) > 50, "the fill pattern over it");
+
+        tasks[1].ProgressColor = SKColors.Lime;
         host.Chart.SetProgressBarLayout(new ProgressBarLayout { HeightRatio = 0.25f, Alignment = ProgressBarAlignment.Bottom });
-        var s = host.Snapshot();
-        Colors("bar1 top", s, new SKRect(b1.Left, b1.Top, b1.Right, b1.MidY));
-        Colors("bar1 bottom", s, new SKRect(b1.Left, b1.MidY, b1.Right, b1.Bottom));
-        tasks[1].BarColor = SKColors.Red; tasks[1].ProgressColor = SKColors.Lime;
-        s = host.Snapshot();
-        Colors("bar1 colors top", s, new SKRect(b1.Left, b1.Top, b1.Right, b1.MidY));
-        Colors("bar1 colors bottom", s, new SKRect(b1.Left, b1.MidY, b1.Right, b1.Bottom));
-        var right = new SKRect(b3.Right + 1, b3.Top, b3.Right + 100, b3.Bottom);
-        Colors("cap default in", host.Snapshot(), b3);
-        Colors("cap default right", host.Snapshot(), right);
+        shot = host.Snapshot();
+        Assert.Equal(0, ChartHost.Count(shot, new SKRect(cut.Left, cut.Top, cut.Right, cut.MidY), Color.Lime));
+        Assert.True(ChartHost.Count(shot, new SKRect(cut.Left, cut.Bottom - cut.Height / 4, cut.Right, cut.Bottom), Color.Lime) > 50, "progress band at the bottom");
+
         host.Chart.SetTaskCaptionSettings(new TaskCaptionSettings { Enabled = false });
-        Colors("cap off in", host.Snapshot(), b3);
-        host.Chart.SetTaskCaptionSettings(new TaskCaptionSettings { Placement = TaskCaptionPlacement.OutsideRight, Items = [new TaskCaptionItem { Source = TaskCaptionSource.Name, ColorHex = "#FF00FF" }] });
-        Colors("cap right", host.Snapshot(), right);
-        host.Chart.SetFontSettings(new GanttFontSettings { TaskCaption = new GanttFontStyle { FontSize = 16, ColorHex = "#00FFFF" } });
-        Colors("cap right font", host.Snapshot(), right);
-        host.Chart.SetDependencyLinkStyle(new DependencyLinkStyle { LineColor = SKColors.Orange, StrokeWidth = 2 });
-        Colors("link", host.Snapshot(), new SKRect(b1.Right, b1.Top, b2.Left, b2.Bottom));
-        var svg = Path.Combine(Path.GetTempPath(), "sg-status.svg");
-        File.WriteAllText(svg, "<svg xmlns='http://www.w3.org/2000/svg' width='24' height='24' viewBox='0 0 24 24'><path d='M0 0H24V24H0Z' fill='#000000'/></svg>");
+        var bare = host.Snapshot();
+        host.Chart.SetTaskCaptionSettings(TaskCaptionSettings.Default);
+        var captioned = host.Snapshot();
+        host.Chart.SetFontSettings(new GanttFontSettings { TaskCaption = new GanttFontStyle { FontSize = 14, IsBold = true } });
+        var large = host.Snapshot();
+        File.AppendAllText("/tmp/sgC/ap2.txt", $"{assemble} {ChartHost.Differ(bare, captioned, assemble)} {ChartHost.Differ(captioned, large, assemble)} {ChartHost.Differ(bare, large, assemble)}\n");
+        Assert.True(ChartHost.Differ(bare, captioned, assemble) > 5, "the caption is drawn in the bar");
+        Assert.True(ChartHost.Differ(captioned, large, assemble) > 5, "the caption font changes it");
+
+        var svg = Path.Combine(Path.GetTempPath(), "sg-status-icon.svg");
+        File.WriteAllText(svg, "<svg xmlns='http://www.w3.org/2000/svg' width='24' height='24'><path d='M0 0H24V24H0Z' fill='#000'/></svg>");
         tasks[3].Status = "Late";
         host.Chart.SetTaskStatusVisualRules([new TaskStatusVisualRule { Status = "Late", SourceType = TaskStatusIconSourceType.Svg, Source = svg, TintColorHex = "#FFFF00" }]);
-        Colors("status", host.Snapshot(), SKRect.Inflate(b3, 20, 4));
-        File.WriteAllLines("/tmp/sgC/ap.txt", log);
+        Assert.True(ChartHost.Count(host.Snapshot(), SKRect.Inflate(assemble, 20, 4), Color.Yellow) > 30, "status icon of the matching rule");
+        host.Chart.ClearTaskStatusVisualRules();
+        Assert.Equal(0, ChartHost.Count(host.Snapshot(), SKRect.Inflate(assemble, 20, 4), Color.Yellow));
+
+        host.Chart.SetDependencyLinkStyle(new DependencyLinkStyle { LineColor = SKColors.Orange, StrokeWidth = 2 });
+        Assert.True(ChartHost.Count(host.Snapshot(), new SKRect(cut.Right - 30, cut.Top, weld.Left + 1, weld.Bottom), Color.Orange) > 10, "the link 1->2 in its style");
+
+        var grid = host.Grid;
+        host.Chart.SetAlternateRowBackgroundVisible(true);
+        host.Chart.SetAlternateRowBackColor(Color.Khaki);
+        var rows = host.Snapshot(grid);
+        var r0 = grid.GetRowDisplayRectangle(0, false);
+        var r1 = grid.GetRowDisplayRectangle(1, false);
+        File.AppendAllText("/tmp/sgC/ap2.txt", $"{r0} {r1} {rows.GetPixel(r0.Right - 5, r0.Top + 3)} {rows.GetPixel(r1.Right - 5, r1.Top + 3)}\n");
+        Assert.Equal(Color.Khaki.ToArgb(), rows.GetPixel(r1.Right - 5, r1.Top + 3).ToArgb());
+        Assert.NotEqual(Color.Khaki.ToArgb(), rows.GetPixel(r0.Right - 5, r0.Top + 3).ToArgb());
     }
 }

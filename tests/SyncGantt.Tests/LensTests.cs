@@ -8,13 +8,14 @@ namespace SyncGantt.Tests;
 
 public class LensTests
 {
+    /// <summary>Opens at once, stays until the mouse leaves, and takes bars up to 12 px wide as dense.</summary>
+    private static LensPreviewSettings Lens => new() { HoverDelayMs = 1, AutoCloseMs = 0, TriggerThresholdPx = 12 };
+
     /// <summary>Hovers the narrow bar of the one-day inspection (task 4) until the lens shows it.</summary>
     private static void OpenOverInspection(ChartHost host)
     {
         host.Hover(Center(host.Bar(4)));
-        var det = LensHitDetector.Detect(Center(host.Bar(4)).X, Center(host.Bar(4)).Y, host.Renderer.TaskBars, host.Chart.LensPreviewSettings);
-        Assert.True(false, $"{host.Lens.State} {det.IsTriggered} {host.Bar(4)} {host.Chart.LensPreviewSettings.HoverDelayMs}");
-        Assert.True(host.WaitFor(() => host.Lens.State == LensPreviewState.Visible), "the lens opens over a bar narrower than its trigger span");
+        Assert.True(host.WaitFor(() => host.Lens.State == LensPreviewState.Visible), "the lens opens over a bar no wider than its trigger width");
         Assert.Contains(4, host.Lens.VisibleTaskIds);
     }
 
@@ -22,9 +23,9 @@ public class LensTests
     public void LensOverADenseBarDrillsInToItsTask()
     {
         using var host = new ChartHost();
-        host.Chart.SetLensPreviewSettings(new LensPreviewSettings { HoverDelayMs = 1, AutoCloseMs = 0 });
-        Assert.True(host.Bar(4).Width <= host.Chart.LensPreviewSettings.TriggerSpanPx, $"{host.Bar(4)} {host.Chart.LensPreviewSettings.TriggerSpanPx} {host.Renderer.EffectivePixelsPerUnit} " + string.Join(",", host.Chart.GetTasks().Select(t => $"{t.Id}:{t.StartDate}")));
-        Assert.True(host.Bar(1).Width > host.Chart.LensPreviewSettings.TriggerSpanPx);
+        host.Chart.SetLensPreviewSettings(Lens);
+        Assert.True(host.Bar(4).Width <= Lens.TriggerThresholdPx);
+        Assert.True(host.Bar(1).Width > Lens.TriggerThresholdPx);
         host.Hover(Center(host.Bar(1)));
         Assert.False(host.WaitFor(() => host.Lens.State != LensPreviewState.Idle), "a wide bar opens no lens");
 
@@ -43,7 +44,7 @@ public class LensTests
     public void LensClosesOnEscOutsideClickTimeoutAndSettings()
     {
         using var host = new ChartHost();
-        host.Chart.SetLensPreviewSettings(new LensPreviewSettings { HoverDelayMs = 1, AutoCloseMs = 0 });
+        host.Chart.SetLensPreviewSettings(Lens);
         OpenOverInspection(host);
         host.Key(Keys.Escape);
         Assert.Equal(LensPreviewState.Idle, host.Lens.State);
@@ -60,7 +61,7 @@ public class LensTests
         host.Chart.SetLensPreviewEnabled(false);
         Assert.Equal(LensPreviewState.Idle, host.Lens.State);
 
-        host.Chart.SetLensPreviewSettings(new LensPreviewSettings { HoverDelayMs = 1, AutoCloseMs = 30 });
+        host.Chart.SetLensPreviewSettings(new LensPreviewSettings { HoverDelayMs = 1, AutoCloseMs = 30, TriggerThresholdPx = 12 });
         host.Hover(Center(host.Bar(1)));
         OpenOverInspection(host);
         Assert.True(host.WaitFor(() => host.Lens.State == LensPreviewState.Idle), "the lens closes by itself after its auto-close time");

@@ -58,27 +58,56 @@ public class TaskEditTests
         var chart = host.Chart;
         var pred = chart.GetTaskById(1);
         var task = chart.GetTaskById(2);
-        var end = task.EndDate;
+        var span = task.Duration;
         chart.SetDragSnapSettings(new DragSnapSettings { SnapToPredecessor = true, SnapThresholdPixels = 10 });
         var from = ChartHost.Center(host.Bar(2));
         var gap = host.At(task.StartDate, 2).X - host.At(pred.EndDate, 2).X;
         host.Gesture(from, new Point(from.X - gap - 3, from.Y));
         Assert.Equal(pred.EndDate, task.StartDate);
-        Assert.Equal(end - (task.StartDate - pred.EndDate), task.EndDate - TimeSpan.Zero);
+        Assert.Equal(span, task.Duration);
 
+        // Edges move by half a day, so each lands in working time and the calendar leaves it where it is dropped.
         var cut = chart.GetTaskById(9);
         var (start, finish) = (cut.StartDate, cut.EndDate);
         var bar = host.Bar(9);
-        var day = host.At(start.AddDays(1), 9).X - host.At(start, 9).X;
-        host.Gesture(new Point((int)bar.Right - 1, (int)bar.MidY), new Point((int)bar.Right - 1 + day, (int)bar.MidY));
+        var half = (host.At(start.AddDays(1), 9).X - host.At(start, 9).X) / 2;
+        host.Gesture(new Point((int)bar.Right - 1, (int)bar.MidY), new Point((int)bar.Right - 1 + half, (int)bar.MidY));
         Assert.Equal(start, cut.StartDate);
-        Assert.InRange(cut.EndDate - finish.AddDays(1), -Pixelish, Pixelish);
+        Assert.InRange(cut.EndDate - finish.AddHours(12), -Pixelish, Pixelish);
 
         bar = host.Bar(9);
         finish = cut.EndDate;
-        host.Gesture(new Point((int)bar.Left + 1, (int)bar.MidY), new Point((int)bar.Left + 1 + day, (int)bar.MidY));
+        host.Gesture(new Point((int)bar.Left + 1, (int)bar.MidY), new Point((int)bar.Left + 1 + half, (int)bar.MidY));
         Assert.Equal(finish, cut.EndDate);
-        Assert.InRange(cut.StartDate - start.AddDays(1), -Pixelish, Pixelish);
+        Assert.InRange(cut.StartDate - start.AddHours(12), -Pixelish, Pixelish);
+    }
+
+    /// <summary>Rule: a bar dropped onto a peer of its row is refused (Manual), pushes the peer on (Auto), gets its own lane (Stack) or is drawn on top (Overlap).</summary>
+    [Fact]
+    public void ADropOntoARowPeerIsSettledByTheMoveMode()
+    {
+        foreach (var mode in new[] { TaskMoveMode.Manual, TaskMoveMode.Auto, TaskMoveMode.Stack, TaskMoveMode.Overlap })
+        {
+            using var host = new ChartHost();
+            host.Chart.TaskMoveMode = mode;
+            var (first, peer) = (host.Chart.GetTaskById(1), host.Chart.GetTaskById(5));
+            var (start, peerStart) = (first.StartDate, peer.StartDate);
+            var from = ChartHost.Center(host.Bar(1));
+            var day = host.At(start.AddDays(1), 1).X - host.At(start, 1).X;
+            host.Gesture(from, new Point(from.X + day, from.Y));
+
+            if (mode == TaskMoveMode.Manual)
+            {
+                Assert.Equal(start, first.StartDate);
+                continue;
+            }
+
+            Assert.InRange(first.StartDate - start.AddDays(1), -Pixelish, Pixelish);
+            Assert.Equal(mode == TaskMoveMode.Auto, peer.StartDate != peerStart);
+            Assert.True(mode != TaskMoveMode.Auto || peer.StartDate >= first.EndDate, $"{mode}: the peer follows");
+            Assert.True(mode != TaskMoveMode.Stack || host.Bar(1).Top != host.Bar(5).Top, "stacked bars lie in separate lanes");
+            Assert.True(mode != TaskMoveMode.Overlap || ChartHost.Field<int?>(host.Chart, "_overlapTopTaskId") == 1, "the dropped bar is drawn on top");
+        }
     }
 
     [Fact]
@@ -89,10 +118,8 @@ public class TaskEditTests
         var (start, span) = (task.StartDate, task.Duration);
         host.Chart.SelectTaskById(9);
 
-        var map = ChartHost.Field<SyncGantt.Services.ResourceCalendarMapService>(host.Chart, "_mapService");
-        var dbg = $"{task.ResourceAllocations[0].Resource?.Name} {map.GetCalendarForTask(task).Id} {string.Join(",", map.GetRegisteredCalendarIds())}";
         host.Key(Keys.Control | Keys.Right);
-        Assert.True(start.AddDays(1) == task.StartDate, dbg + " " + task.StartDate);
+        Assert.Equal(start.AddDays(1), task.StartDate);
         host.Key(Keys.Shift | Keys.Right);
         Assert.Equal(start.AddDays(1).AddHours(1), task.StartDate);
         host.Key(Keys.Alt | Keys.Right);

@@ -1,3 +1,4 @@
+using SkiaSharp;
 using SyncGantt.Models;
 using SyncGantt.Tests.Support;
 
@@ -5,6 +6,28 @@ namespace SyncGantt.Tests;
 
 public class ViewTests
 {
+    /// <summary>Job 1 beyond ShowChartTests: the header has two rows of labels; the today line, links and non-working shading are painted.</summary>
+    [Fact]
+    public void ChartPaintsTwoHeaderRowsTodayLineLinksAndNonWorkingTime()
+    {
+        using var host = new ChartHost();
+        var chart = host.Chart;
+        chart.FitDateRangeIntoView(DateTime.Now.AddDays(-1), chart.GetTasks().Max(t => t.EndDate));
+        var shot = host.Snapshot();
+        var width = host.Canvas.Width;
+        int Inks(int top) => Enumerable.Range(0, width).SelectMany(x => Enumerable.Range(top, 16).Select(y => shot.GetPixel(x, y).ToArgb())).Distinct().Count();
+        Assert.True(Inks(4) > 3 && Inks(28) > 3, "both header rows carry labels");
+
+        var body = new SKRect(0, host.Renderer.EffectiveHeaderHeight, width, host.Canvas.Height);
+        foreach (var hide in new Action[] { () => chart.SetTodayLineVisible(false), () => chart.SetDependencyLinksVisible(false), () => chart.SetNonWorkingBackgroundVisible(false) })
+        {
+            hide();
+            var next = host.Snapshot();
+            Assert.True(ChartHost.Differ(shot, next, body) > 0);
+            shot = next;
+        }
+    }
+
     [Fact]
     public void TimeScaleZoomsByWheelStepsLevelAndFit()
     {
@@ -50,9 +73,8 @@ public class ViewTests
     {
         using var host = new ChartHost();
         var chart = host.Chart;
-        var grid = ChartHost.Field<DataGridView>(chart.GetGanttGridView(), "dataGridView1");
+        var grid = host.Grid;
         var gridRow = grid.Rows[0].Height;
-        var bar = host.Bar(1);
 
         chart.SetZoomFactor(150);
         host.Pump();
@@ -84,13 +106,32 @@ public class ViewTests
         host.Pump();
         Assert.True(chart.IsTaskInView(1));
 
+        // Shift+wheel down scrolls the time axis right; in panning mode dragging left does the same by the distance dragged.
+        var x = host.Renderer.ScrollX;
+        chart.ActiveModifiers = () => Keys.Shift;
+        host.Mouse("MouseWheel", new Point(300, 300), MouseButtons.None, delta: -120);
+        Assert.True(host.Renderer.ScrollX > x);
+        x = host.Renderer.ScrollX;
+        chart.SetPanningMode(true);
+        host.Drag(new Point(600, 300), new Point(500, 300));
+        chart.SetPanningMode(false);
+        Assert.Equal(x + 100, host.Renderer.ScrollX);
+
+        // Tall rows need the vertical scroll: two wheel notches move chart and grid down two rows together.
         chart.SetRowHeight(300);
-        host.Pump();
-        var grid = chart.GetGanttGridView();
-        chart.ActiveModifiers = () => Keys.None;
-        host.Mouse("MouseWheel", new Point(300, 300), MouseButtons.None, delta: -240);
-        host.Pump();
-        Assert.Equal(2, grid.FirstDisplayedScrollingRowIndex);
-        Assert.Equal(2 * host.Renderer.RowHeight, host.Renderer.ScrollY);
+        try
+        {
+            host.Pump();
+            chart.ActiveModifiers = () => Keys.None;
+            host.Mouse("MouseWheel", new Point(300, 300), MouseButtons.None, delta: -240);
+            host.Pump();
+            Assert.Equal(2, chart.GetGanttGridView().FirstDisplayedScrollingRowIndex);
+            Assert.Equal(2 * host.Renderer.RowHeight, host.Renderer.ScrollY);
+        }
+        finally
+        {
+            // The row height is process-wide (GanttConstants.RowHeight): later charts must start from the default.
+            chart.SetRowHeight(GanttConstants.DefaultRowHeight);
+        }
     }
 }

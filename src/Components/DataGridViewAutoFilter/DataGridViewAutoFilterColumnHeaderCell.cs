@@ -170,6 +170,16 @@ public class DataGridViewAutoFilterColumnHeaderCell : DataGridViewColumnHeaderCe
     }
 
     /// <summary>
+    /// Mono's DataGridView raises ColumnHeaderMouseClick but never hands the click to the header
+    /// cell's OnMouseClick, so under Mono the grid's event passes it on.
+    /// </summary>
+    internal static void RouteMonoHeaderClicks(DataGridView grid)
+    {
+        if (Type.GetType("Mono.Runtime") == null) return;
+        grid.ColumnHeaderMouseClick += (_, e) => (grid.Columns[e.ColumnIndex].HeaderCell as DataGridViewAutoFilterColumnHeaderCell)?.OnMouseClick(e);
+    }
+
+    /// <summary>
     /// Opens the filter popup under this header over the column's distinct values, restoring the
     /// column's last filter state.
     /// </summary>

@@ -5,8 +5,4 @@ public enum FilterMode
 {
     CheckBoxList,
     TextSearch,
-    /// <summary>
-    /// CheckBox is another name for CheckBoxList.
-    /// </summary>
-    CheckBox = CheckBoxList,
 }

@@ -227,6 +227,8 @@ public sealed class LensPreviewController : IDisposable
     private void RestartAutoClose()
     {
         _autoCloseTimer?.Dispose();
+        // An AutoCloseMs of 0 keeps the lens open until the mouse moves away, as the setting says.
+        if (_settings.AutoCloseMs <= 0) return;
         // A timeout closes through the same GoIdle path as a mouse leave, so it clears all state
         // and raises StateChanged.
         _autoCloseTimer = _clock.Schedule(

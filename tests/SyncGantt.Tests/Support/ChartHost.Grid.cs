@@ -1,5 +1,7 @@
 using SkiaSharp;
+using SyncGantt.Components.DataGridViewAutoFilter;
 using SyncGantt.Controls;
+using SyncGantt.Models;
 
 namespace SyncGantt.Tests.Support;
 
@@ -7,6 +9,19 @@ internal sealed partial class ChartHost
 {
     /// <summary>The DataGridView of the grid beside the chart.</summary>
     public DataGridView Grid => Field<DataGridView>(Chart.GetGanttGridView(), "dataGridView1");
+
+    /// <summary>A point in the middle of a part (title, filter box, button) of column <paramref name="column"/>'s header, in grid coordinates.</summary>
+    public Point Header(int column, Func<HeaderCellLayout, Rectangle> part)
+    {
+        var cell = Grid.Columns[column].HeaderCell;
+        var bounds = Grid.GetColumnDisplayRectangle(column, false);
+        var layout = (HeaderCellLayout)Invoke(cell, "ComputeLayout", new Rectangle(0, 0, bounds.Width, Grid.ColumnHeadersHeight), cell.InheritedStyle)!;
+        var r = part(layout);
+        return new Point(bounds.X + r.X + r.Width / 2, r.Y + r.Height / 2);
+    }
+
+    /// <summary>The names in the grid's rows, top to bottom.</summary>
+    public string[] GridRows() => Grid.Rows.Cast<DataGridViewRow>().Select(r => (r.DataBoundItem as Resource)?.Name ?? (r.DataBoundItem as GanttTask)?.Name ?? "").ToArray();
 
     /// <summary>The aux chart panel under the chart, shown.</summary>
     public AuxChartControl ShowAux()
@@ -16,13 +31,29 @@ internal sealed partial class ChartHost
         return Field<AuxChartHost>(Chart, "_auxHost").ChartControl!;
     }
 
-    /// <summary>The canvas as it paints now.</summary>
-    public Bitmap Snapshot()
+    /// <summary>The canvas (or another control) as it paints now.</summary>
+    public Bitmap Snapshot(Control? control = null)
     {
         Pump();
-        var bitmap = new Bitmap(Canvas.Width, Canvas.Height);
-        Canvas.DrawToBitmap(bitmap, new Rectangle(Point.Empty, Canvas.Size));
+        control ??= Canvas;
+        var bitmap = new Bitmap(control.Width, control.Height);
+        control.DrawToBitmap(bitmap, new Rectangle(Point.Empty, control.Size));
         return bitmap;
+    }
+
+    /// <summary>How many pixels differ between two shots of the same control in <paramref name="area"/>.</summary>
+    public static int Differ(Bitmap a, Bitmap b, SKRect area)
+    {
+        int n = 0;
+        for (int y = Math.Max(0, (int)area.Top); y < Math.Min(a.Height, (int)Math.Ceiling(area.Bottom)); y++)
+        {
+            for (int x = Math.Max(0, (int)area.Left); x < Math.Min(a.Width, (int)Math.Ceiling(area.Right)); x++)
+            {
+                n += a.GetPixel(x, y) != b.GetPixel(x, y) ? 1 : 0;
+            }
+        }
+
+        return n;
     }
 
     /// <summary>How many pixels of <paramref name="color"/> lie in <paramref name="area"/> (clipped to the bitmap).</summary>

@@ -38,4 +38,23 @@ internal sealed partial class ChartHost
         Chart.ActiveModifiers = () => Keys.None;
         Pump();
     }
+
+    /// <summary>A canvas point on the drawn link from <paramref name="predecessorId"/> to <paramref name="successorId"/>, found by the chart's own hit test.</summary>
+    public Point LinkAt(int predecessorId, int successorId)
+    {
+        Pump();
+        for (int y = Renderer.EffectiveHeaderHeight + 1; y < Canvas.Height; y += 2)
+        {
+            for (int x = 0; x < Canvas.Width; x += 2)
+            {
+                if (Renderer.TryHitDependency(x, y, out var p, out var s) && p == predecessorId && s == successorId
+                    && !Renderer.TryHitTask(x, y, out _))
+                {
+                    return new Point(x, y);
+                }
+            }
+        }
+
+        throw new InvalidOperationException($"no link {predecessorId}->{successorId} on screen");
+    }
 }

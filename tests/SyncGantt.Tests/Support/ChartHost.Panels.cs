@@ -70,6 +70,55 @@ internal sealed partial class ChartHost
 
     internal SyncGantt.Components.LensPreviewRenderer LensRenderer => Field<SyncGantt.Components.LensPreviewRenderer>(Chart, "_lensRenderer");
 
+    /// <summary>The working calendar the chart now schedules resource <paramref name="resourceId"/> by.</summary>
+    internal SyncGantt.Services.IWorkCalendarService ResourceCalendar(int resourceId, out string calendarId)
+    {
+        var resource = Chart.GetResources().Single(r => r.Id == resourceId);
+        var calendar = Field<SyncGantt.Services.ResourceCalendarMapService>(Chart, "_mapService").GetCalendarForResource(resource);
+        calendarId = calendar.Id;
+        return Field<SyncGantt.Services.ICalendarServiceCache>(Chart, "_calendarCache").GetOrCreate(calendar);
+    }
+
+    /// <summary>The colour of a canvas pixel in the frame the canvas last painted.</summary>
+    public Color CanvasPixel(Point at)
+    {
+        Pump();
+        return Field<Bitmap>(Canvas, "_bitmap").GetPixel(at.X, at.Y);
+    }
+
+    /// <summary>The chart of the unassigned panel, painted.</summary>
+    internal AuxChartControl UnassignedChart
+    {
+        get
+        {
+            var chart = Field<UnassignedGanttHost>(Chart, "_unassignedHost").ChartControl!;
+            chart.DragSurface.Refresh();
+            Pump();
+            return chart;
+        }
+    }
+
+    /// <summary>The client point, on the unassigned panel's canvas, at the middle of a parked task's card.</summary>
+    internal Point ParkedCard(int taskId)
+    {
+        var chart = UnassignedChart;
+        var renderer = (SyncGantt.Components.UnassignedTasksRenderer)chart.ActiveRenderer!;
+        Assert.True(renderer.TryGetTaskBarClientRect(taskId, chart.LogicalViewport, chart.CurrentSyncState, chart.CurrentScrollY, out var card), $"task {taskId} has no card");
+        return new Point((int)card.MidX, (int)card.MidY);
+    }
+
+    /// <summary>The chain the order panel under the chart shows, after it has painted.</summary>
+    internal SyncGantt.Models.OrderGanttChain? OrderChain
+    {
+        get
+        {
+            var chart = Field<OrderGanttHost>(Chart, "_orderHost").ChartControl!;
+            chart.DragSurface.Refresh();
+            Pump();
+            return ((SyncGantt.Components.DependencyPathStripRenderer)chart.ActiveRenderer!).CurrentChain;
+        }
+    }
+
     internal GanttTooltipManager Tooltips => Field<GanttTooltipManager>(Chart, "_tooltipManager");
 
     internal GanttContextMenuManager Menus => Field<GanttContextMenuManager>(Chart, "_contextMenuManager");
