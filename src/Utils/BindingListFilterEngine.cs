@@ -212,9 +212,8 @@ namespace SyncGantt.Utils
                     
                     // 따옴표 제거
                     fieldName = fieldName.Trim('[', ']');
-                    // Only outer quotes are removed; inner quotes and escaped quotes are kept
-                    // verbatim.
-                    valueStr = valueStr.Trim('\'', '\"');
+                    // Outer quotes are removed, and a doubled quote inside the literal is one quote.
+                    valueStr = valueStr.Trim('\'', '\"').Replace("''", "'");
                     
                     return (fieldName, op.Trim(), valueStr);
                 }

@@ -1,4 +1,5 @@
 using SkiaSharp;
+using SyncGantt.Components;
 using SyncGantt.Models;
 using SyncGantt.Tests.Support;
 
@@ -31,7 +32,6 @@ public class AppearanceTests
         var captioned = host.Snapshot();
         host.Chart.SetFontSettings(new GanttFontSettings { TaskCaption = new GanttFontStyle { FontSize = 14, IsBold = true } });
         var large = host.Snapshot();
-        File.AppendAllText("/tmp/sgC/ap2.txt", $"{assemble} {ChartHost.Differ(bare, captioned, assemble)} {ChartHost.Differ(captioned, large, assemble)} {ChartHost.Differ(bare, large, assemble)}\n");
         Assert.True(ChartHost.Differ(bare, captioned, assemble) > 5, "the caption is drawn in the bar");
         Assert.True(ChartHost.Differ(captioned, large, assemble) > 5, "the caption font changes it");
 
@@ -52,8 +52,28 @@ public class AppearanceTests
         var rows = host.Snapshot(grid);
         var r0 = grid.GetRowDisplayRectangle(0, false);
         var r1 = grid.GetRowDisplayRectangle(1, false);
-        File.AppendAllText("/tmp/sgC/ap2.txt", $"{r0} {r1} {rows.GetPixel(r0.Right - 5, r0.Top + 3)} {rows.GetPixel(r1.Right - 5, r1.Top + 3)}\n");
         Assert.Equal(Color.Khaki.ToArgb(), rows.GetPixel(r1.Right - 5, r1.Top + 3).ToArgb());
         Assert.NotEqual(Color.Khaki.ToArgb(), rows.GetPixel(r0.Right - 5, r0.Top + 3).ToArgb());
+    }
+
+    [Fact]
+    public void StatusRulesMatchWholeTokensByPriorityOnceAndProgressBandsStayInsideTheBar()
+    {
+        TaskStatusVisualRule Rule(string status, string source, int priority, string tint = "") =>
+            new() { Status = status, Source = source, Priority = priority, TintColorHex = tint, SourceType = TaskStatusIconSourceType.Svg };
+        var rules = new[] { Rule("late", "a.svg", 1), Rule("Blocked", "b.svg", 5), Rule("LATE", "a.svg", 3), Rule("lat", "c.svg", 9), Rule("Late", "", 9), Rule("late", "d.svg", 1, "FF0000") };
+        Assert.Equal(["b.svg", "a.svg", "d.svg"], TaskStatusRuleResolver.ResolveRules(rules, "Late; blocked|x", 5).Select(r => r.Source));
+        Assert.Equal(3, TaskStatusRuleResolver.ResolveRules(rules, "Late; blocked|x", 5)[1].Priority);
+        Assert.Equal(["b.svg"], TaskStatusRuleResolver.ResolveRules(rules, "late blocked", 1).Select(r => r.Source));
+        Assert.Empty(TaskStatusRuleResolver.ResolveRules(rules, "  ", 5));
+        Assert.Equal(("#FF0000", "", "#80FF0000"), (rules[5].TintColorHex, Rule("x", "y", 0, "red").TintColorHex, Rule("x", "y", 0, " #80FF0000 ").TintColorHex));
+
+        var bar = new SKRect(0, 100, 50, 120);
+        SKRect Band(ProgressBarLayout layout) => ProgressBarGeometry.Apply(new SKRect(0, 100, 20, 120), bar, layout);
+        Assert.Equal(new SKRect(0, 100, 20, 120), Band(ProgressBarLayout.Default));
+        Assert.Equal(new SKRect(0, 115, 20, 120), Band(new ProgressBarLayout { HeightRatio = 0.25f, Alignment = ProgressBarAlignment.Bottom }));
+        Assert.Equal(new SKRect(0, 107.5f, 20, 112.5f), Band(new ProgressBarLayout { HeightRatio = 0.25f }));
+        Assert.Equal(new SKRect(0, 100, 20, 104), Band(new ProgressBarLayout { HeightPx = 4, Alignment = ProgressBarAlignment.Bottom, VerticalOffset = -40 }));
+        Assert.Equal(new SKRect(0, 119, 20, 120), Band(new ProgressBarLayout { HeightRatio = 0f, Alignment = ProgressBarAlignment.Bottom }));
     }
 }

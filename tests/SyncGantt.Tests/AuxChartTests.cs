@@ -70,4 +70,26 @@ public class AuxChartTests
         Assert.Equal(AuxChartMode.InventoryTrend, clicked!.Mode);
         Assert.InRange(clicked.ClickedTime!.Value, first.StartDate, first.EndDate);
     }
+
+    [Fact]
+    public void StepSeriesCarriesLevelsForwardMergesEqualStepsAndFlagsOverload()
+    {
+        var day = new DateTime(2026, 12, 14);
+        (DateTime, double) At(int hour, double v) => (day.AddHours(hour), v);
+        var steps = StepSeriesBuilder.Build([At(7, 1), At(10, 3), At(12, -2), At(14, 6)], [At(9, 2), At(11, 5)], 99, day.AddHours(8), day.AddHours(16));
+        Assert.Equal([(8, 10, 1d, 2d, false), (10, 11, 3d, 2d, true), (11, 12, 3d, 5d, false), (12, 14, 0d, 5d, false), (14, 16, 6d, 5d, true)],
+            steps.Select(s => (s.PeriodStart.Hour, s.PeriodEnd.Hour, s.Value, s.Capacity, s.IsOverloaded)));
+        Assert.Equal([(8, 16, 1d, 99d)], StepSeriesBuilder.Build([At(7, 1)], [], 99, day.AddHours(8), day.AddHours(16)).Select(s => (s.PeriodStart.Hour, s.PeriodEnd.Hour, s.Value, s.Capacity)));
+        Assert.Empty(StepSeriesBuilder.Build([At(7, 1)], [], 99, day.AddHours(8), day.AddHours(8)));
+
+        var visibility = new AuxChartSeriesVisibility();
+        Assert.True(visibility.Toggle(AuxChartMode.InventoryTrend, "ST"));
+        Assert.True(visibility.SetHidden(AuxChartMode.InventoryTrend, "BL", true));
+        Assert.False(visibility.Toggle(AuxChartMode.InventoryTrend, "ST"));
+        Assert.True(visibility.SetHidden(AuxChartMode.InventoryTrend, "ST", true));
+        Assert.Equal(1, visibility.PruneMissing(AuxChartMode.InventoryTrend, ["ST"]));
+        Assert.Equal(["ST"], visibility.HiddenCodes(AuxChartMode.InventoryTrend));
+        Assert.Empty(visibility.HiddenCodes(AuxChartMode.SubResourceHistogram));
+        Assert.False(AuxChartSeriesVisibility.SupportsSeriesToggle(AuxChartMode.ResourceHistogram));
+    }
 }

@@ -1,5 +1,7 @@
 using SkiaSharp;
+using SyncGantt.Components;
 using SyncGantt.Models;
+using SyncGantt.Services;
 using SyncGantt.Tests.Support;
 
 namespace SyncGantt.Tests;
@@ -56,5 +58,26 @@ public class HighlightTests
         var overlap = new SKRect(host.Bar(5).Left, cut.Top, cut.Right, cut.Bottom);
         Assert.True(ChartHost.Count(host.Snapshot(), overlap, Color.Blue) > 20, "overlap strip where the two bars overlap");
         Assert.Equal(0, ChartHost.Count(host.Snapshot(), new SKRect(cut.Left, cut.Top, overlap.Left - 1, cut.Bottom), Color.Blue));
+    }
+
+    [Fact]
+    public void OverlapIsWhatExceedsTheRowQuantityAndMovableSetsCombineByMode()
+    {
+        GanttTask Bar(int id, int from, int to) => new() { Id = id, StartDate = DateTime.Today.AddHours(from), EndDate = DateTime.Today.AddHours(to) };
+        var row = new List<GanttTask> { Bar(1, 0, 10), Bar(2, 5, 15), Bar(3, 10, 20), Bar(4, 30, 40), Bar(5, 35, 35) };
+        var spans = new List<OverlapSpan>();
+        var calculator = new RowOverlapIntervalCalculator();
+        calculator.Compute(row, spans);
+        Assert.Equal([(1, 5, 10), (2, 5, 15), (3, 10, 15)], spans.Select(s => (s.TaskId, (int)(s.Start - DateTime.Today).TotalHours, (int)(s.End - DateTime.Today).TotalHours)));
+        calculator.Compute(row, spans, quantity: 2);
+        Assert.Empty(spans);
+
+        ISet<int>? any = null;
+        ISet<int> ab = new HashSet<int> { 1, 2 }, bc = new HashSet<int> { 2, 3 };
+        Assert.Equal([1, 2, 3], MovableResourceSetCombiner.Combine([ab, bc], MovableResourceSetCombineMode.Union)!.OrderBy(i => i));
+        Assert.Null(MovableResourceSetCombiner.Combine([ab, any], MovableResourceSetCombineMode.Union));
+        Assert.Equal([2], MovableResourceSetCombiner.Combine([ab, any, bc], MovableResourceSetCombineMode.Intersect));
+        Assert.Null(MovableResourceSetCombiner.Combine([], MovableResourceSetCombineMode.Intersect));
+        Assert.Equal([1, 2], ab.OrderBy(i => i));
     }
 }

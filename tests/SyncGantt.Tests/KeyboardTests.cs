@@ -1,5 +1,6 @@
 using SyncGantt.Controls;
 using SyncGantt.Models;
+using SyncGantt.Services;
 using SyncGantt.Tests.Support;
 
 namespace SyncGantt.Tests;
@@ -39,5 +40,37 @@ public class KeyboardTests
         host.Key(Keys.Delete);
         Assert.Empty(host.Chart.GetResourceBreaks(1));
         Assert.Contains(host.Chart.GetTasks(), t => t.Id == 1);
+    }
+
+    [Fact]
+    public void KeysMapByExactModifiersHostsCanRemapAndReadOnlyLeavesOnlyNavigation()
+    {
+        var handler = new GanttKeyboardHandler();
+        var seen = new List<KeyboardCommandType>();
+        handler.CommandRequested += (_, e) => { seen.Add(e.Command); e.Handled = e.Command != KeyboardCommandType.ClearSelection; };
+        Assert.True(handler.HandleKeyDown(new KeyEventArgs(Keys.Control | Keys.Right)));
+        Assert.False(handler.HandleKeyDown(new KeyEventArgs(Keys.Control | Keys.Shift | Keys.Right)));
+        Assert.False(handler.HandleKeyDown(new KeyEventArgs(Keys.Escape)));
+        var back = new KeyEventArgs(Keys.Shift | Keys.Tab);
+        Assert.True(handler.HandleKeyDown(back) && back.SuppressKeyPress);
+        handler.SetKeyMapping(Keys.D, false, true, false, KeyboardCommandType.DeleteSelectedTask);
+        handler.HandleKeyDown(new KeyEventArgs(Keys.Control | Keys.D));
+        Assert.Equal([KeyboardCommandType.MoveTaskForwardByDay, KeyboardCommandType.ClearSelection, KeyboardCommandType.SelectPreviousDependencyTask, KeyboardCommandType.DeleteSelectedTask], seen);
+        Assert.True(ReadOnlyInteractionPolicy.IsEditingCommand(KeyboardCommandType.MoveTaskForwardByMinute));
+        Assert.False(ReadOnlyInteractionPolicy.IsEditingCommand(KeyboardCommandType.SelectAll));
+
+        using var host = new ChartHost();
+        var cut = host.Chart.GetTasks().Where(t => t.AssignedResourceIds.Contains(1)).OrderBy(t => t.EndDate).Last();
+        var start = cut.StartDate;
+        host.Chart.IsReadOnly = true;
+        host.Chart.SelectTaskById(cut.Id);
+        host.Key(Keys.Control | Keys.Right);
+        Assert.Equal(start, cut.StartDate);
+        host.Key(Keys.Left);
+        Assert.NotEqual([cut.Id], host.Chart.SelectionService.SelectedTaskIds);
+        host.Chart.IsReadOnly = false;
+        host.Chart.SelectTaskById(cut.Id);
+        host.Key(Keys.Control | Keys.Right);
+        Assert.True(cut.StartDate > start, "editing again once read-only is off");
     }
 }

@@ -36,4 +36,33 @@ public class SummaryTests
         Assert.Contains(grid.Rows.Cast<DataGridViewRow>(), r => r.DataBoundItem == tasks[23]);
         Assert.True(host.Renderer.TryGetTaskBounds(23, out _));
     }
+
+    [Fact]
+    public void NestedSummariesRollUpDeepestFirstAndCollapseHidesEveryDescendant()
+    {
+        GanttTask Task(int id, int? parent, int startDay, int endDay) =>
+            new() { Id = id, Name = $"T{id}", ParentId = parent, StartDate = new DateTime(2026, 12, startDay), EndDate = new DateTime(2026, 12, endDay) };
+        var leaf = Task(4, null, 3, 9);
+        var inner = Task(2, null, 1, 2);
+        inner.SubTasks.Add(Task(3, null, 1, 2));
+        inner.SubTasks.Add(leaf);
+        var top = Task(1, null, 5, 6);
+        top.SubTasks.Add(inner);
+        var tasks = new List<GanttTask> { top, Task(5, 5, 1, 2), Task(6, 99, 1, 2), Task(7, 8, 1, 2), Task(8, 7, 1, 2) };
+        var hierarchy = new TaskHierarchyService();
+        hierarchy.Flatten(tasks);
+        hierarchy.RefreshHierarchyMetadata(tasks);
+        Assert.Equal([1, 5, 6, 7, 8, 2, 3, 4], tasks.Select(t => t.Id));
+        Assert.Equal([true, false, false, true, true, true, false, false], tasks.Select(t => t.IsSummary));
+        Assert.Equal([0, 1, 2], new[] { top, inner, leaf }.Select(t => t.HierarchyDepth));
+        Assert.Equal([0, 0], new[] { tasks[1], tasks[2] }.Select(t => t.HierarchyDepth));
+
+        new TaskRollupService().RollupAll(tasks);
+        Assert.Equal((new DateTime(2026, 12, 1), new DateTime(2026, 12, 9)), (inner.StartDate, inner.EndDate));
+        Assert.Equal((new DateTime(2026, 12, 1), new DateTime(2026, 12, 9)), (top.StartDate, top.EndDate));
+
+        Assert.Equal([1, 2, 3, 4, 5, 6, 7, 8], hierarchy.GetVisibleTasks(tasks, new HashSet<int>()).Select(t => t.Id));
+        Assert.Equal([1, 2, 5, 6, 7, 8], hierarchy.GetVisibleTasks(tasks, new HashSet<int> { 2 }).Select(t => t.Id));
+        Assert.Equal([1, 5, 6, 7, 8], hierarchy.GetVisibleTasks(tasks, new HashSet<int> { 1 }).Select(t => t.Id));
+    }
 }

@@ -132,8 +132,9 @@ namespace SyncGantt.Services.CellColoringSystem
             // 動的ポリシーを登録
             _ruleEngine.RegisterPolicy(_dynamicPolicy);
             
-            // ルール変更時にキャッシュをクリア
-            _colorRuleManager.RulesChanged += (s, e) =>
+            // ルール変更時にキャッシュをクリア — on the list itself, after the policy's own handler,
+            // so the policy's SupportedColumns already include the edit when it is registered again.
+            _colorRuleManager.GetBindingList().ListChanged += (s, e) =>
             {
                 // The cache is cleared first so that no result worked out under the old rules is
                 // returned after the remap.
