@@ -84,7 +84,7 @@ namespace SyncGantt.Controls
         private GanttFontSettings _fontSettings = GanttFontSettings.Default;
         private TaskIconInfo _dependencyViolationIcon = new()
         {
-            SourceType = TaskStatusIconSourceType.LocalFile,
+            SourceType = TaskStatusIconSourceType.Svg,
             Source = "embedded:SyncGantt.Icon.warning.svg",
             Placement = TaskStatusIconPlacement.InsideLeft,
             TintColorHex = "#FF4444",
