@@ -424,7 +424,7 @@ internal static class ResourceHistogramDataBuilder
             return;
         }
 
-        var runs = (column.OccupiedRuns ??= new List<(DateTime Start, DateTime End)>());
+        var runs = (column.OccupiedRuns ??= new List<(DateTime From, DateTime To)>());
         // When the working hours equal the clock length of the intersection, the calendar has no
         // gaps there. This skips the GetNonWorkingPeriods call and adds a single run.
         if (calendar == null || Math.Abs(workingHours - (to - from).TotalHours) <= 1e-9)
@@ -464,7 +464,7 @@ internal static class ResourceHistogramDataBuilder
     /// </summary>
     private static void NormalizeOccupiedRuns(HistogramColumn column)
     {
-        var runs = column.OccupiedRuns;
+        List<(DateTime From, DateTime To)>? runs = column.OccupiedRuns;
         if (runs == null)
         {
             return;   // занятости нет
@@ -479,15 +479,15 @@ internal static class ResourceHistogramDataBuilder
         // Runs are merged in place after sorting by start. "count" is the index of the last merged
         // run, and touching runs (From equal to the previous To) are joined. For example, 9–12,
         // 11–14 and 15–16 become 9–14 and 15–16.
-        runs.Sort((a, b) => a.Start.CompareTo(b.Start));
+        runs.Sort((a, b) => a.From.CompareTo(b.From));
         int count = 0;
         for (int i = 1; i < runs.Count; i++)
         {
-            if (runs[i].Start <= runs[count].End)
+            if (runs[i].From <= runs[count].To)
             {
-                if (runs[i].End > runs[count].End)
+                if (runs[i].To > runs[count].To)
                 {
-                    runs[count] = (runs[count].Start, runs[i].End);
+                    runs[count] = (runs[count].From, runs[i].To);
                 }
             }
             else
@@ -500,7 +500,7 @@ internal static class ResourceHistogramDataBuilder
 
         // A single run covering the whole column carries no more information than the bar itself,
         // so the renderer gets null for it, the same as for a column with no runs.
-        if (runs.Count == 1 && runs[0].Start <= column.PeriodStart && runs[0].End >= column.PeriodEnd)
+        if (runs.Count == 1 && runs[0].From <= column.PeriodStart && runs[0].To >= column.PeriodEnd)
         {
             column.OccupiedRuns = null;   // занятость на всю колонку — интервалы не нужны
         }

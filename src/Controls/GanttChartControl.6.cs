@@ -645,7 +645,8 @@ namespace SyncGantt.Controls
                 return;
             }
 
-            if (_renderer.TaskTooltipRequest is not { Enabled: true } request)
+            var request = _renderer.TaskTooltipRequest;
+            if (!request.Enabled)
             {
                 return;
             }

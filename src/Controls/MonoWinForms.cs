@@ -11,7 +11,7 @@ namespace SyncGantt.Controls;
 /// </summary>
 internal static class MonoWinForms
 {
-    private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+    internal static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
 
     public static int LogicalToDeviceUnits(Control control, int value) => IsMono ? value : DeviceUnits(control, value);
 

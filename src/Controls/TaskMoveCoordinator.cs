@@ -21,8 +21,7 @@ internal sealed class TaskMoveCoordinator : IMessageFilter, IDisposable
 
     private readonly GanttChartControl _owner;
     private GhostWindow? _window;
-    private Point _ghostAnchor;
-    private bool _ghostShown;
+    private Point? _ghostAnchor;
     private bool _disposed;
 
     // Unpark drag state: the parked task pressed in the unassigned panel, its grab anchor, the
@@ -38,10 +37,10 @@ internal sealed class TaskMoveCoordinator : IMessageFilter, IDisposable
     }
 
     /// <summary>True while a ghost is shown (it may still be clipped out of sight).</summary>
-    public bool IsGhostVisible => _ghostShown;
+    public bool IsGhostVisible => _ghostAnchor.HasValue;
 
     /// <summary>The grab anchor of the shown ghost, in logical pixels; null when no ghost is shown.</summary>
-    public Point? GhostAnchor => _ghostShown ? _ghostAnchor : null;
+    public Point? GhostAnchor => _ghostAnchor;
 
     /// <summary>
     /// Shows the ghost of a bar dragged out of the main chart, with its grab point
@@ -55,7 +54,7 @@ internal sealed class TaskMoveCoordinator : IMessageFilter, IDisposable
 
     public void HideGhost()
     {
-        _ghostShown = false;
+        _ghostAnchor = null;
         _window?.Hide();
     }
 
@@ -184,7 +183,6 @@ internal sealed class TaskMoveCoordinator : IMessageFilter, IDisposable
         }
 
         _ghostAnchor = anchor;
-        _ghostShown = true;
         Region? clip = _owner.GhostClipScreenArea.ClipRegion(bounds);
         if (clip is null)
         {
@@ -200,8 +198,6 @@ internal sealed class TaskMoveCoordinator : IMessageFilter, IDisposable
     public void Dispose()
     {
         _disposed = true;
-        _unparkTaskId = null;
-        _unparkDragging = false;
         HideGhost();
         _window?.Dispose();
         _window = null;
@@ -216,9 +212,8 @@ internal sealed class TaskMoveCoordinator : IMessageFilter, IDisposable
 
         private GanttTask? _task;
         private bool _isMilestone;
-        private Color _fill;
+        private SKColor _fill;
         private Color _progress;
-        private SKColor _fillSk;
         private TaskBarStyle? _style;
         private float _scale = 1f;
 
@@ -248,8 +243,7 @@ internal sealed class TaskMoveCoordinator : IMessageFilter, IDisposable
         {
             _task = task;
             _isMilestone = isMilestone;
-            _fillSk = fill;
-            _fill = fill.ToSystemColor();
+            _fill = fill;
             _progress = progress.ToSystemColor();
             _style = style;
             _scale = scale;
@@ -277,7 +271,7 @@ internal sealed class TaskMoveCoordinator : IMessageFilter, IDisposable
             var rect = new Rectangle(0, 0, ClientSize.Width - 1, ClientSize.Height - 1);
             using GraphicsPath shape = _isMilestone ? CreateDiamond(rect) : RoundedRectHelper.CreatePath(
                 rect, (int)Math.Round((_style?.GetEffectiveCornerRadius(rect.Height / _scale) ?? 0f) * _scale));
-            using (var fillBrush = new SolidBrush(_fill))
+            using (var fillBrush = new SolidBrush(_fill.ToSystemColor()))
             {
                 g.FillPath(fillBrush, shape);
             }
@@ -299,7 +293,7 @@ internal sealed class TaskMoveCoordinator : IMessageFilter, IDisposable
 
             if (!_isMilestone && !string.IsNullOrEmpty(_task.Name))
             {
-                Color text = _fillSk.RelativeLuminance() > 0.5f ? Color.Black : Color.White;
+                Color text = _fill.RelativeLuminance() > 0.5f ? Color.Black : Color.White;
                 TextRenderer.DrawText(g, _task.Name, Font, rect, text,
                     TextFormatFlags.VerticalCenter | TextFormatFlags.Left | TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine);
             }

@@ -10,8 +10,7 @@ namespace SyncGantt.Services;
 public sealed class TaskMovementCoordinator : ITaskMovementCoordinator
 {
     private readonly ISchedulingService _schedulingService;
-    private readonly ICalendarServiceCache _calendarCache;
-    private readonly ResourceCalendarMapService _mapService;
+    private readonly Func<GanttTask, IWorkCalendarService> _resolveCalendar;
 
     public TaskMovementCoordinator(
         ISchedulingService schedulingService,
@@ -19,8 +18,7 @@ public sealed class TaskMovementCoordinator : ITaskMovementCoordinator
         ResourceCalendarMapService mapService)
     {
         _schedulingService = schedulingService;
-        _calendarCache = calendarCache;
-        _mapService = mapService;
+        _resolveCalendar = calendarCache.CreateResolver(mapService);
     }
 
     /// <summary>The tasks now shown; the moved task's row peers are taken from them.</summary>
@@ -42,7 +40,7 @@ public sealed class TaskMovementCoordinator : ITaskMovementCoordinator
         var offset = TimeSpanUtil.FromMoveUnit(unit, amount);
         if (task == null || offset == TimeSpan.Zero) return false;
 
-        var calendar = ResolveCalendar(task);
+        var calendar = _resolveCalendar(task);
         var originalStart = task.StartDate;
         var originalEnd = task.EndDate;
         var newStart = offset > TimeSpan.Zero
@@ -58,38 +56,26 @@ public sealed class TaskMovementCoordinator : ITaskMovementCoordinator
             .Where(t => t.Id != task.Id && t.AssignedResourceIds.Any(resourceIds.Contains))
             .ToList();
 
-        switch (GetTaskMoveMode())
+        var mode = GetTaskMoveMode();
+        if (mode == TaskMoveMode.Manual && _schedulingService.HasConflict(task, rowTasks))
         {
-            case TaskMoveMode.Manual:
-                if (_schedulingService.HasConflict(task, rowTasks))
-                {
-                    task.StartDate = originalStart;
-                    task.EndDate = originalEnd;
-                }
-                _schedulingService.Recalculate(task, calendar);
-                break;
+            task.StartDate = originalStart;
+            task.EndDate = originalEnd;
+        }
+        _schedulingService.Recalculate(task, calendar);
 
-            case TaskMoveMode.Auto:
-                _schedulingService.Recalculate(task, calendar);
-                // Each of the task's rows is chained on its own, as a drag commit does.
-                foreach (var resourceId in resourceIds)
-                    _schedulingService.ChainMove(
-                        task, rowTasks.Where(t => t.AssignedResourceIds.Contains(resourceId)).ToList(), ResolveCalendar);
-                break;
-
-            case TaskMoveMode.Stack:
-                _schedulingService.Recalculate(task, calendar);
-                OnRowLayoutsDirty();
-                break;
-
-            default:
-                _schedulingService.Recalculate(task, calendar);
-                break;
+        if (mode == TaskMoveMode.Auto)
+        {
+            // Each of the task's rows is chained on its own, as a drag commit does.
+            foreach (var resourceId in resourceIds)
+                _schedulingService.ChainMove(
+                    task, rowTasks.Where(t => t.AssignedResourceIds.Contains(resourceId)).ToList(), _resolveCalendar);
+        }
+        else if (mode == TaskMoveMode.Stack)
+        {
+            OnRowLayoutsDirty();
         }
 
         return task.StartDate != originalStart || task.EndDate != originalEnd;
     }
-
-    private IWorkCalendarService ResolveCalendar(GanttTask task) =>
-        _calendarCache.GetOrCreate(_mapService.GetCalendarForTask(task));
 }

@@ -17,9 +17,6 @@ public class TaskRollupService : ITaskRollupService
     /// </summary>
     public void RollupAll(IReadOnlyList<GanttTask> tasks)
     {
-        ArgumentNullException.ThrowIfNull(tasks);
-        if (tasks.Count == 0) return;
-
         var childrenIndex = _hierarchy.BuildChildrenIndex(tasks);
         foreach (var summary in tasks.Where(t => childrenIndex.ContainsKey(t.Id))
                      .OrderByDescending(t => t.HierarchyDepth).ToList())

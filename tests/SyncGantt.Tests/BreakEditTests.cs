@@ -24,15 +24,15 @@ public class BreakEditTests
 
         // In the QC inspector's lane (the row of task 8), Monday the 28th: a drag from 14:00 to 15:00 makes a
         // break, which the inspector's own copy of the day calendar takes as non-working time.
-        host.Drag(host.At(Dec28(14), rowOfTask: 8), host.At(Dec28(15), rowOfTask: 8));
+        host.Gesture(host.At(Dec28(14), rowOfTask: 8), host.At(Dec28(15), rowOfTask: 8));
         var calendar = host.ResourceCalendar(4, out var calendarId);
         Assert.Equal("QUALITY#res4", calendarId);
         Assert.False(calendar.IsWorking(Dec28(14.5)));
         Assert.True(calendar.IsWorking(Dec28(15.5)));
 
         // Its body moves it an hour later; its left edge stretches it back to 14:30.
-        host.Drag(host.At(Dec28(14.5), rowOfTask: 8), host.At(Dec28(15.5), rowOfTask: 8));
-        host.Drag(host.At(Dec28(15), rowOfTask: 8), host.At(Dec28(14.5), rowOfTask: 8));
+        host.Gesture(host.At(Dec28(14.5), rowOfTask: 8), host.At(Dec28(15.5), rowOfTask: 8));
+        host.Gesture(host.At(Dec28(15), rowOfTask: 8), host.At(Dec28(14.5), rowOfTask: 8));
         Assert.Equal(new[] { "created 14:00-15:00", "Move 15:00-16:00", "ResizeStart 14:30-16:00" }, events);
         calendar = host.ResourceCalendar(4, out _);
         Assert.False(calendar.IsWorking(Dec28(14.75)));

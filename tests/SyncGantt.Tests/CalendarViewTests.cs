@@ -9,7 +9,7 @@ namespace SyncGantt.Tests;
 public class CalendarViewTests
 {
     /// <summary>A calendar working weekday mornings only, 06:00-10:00.</summary>
-    internal static WorkCalendar Mornings(string id) => new()
+    private static WorkCalendar Mornings(string id) => new()
     {
         Id = id,
         WorkingDayPatterns = Enum.GetValues(typeof(DayOfWeek)).Cast<DayOfWeek>()
@@ -27,7 +27,7 @@ public class CalendarViewTests
         // Monday the 21st at noon in the cutting line's lane: working on its two-shift calendar.
         var noon = host.At(new DateTime(2026, 12, 21, 12, 0, 0), rowOfTask: 1);
         noon.Y = (int)host.Bar(1).Bottom + 4;
-        var working = host.CanvasPixel(noon);
+        var working = host.Snapshot().GetPixel(noon.X, noon.Y);
 
         host.Chart.RegisterCalendars(new[] { Mornings("MORNINGS") });
         host.Chart.MapResource(1, "MORNINGS");
@@ -36,12 +36,11 @@ public class CalendarViewTests
         var calendar = host.ResourceCalendar(1, out var id);
         Assert.Equal("MORNINGS", id);
         Assert.False(calendar.IsWorking(new DateTime(2026, 12, 21, 12, 0, 0)));
-        var nonWorking = host.CanvasPixel(noon);
+        var nonWorking = host.Snapshot().GetPixel(noon.X, noon.Y);
         Assert.NotEqual(working, nonWorking);
 
         host.Chart.SetNonWorkingBackgroundVisible(false);
-        host.Pump();
-        Assert.Equal(working, host.CanvasPixel(noon));
+        Assert.Equal(working, host.Snapshot().GetPixel(noon.X, noon.Y));
     }
 
     [Fact]
@@ -83,19 +82,15 @@ public class CalendarViewTests
         var header = host.At(new DateTime(2026, 12, 25, 2, 0, 0), rowOfTask: 1);
         header.Y = host.Renderer.EffectiveHeaderHeight - 4;
         host.Chart.SetHolidayHeaderVisible(false);
-        host.Pump();
-        var plain = host.CanvasPixel(header);
+        var plain = host.Snapshot().GetPixel(header.X, header.Y);
         host.Chart.SetHolidayHeaderVisible(true);
-        host.Pump();
-        Assert.NotEqual(plain, host.CanvasPixel(header));
+        Assert.NotEqual(plain, host.Snapshot().GetPixel(header.X, header.Y));
 
         var midnight = host.At(new DateTime(2026, 12, 28), rowOfTask: 1);
         midnight.Y = host.Canvas.Height - 30;
         host.Chart.SetShowDateBoundaryLines(false);
-        host.Pump();
-        plain = host.CanvasPixel(midnight);
+        plain = host.Snapshot().GetPixel(midnight.X, midnight.Y);
         host.Chart.SetShowDateBoundaryLines(true);
-        host.Pump();
-        Assert.NotEqual(plain, host.CanvasPixel(midnight));
+        Assert.NotEqual(plain, host.Snapshot().GetPixel(midnight.X, midnight.Y));
     }
 }

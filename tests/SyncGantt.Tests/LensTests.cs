@@ -14,7 +14,7 @@ public class LensTests
     /// <summary>Hovers the narrow bar of the one-day inspection (task 4) until the lens shows it.</summary>
     private static void OpenOverInspection(ChartHost host)
     {
-        host.Hover(Center(host.Bar(4)));
+        host.MoveTo(Center(host.Bar(4)));
         Assert.True(host.WaitFor(() => host.Lens.State == LensPreviewState.Visible), "the lens opens over a bar no wider than its trigger width");
         Assert.Contains(4, host.Lens.VisibleTaskIds);
     }
@@ -26,7 +26,7 @@ public class LensTests
         host.Chart.SetLensPreviewSettings(Lens);
         Assert.True(host.Bar(4).Width <= Lens.TriggerThresholdPx);
         Assert.True(host.Bar(1).Width > Lens.TriggerThresholdPx);
-        host.Hover(Center(host.Bar(1)));
+        host.MoveTo(Center(host.Bar(1)));
         Assert.False(host.WaitFor(() => host.Lens.State != LensPreviewState.Idle), "a wide bar opens no lens");
 
         OpenOverInspection(host);
@@ -62,7 +62,7 @@ public class LensTests
         Assert.Equal(LensPreviewState.Idle, host.Lens.State);
 
         host.Chart.SetLensPreviewSettings(new LensPreviewSettings { HoverDelayMs = 1, AutoCloseMs = 30, TriggerThresholdPx = 12 });
-        host.Hover(Center(host.Bar(1)));
+        host.MoveTo(Center(host.Bar(1)));
         OpenOverInspection(host);
         Assert.True(host.WaitFor(() => host.Lens.State == LensPreviewState.Idle), "the lens closes by itself after its auto-close time");
     }

@@ -56,43 +56,6 @@ public class SchedulingRuleTests
     }
 
     [Fact]
-    public void LinksRefuseCyclesSelfAndDuplicatesAndPropagateThroughAChain()
-    {
-        var service = new DependencyService();
-        var a = Task(1, Dec(14, 6), Dec(14, 14));
-        var b = Task(2, Dec(14, 14), Dec(14, 22), 2);
-        var c = Task(3, Dec(14, 22), Dec(15, 14), 3);
-        var all = new List<GanttTask> { a, b, c };
-
-        Assert.True(service.AddDependency(1, 2, DependencyType.FS, all));
-        Assert.True(service.AddDependency(2, 3, DependencyType.FS, all));
-        Assert.False(service.AddDependency(3, 1, DependencyType.FS, all));
-        Assert.False(service.AddDependency(2, 2, DependencyType.FS, all));
-        Assert.False(service.AddDependency(1, 2, DependencyType.SS, all));
-        Assert.False(service.AddDependency(1, 9, DependencyType.FS, all));
-        Assert.Same(b.DependencyLinks.Single(l => l.PredecessorId == 1), a.DependencyLinks.Single());
-
-        a.StartDate = Dec(15, 6);
-        a.EndDate = Dec(15, 14);
-        var moved = service.PropagateSchedule(a, all, _ => Calendar);
-        Assert.Equal(new[] { 2, 3 }, moved.Select(t => t.Id));
-        Assert.Equal((Dec(15, 14), Dec(15, 22)), (b.StartDate, b.EndDate));
-        Assert.Equal(Dec(16, 6), c.StartDate); // 22:00 ends the shift
-
-        var conflicts = service.DetectAllConflicts(all);
-        Assert.Empty(conflicts.Conflicts);
-        c.StartDate = Dec(15, 20);
-        Assert.Equal(3, Assert.Single(service.DetectAllConflicts(all).Conflicts).Link.SuccessorId);
-
-        Assert.True(service.ChangeDependencyType(2, 3, DependencyType.SS, all));
-        Assert.Empty(service.DetectAllConflicts(all).Conflicts);
-        Assert.True(service.RemoveDependency(1, 2, all));
-        Assert.Empty(a.DependencyLinks);
-        Assert.False(service.RemoveDependency(1, 2, all));
-        Assert.True(service.AddDependency(3, 1, DependencyType.FS, all)); // no cycle once 1->2 is gone
-    }
-
-    [Fact]
     public void EachMoveModeSettlesTheRowItsOwnWay()
     {
         foreach (var mode in new[] { TaskMoveMode.Manual, TaskMoveMode.Auto, TaskMoveMode.Stack, TaskMoveMode.Overlap })

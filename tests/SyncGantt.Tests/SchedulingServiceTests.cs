@@ -51,9 +51,11 @@ public class SchedulingServiceTests
         Assert.True(deps.AddDependency(11, 12, DependencyType.FS, all));
         Assert.True(deps.AddDependency(12, 13, DependencyType.FS, all, lagHours: 2));
         Assert.False(deps.AddDependency(13, 11, DependencyType.FS, all));
+        Assert.False(deps.AddDependency(12, 12, DependencyType.FS, all));
         Assert.False(deps.AddDependency(11, 12, DependencyType.SS, all));
         Assert.False(deps.AddDependency(11, 99, DependencyType.FS, all));
         Assert.Equal(2, created);
+        Assert.Same(s.DependencyLinks.Single(l => l.PredecessorId == 11), p.DependencyLinks.Single());
 
         p.EndDate = Mon(15);
         var conflict = Assert.Single(deps.DetectAllConflicts(all).Conflicts);
@@ -71,6 +73,7 @@ public class SchedulingServiceTests
         Assert.Empty(p.DependencyLinks);
         Assert.False(deps.RemoveDependency(11, 12, all));
         Assert.False(deps.HasCycle(13, 11, all));
+        Assert.True(deps.AddDependency(13, 11, DependencyType.FS, all));
     }
 
     [Fact]

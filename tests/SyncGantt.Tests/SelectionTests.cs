@@ -31,7 +31,6 @@ public class SelectionTests
         Assert.Equal(new[] { 3 }, GridSelection(host));
 
         // A sweep from the empty space under the welding row's first bar up into its second catches both.
-        host.Chart.ActiveModifiers = () => Keys.None;
         var weld = host.Bar(2);
         var weld2 = host.Bar(6);
         host.Gesture(new Point((int)weld.MidX, (int)weld.Bottom + 2), new Point((int)weld2.MidX, (int)weld2.MidY));

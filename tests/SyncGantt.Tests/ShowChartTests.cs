@@ -10,7 +10,7 @@ public class ShowChartTests
         using var host = new ChartHost();
 
         Assert.Equal(5, host.Chart.GetResources().Count());
-        Assert.Equal(5, ChartHost.Field<DataGridView>(host.Chart.GetGanttGridView(), "dataGridView1").Rows.Count);
+        Assert.Equal(5, host.Grid.Rows.Count);
         var cut = host.Bar(1);
         var weld = host.Bar(2);
         Assert.True(weld.Top > cut.Top, "the welding line's bar lies in the row under the cutting line's");

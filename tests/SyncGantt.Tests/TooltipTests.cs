@@ -11,7 +11,7 @@ public class TooltipTests
     public void TaskBarAndViolatedLinkShowTheirTooltips()
     {
         using var host = new ChartHost();
-        host.Hover(Center(host.Bar(1)));
+        host.MoveTo(Center(host.Bar(1)));
         Assert.Contains("A-100 Cut", host.Tooltips.CurrentTaskTooltipText);
 
         // The weld is moved to start before the cut ends: its FS link is violated, and hovering the link says so.
@@ -20,14 +20,12 @@ public class TooltipTests
         weld.StartDate = weld.StartDate.AddDays(-2);
         weld.EndDate = weld.EndDate.AddDays(-2);
         Assert.True(host.Chart.UpdateTask(weld));
-        var onLink = host.FindPoint((x, y) => host.Renderer.GetTaskAt(x, y) == null
-            && host.Renderer.TryHitDependency(x, y, out var p, out var s) && (p, s) == (1, 2));
-        host.Hover(onLink);
+        host.MoveTo(host.LinkAt(1, 2));
         Assert.Equal(TooltipKind.DependencyViolation, host.Tooltips.VisibleKind);
         Assert.StartsWith("FS 위반: A-100 Weld", ChartHost.Field<string>(host.Tooltips, "_lastTooltipText"));
 
         // Moving off every bar and line hides it again.
-        host.Hover(host.FindPoint((x, y) => host.Renderer.GetTaskAt(x, y) == null && !host.Renderer.TryHitDependency(x, y, out _, out _)));
+        host.MoveTo(host.FindPoint((x, y) => host.Renderer.GetTaskAt(x, y) == null && !host.Renderer.TryHitDependency(x, y, out _, out _)));
         Assert.Equal(TooltipKind.None, host.Tooltips.VisibleKind);
     }
 
@@ -38,7 +36,7 @@ public class TooltipTests
         var freeze = new DateTime(2026, 12, 18, 12, 30, 0);
         host.Chart.SetGuideLines(new[] { new GuideLine { Date = freeze, Label = "Freeze" } });
         var line = host.At(freeze, rowOfTask: 1);
-        host.Hover(host.FindPoint((x, y) => Math.Abs(x - line.X) <= 2 && host.Renderer.GetTaskAt(x, y) == null
+        host.MoveTo(host.FindPoint((x, y) => Math.Abs(x - line.X) <= 2 && host.Renderer.GetTaskAt(x, y) == null
             && !host.Renderer.TryHitDependency(x, y, out _, out _)));
         Assert.Equal("Freeze\n2026-12-18 12:30", host.Tooltips.CurrentGuideLineTooltipText);
 
@@ -49,7 +47,7 @@ public class TooltipTests
         var header = new Rectangle(0, 0, host.Canvas.Width, host.Renderer.EffectiveHeaderHeight);
         var seam = host.FindPoint((x, y) => host.Renderer.TryHitHiddenGapAt(x, header, out var gap, out _, out _, out _)
             && gap.Start == new DateTime(2026, 12, 19, 22, 0, 0), top: 2, bottom: 4);
-        host.Hover(seam);
+        host.MoveTo(seam);
         Assert.Equal(TooltipKind.HiddenGap, host.Tooltips.VisibleKind);
         Assert.Contains("1일 8시간 0분", ChartHost.Field<string>(host.Tooltips, "_lastTooltipText"));
     }

@@ -44,7 +44,6 @@ public class ViewTests
         var stillUnder = host.Renderer.UnitsToDateTime((host.Renderer.ScrollX + at.X) / (double)host.Renderer.EffectivePixelsPerUnit);
         Assert.True(Math.Abs((stillUnder - underMouse).TotalHours) < 2, $"the time under the mouse stays put: {underMouse} -> {stillUnder}");
 
-        chart.ActiveModifiers = () => Keys.None;
         var wider = chart.GetPixelsPerUnit();
         var narrower = chart.ZoomOutStep();
         Assert.True(narrower < wider);
@@ -113,7 +112,7 @@ public class ViewTests
         Assert.True(host.Renderer.ScrollX > x);
         x = host.Renderer.ScrollX;
         chart.SetPanningMode(true);
-        host.Drag(new Point(600, 300), new Point(500, 300));
+        host.Gesture(new Point(600, 300), new Point(500, 300));
         chart.SetPanningMode(false);
         Assert.Equal(x + 100, host.Renderer.ScrollX);
 
@@ -122,7 +121,6 @@ public class ViewTests
         try
         {
             host.Pump();
-            chart.ActiveModifiers = () => Keys.None;
             host.Mouse("MouseWheel", new Point(300, 300), MouseButtons.None, delta: -240);
             host.Pump();
             Assert.Equal(2, chart.GetGanttGridView().FirstDisplayedScrollingRowIndex);

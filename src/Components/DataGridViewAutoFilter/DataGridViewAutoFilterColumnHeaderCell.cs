@@ -39,13 +39,6 @@ public class DataGridViewAutoFilterColumnHeaderCell : DataGridViewColumnHeaderCe
         ToolTipText = oldHeaderCell.ToolTipText;
         ContextMenuStrip = oldHeaderCell.ContextMenuStrip;
         if (oldHeaderCell.HasStyle) Style = oldHeaderCell.Style;
-        if (oldHeaderCell is DataGridViewAutoFilterColumnHeaderCell filterCell)
-        {
-            FilteringEnabled = filterCell.FilteringEnabled;
-            AutomaticSortingEnabled = filterCell.AutomaticSortingEnabled;
-            HeaderTextBoxEnabled = filterCell.HeaderTextBoxEnabled;
-            TextBridge = filterCell.TextBridge;
-        }
     }
 
     /// <summary>Whether the filter button and box are shown and work.</summary>
@@ -175,7 +168,7 @@ public class DataGridViewAutoFilterColumnHeaderCell : DataGridViewColumnHeaderCe
     /// </summary>
     internal static void RouteMonoHeaderClicks(DataGridView grid)
     {
-        if (Type.GetType("Mono.Runtime") == null) return;
+        if (!MonoWinForms.IsMono) return;
         grid.ColumnHeaderMouseClick += (_, e) => (grid.Columns[e.ColumnIndex].HeaderCell as DataGridViewAutoFilterColumnHeaderCell)?.OnMouseClick(e);
     }
 

@@ -3,12 +3,10 @@ using System;
 namespace SyncGantt.Services.Lens;
 
 /// <summary>
-/// The clock and one-shot timers the lens preview waits on, so that tests can drive time.
+/// The one-shot timers the lens preview waits on, so that tests can drive time.
 /// </summary>
 public interface ISystemClock
 {
-    DateTime UtcNow { get; }
-
     /// <summary>
     /// Runs <paramref name="callback"/> once after <paramref name="delay"/>; disposing the handle
     /// cancels it.

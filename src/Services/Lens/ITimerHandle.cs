@@ -7,8 +7,4 @@ namespace SyncGantt.Services.Lens;
 /// </summary>
 public interface ITimerHandle : IDisposable
 {
-    /// <summary>
-    /// True until the timer fires or is disposed.
-    /// </summary>
-    bool IsPending { get; }
 }

@@ -8,7 +8,7 @@ namespace SyncGantt.Tests.Support;
 internal sealed partial class ChartHost
 {
     /// <summary>The DataGridView of the grid beside the chart.</summary>
-    public DataGridView Grid => Field<DataGridView>(Chart.GetGanttGridView(), "dataGridView1");
+    public DataGridView Grid => Chart.GetGanttGridView().InnerDataGridView;
 
     /// <summary>A point in the middle of a part (title, filter box, button) of column <paramref name="column"/>'s header, in grid coordinates.</summary>
     public Point Header(int column, Func<HeaderCellLayout, Rectangle> part)
@@ -42,29 +42,19 @@ internal sealed partial class ChartHost
     }
 
     /// <summary>How many pixels differ between two shots of the same control in <paramref name="area"/>.</summary>
-    public static int Differ(Bitmap a, Bitmap b, SKRect area)
-    {
-        int n = 0;
-        for (int y = Math.Max(0, (int)area.Top); y < Math.Min(a.Height, (int)Math.Ceiling(area.Bottom)); y++)
-        {
-            for (int x = Math.Max(0, (int)area.Left); x < Math.Min(a.Width, (int)Math.Ceiling(area.Right)); x++)
-            {
-                n += a.GetPixel(x, y) != b.GetPixel(x, y) ? 1 : 0;
-            }
-        }
-
-        return n;
-    }
+    public static int Differ(Bitmap a, Bitmap b, SKRect area) => Count(a, area, (x, y) => a.GetPixel(x, y) != b.GetPixel(x, y));
 
     /// <summary>How many pixels of <paramref name="color"/> lie in <paramref name="area"/> (clipped to the bitmap).</summary>
-    public static int Count(Bitmap bitmap, SKRect area, Color color)
+    public static int Count(Bitmap bitmap, SKRect area, Color color) => Count(bitmap, area, (x, y) => bitmap.GetPixel(x, y).ToArgb() == color.ToArgb());
+
+    private static int Count(Bitmap bitmap, SKRect area, Func<int, int, bool> match)
     {
         int n = 0;
         for (int y = Math.Max(0, (int)area.Top); y < Math.Min(bitmap.Height, (int)Math.Ceiling(area.Bottom)); y++)
         {
             for (int x = Math.Max(0, (int)area.Left); x < Math.Min(bitmap.Width, (int)Math.Ceiling(area.Right)); x++)
             {
-                n += bitmap.GetPixel(x, y).ToArgb() == color.ToArgb() ? 1 : 0;
+                n += match(x, y) ? 1 : 0;
             }
         }
 

@@ -5,10 +5,10 @@ namespace SyncGantt.Tests.Support;
 internal sealed partial class ChartHost
 {
     /// <summary>
-    /// Moves the mouse over the canvas and waits until the chart has seen it: the chart samples canvas moves every
-    /// 16 ms and handles the last one on the UI thread's message loop.
+    /// Moves the mouse over the canvas (a hover unless a button is given) and waits until the chart has seen it: the
+    /// chart samples canvas moves every 16 ms and handles the last one on the UI thread's message loop.
     /// </summary>
-    public void MoveTo(Point at, MouseButtons button = MouseButtons.Left)
+    public void MoveTo(Point at, MouseButtons button = MouseButtons.None)
     {
         Mouse("MouseMove", at, button);
         var watch = Stopwatch.StartNew();
@@ -23,11 +23,11 @@ internal sealed partial class ChartHost
     public void Gesture(Point from, Point to, Keys modifiers = Keys.None, int steps = 3, bool release = true)
     {
         Chart.ActiveModifiers = () => modifiers;
-        MoveTo(from, MouseButtons.None);
+        MoveTo(from);
         Mouse("MouseDown", from);
         for (int i = 1; i <= steps; i++)
         {
-            MoveTo(new Point(from.X + (to.X - from.X) * i / steps, from.Y + (to.Y - from.Y) * i / steps));
+            MoveTo(new Point(from.X + (to.X - from.X) * i / steps, from.Y + (to.Y - from.Y) * i / steps), MouseButtons.Left);
         }
 
         if (release)
@@ -39,22 +39,7 @@ internal sealed partial class ChartHost
         Pump();
     }
 
-    /// <summary>A canvas point on the drawn link from <paramref name="predecessorId"/> to <paramref name="successorId"/>, found by the chart's own hit test.</summary>
-    public Point LinkAt(int predecessorId, int successorId)
-    {
-        Pump();
-        for (int y = Renderer.EffectiveHeaderHeight + 1; y < Canvas.Height; y += 2)
-        {
-            for (int x = 0; x < Canvas.Width; x += 2)
-            {
-                if (Renderer.TryHitDependency(x, y, out var p, out var s) && p == predecessorId && s == successorId
-                    && !Renderer.TryHitTask(x, y, out _))
-                {
-                    return new Point(x, y);
-                }
-            }
-        }
-
-        throw new InvalidOperationException($"no link {predecessorId}->{successorId} on screen");
-    }
+    /// <summary>A canvas point on the drawn link from <paramref name="predecessorId"/> to <paramref name="successorId"/>, off every bar, found by the chart's own hit test.</summary>
+    public Point LinkAt(int predecessorId, int successorId) =>
+        FindPoint((x, y) => Renderer.TryHitDependency(x, y, out var p, out var s) && (p, s) == (predecessorId, successorId) && !Renderer.TryHitTask(x, y, out _));
 }

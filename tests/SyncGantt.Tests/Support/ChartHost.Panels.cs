@@ -21,22 +21,6 @@ internal sealed partial class ChartHost
         return At(time, rowOfTask);
     }
 
-    /// <summary>
-    /// Moves the mouse over the canvas without a button, as a hover, and waits out the control's 16 ms
-    /// sampling of mouse moves so the move is handled.
-    /// </summary>
-    public void Hover(Point at)
-    {
-        Mouse("MouseMove", at, MouseButtons.None);
-        for (int i = 0; i < 5; i++)
-        {
-            System.Threading.Thread.Sleep(10);
-            Application.DoEvents();
-        }
-
-        Pump();
-    }
-
     /// <summary>The first canvas point, scanning the body in 2-pixel steps, that <paramref name="match"/> accepts.</summary>
     public Point FindPoint(Func<int, int, bool> match, int? top = null, int? bottom = null)
     {
@@ -77,13 +61,6 @@ internal sealed partial class ChartHost
         var calendar = Field<SyncGantt.Services.ResourceCalendarMapService>(Chart, "_mapService").GetCalendarForResource(resource);
         calendarId = calendar.Id;
         return Field<SyncGantt.Services.ICalendarServiceCache>(Chart, "_calendarCache").GetOrCreate(calendar);
-    }
-
-    /// <summary>The colour of a canvas pixel in the frame the canvas last painted.</summary>
-    public Color CanvasPixel(Point at)
-    {
-        Pump();
-        return Field<Bitmap>(Canvas, "_bitmap").GetPixel(at.X, at.Y);
     }
 
     /// <summary>The chart of the unassigned panel, painted.</summary>

@@ -54,25 +54,10 @@ internal sealed partial class ChartHost : IDisposable
 
     public static Point Center(SKRect r) => new((int)r.MidX, (int)r.MidY);
 
-    public void Mouse(string what, Point at, MouseButtons button = MouseButtons.Left, int clicks = 1, int delta = 0, Control? target = null)
+    public void Mouse(string what, Point at, MouseButtons button = MouseButtons.Left, int delta = 0, Control? target = null)
     {
         var control = target ?? Canvas;
-        Invoke(control, "On" + what, new MouseEventArgs(button, clicks, at.X, at.Y, delta));
-    }
-
-    /// <summary>Presses the left button on <paramref name="from"/>, moves in steps to <paramref name="to"/> and releases.</summary>
-    public void Drag(Point from, Point to, Keys modifiers = Keys.None, int steps = 6)
-    {
-        Mouse("MouseMove", from, MouseButtons.None);
-        Mouse("MouseDown", from);
-        for (int i = 1; i <= steps; i++)
-        {
-            var p = new Point(from.X + (to.X - from.X) * i / steps, from.Y + (to.Y - from.Y) * i / steps);
-            Mouse("MouseMove", p);
-        }
-
-        Mouse("MouseUp", to);
-        Pump();
+        Invoke(control, "On" + what, new MouseEventArgs(button, 1, at.X, at.Y, delta));
     }
 
     public void Click(Point at, MouseButtons button = MouseButtons.Left)
@@ -85,13 +70,11 @@ internal sealed partial class ChartHost : IDisposable
     }
 
     /// <summary>Sends a key to the canvas as WinForms does: key down, then key up.</summary>
-    public void Key(Keys keyData, Control? target = null)
+    public void Key(Keys keyData)
     {
-        var control = target ?? Canvas;
-        control.Focus();
-        var args = new KeyEventArgs(keyData);
-        Invoke(control, "OnKeyDown", args);
-        Invoke(control, "OnKeyUp", new KeyEventArgs(keyData));
+        Canvas.Focus();
+        Invoke(Canvas, "OnKeyDown", new KeyEventArgs(keyData));
+        Invoke(Canvas, "OnKeyUp", new KeyEventArgs(keyData));
         Pump();
     }
 
