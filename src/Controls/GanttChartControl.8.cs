@@ -420,6 +420,8 @@ namespace SyncGantt.Controls
         public void LoadResourcesAndTasks(IEnumerable<Resource> resources, IEnumerable<GanttTask> tasks, bool enableResourceGrid = true)
         {
             _resourceBacking.Load(resources);
+            // Resources are mapped to their calendars before the tasks load, as the snapshot and sample loads do.
+            _mapService.AutoMapResources(_resourceBacking.All);
             LoadTasks(tasks);
             if (enableResourceGrid) EnableResourceGridMode();
         }
