@@ -66,7 +66,7 @@ namespace SyncGantt.Controls
         private MoveUnit _currentMoveUnit = MoveUnit.Day;
         private int _moveAmount = 1;
         private bool _allowTaskResize = true;
-        private readonly IDependencyService _dependencyService = new DependencyService();
+        private IDependencyService _dependencyService;
         private readonly ViewportChangeDetector _viewportChangeDetector = new();
         private readonly LeftPanelWidthCoordinator _leftWidth = new();
         private readonly TaskPresetService _taskPresetService = new TaskPresetService(null);
@@ -143,9 +143,10 @@ namespace SyncGantt.Controls
             _rowOverlapResolver = new RowOverlapResolver(_schedulingService);
             _hierarchyService = _serviceProvider.GetRequiredService<ITaskHierarchyService>();
             _rollupService = _serviceProvider.GetRequiredService<ITaskRollupService>();
+            _dependencyService = _serviceProvider.GetRequiredService<IDependencyService>();
 
             _renderer?.Dispose();
-            _renderer = new GanttChartRenderer(_calendarService);
+            _renderer = new GanttChartRenderer(_calendarService, _serviceProvider.GetRequiredService<ILaneCalculationService>());
             // The new renderer starts with default flags; the current violation display setting is
             // copied over so a rebuild does not reset it.
             _renderer.ShowDependencyViolations = _showDependencyViolations;

@@ -316,14 +316,15 @@ namespace SyncGantt.Controls
                 _dependencyService.ApplyViolationStates(_pendingDependencyViolations, _tasks);
                 _pendingDependencyViolations = null;
             }
-            if (_pendingPinnedMovableTaskIds is { Count: > 0 })
+            PinPendingMovableTasks();
+            if (_pendingInitialSelectedTaskId is int selectedId)
             {
-                // Pending pins are applied once the new tasks are loaded, then dropped.
-                PinMovableResourceHighlight(_pendingPinnedMovableTaskIds);
-                _pendingPinnedMovableTaskIds = null;
+                SelectTaskById(selectedId);
+                _pendingInitialSelectedTaskId = null;
             }
             // Scroll ranges are recomputed after the view bounds change and before the repaint.
             UpdateScrollBars();
+            ScrollToPendingInitialDate();
 
             InvalidateGantt();
         }

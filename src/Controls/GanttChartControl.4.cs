@@ -130,8 +130,9 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
 
     private void RefreshAfterBulkChange()
     {
-        // Order matters: filtered rows and layouts are refreshed before bindings reset, so
-        // listeners see the new layout.
+        // Order matters: summaries roll up and filtered rows and layouts are refreshed before
+        // bindings reset, so listeners see the new layout.
+        OnTaskDataChanged();
         RefreshFilteredTasksIfActive();
         _rowLayoutsDirty = true;
         RefreshDependencyConflicts();
@@ -436,6 +437,7 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
         if (moved)
         {
             OnTaskDataChanged();
+            RefreshDependencyConflicts();
             _tasks.ResetBindings();
             InvalidateGantt();
         }

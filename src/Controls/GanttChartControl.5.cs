@@ -478,6 +478,15 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
     {
         ApplyLayoutUpdate();
         TaskGridView.SetColumnHeadersHeight(_renderer.EffectiveHeaderHeight);
+        ScrollToPendingInitialDate();
+    }
+
+    /// <summary>A snapshot's initial scroll date waits for the scroll bars, which are set up with the handle.</summary>
+    private void ScrollToPendingInitialDate()
+    {
+        if (_pendingInitialScrollDate is not DateTime date || !IsHandleCreated || GanttCanvas.Width == 0) return;
+        ScrollToDate(date, Models.Timeline.TimelineScrollAlignment.Left);
+        _pendingInitialScrollDate = null;
     }
 
     /// <summary>컨트롤 크기 변경 이벤트 핸들러</summary>

@@ -49,7 +49,7 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
                     _renderer.ViewStart = minDate;
                     _renderer.ViewEnd = maxDate;
                     RefreshCalendarBreakBlocksIfEnabled();
-                    EnableResourceGridMode();
+                    if (wrapper?.TaskTreeGrid == true) EnableTaskTreeGridMode(); else EnableResourceGridMode();
                 }
                 // A successful single-file load ends here and never reaches the resource/task file
                 // pair below.

@@ -167,11 +167,13 @@ public partial class GanttChartControl
         if (wrapper.ShowOrderGantt == true)
             SetOrderGanttVisible(true);
 
-        // These three values are only stored here, not applied; they are consumed later,
-        // presumably once tasks exist. A null in the wrapper overwrites any earlier pending value.
+        // These values are only stored here, not applied; they are consumed once tasks exist (the
+        // scroll once the scroll bars exist too). A null in the wrapper overwrites any earlier pending value.
         _pendingCollapsedTaskIds = wrapper.CollapsedTaskIds;
         _pendingPinnedMovableTaskIds = wrapper.PinnedMovableTaskIds;
         _pendingDependencyViolations = wrapper.DependencyViolations;
+        _pendingInitialSelectedTaskId = wrapper.InitialSelectedTaskId;
+        _pendingInitialScrollDate = wrapper.InitialScrollDate;
     }
 
     public void SetHiddenSeamMode(HiddenSeamMode mode)
@@ -446,7 +448,21 @@ public partial class GanttChartControl
     /// <summary>
     /// 태스크 → 이동 허용 리소스 id 집합.
     /// </summary>
-    public Func<GanttTask, ISet<int>?>? MovableResourceResolver { get; set; }
+    public Func<GanttTask, ISet<int>?>? MovableResourceResolver
+    {
+        get => _movableResourceResolver;
+        set { _movableResourceResolver = value; PinPendingMovableTasks(); }
+    }
+
+    Func<GanttTask, ISet<int>?>? _movableResourceResolver;
+
+    /// <summary>A snapshot's pins wait for the tasks and for the host's resolver, then are dropped.</summary>
+    private void PinPendingMovableTasks()
+    {
+        if (_pendingPinnedMovableTaskIds is not { Count: > 0 } || MovableResourceResolver is null || _tasks.Count == 0) return;
+        PinMovableResourceHighlight(_pendingPinnedMovableTaskIds);
+        _pendingPinnedMovableTaskIds = null;
+    }
 
     public Func<DragPreviewRequest, DragPreviewResult?>? DragPreviewResolver { get; set; }
 

@@ -45,6 +45,8 @@ namespace SyncGantt.Controls
         bool _inRollup;
         List<int> _pendingCollapsedTaskIds;
         List<int> _pendingPinnedMovableTaskIds;
+        int? _pendingInitialSelectedTaskId;
+        DateTime? _pendingInitialScrollDate;
         private ICalendarServiceCache _calendarCache;
         private IWorkCalendarService _collapsedOverrideService;
         private readonly CalendarChangeBatch _calendarChanges;

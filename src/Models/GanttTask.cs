@@ -11,8 +11,13 @@ using SkiaSharp;
 /// handler that reads the task always sees the new value. Derived properties such as Duration are
 /// announced separately by the setters that change their inputs.
 /// </summary>
-public sealed class GanttTask : INotifyPropertyChanged
+public sealed class GanttTask : INotifyPropertyChanged, IJsonOnDeserializing, IJsonOnDeserialized
 {
+    // While a file is read the keys come in any order: the end is clamped once the start is known.
+    private bool _reading;
+    void IJsonOnDeserializing.OnDeserializing() => _reading = true;
+    void IJsonOnDeserialized.OnDeserialized() { _reading = false; EndDate = _endDate; }
+
     private string _name = string.Empty;
     private DateTime _startDate = DateTime.Today;
     /// <summary>
@@ -100,7 +105,7 @@ public sealed class GanttTask : INotifyPropertyChanged
         {
             // A value earlier than the start is clamped to the start rather than rejected. With a
             // start of 10:00, setting 08:00 stores 10:00 and Duration becomes zero.
-            _endDate = value < _startDate ? _startDate : value;
+            _endDate = value < _startDate && !_reading ? _startDate : value;
             OnPropertyChanged(nameof(EndDate));
             OnPropertyChanged(nameof(Duration));
         }

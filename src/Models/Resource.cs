@@ -119,7 +119,13 @@ public sealed class Resource : INotifyPropertyChanged, IExtraValues
     /// 추가 값. 키 → 값이며 키는 대소문자를 구분하지 않는다.
     /// 설정된 값이 없으면 빈 사전을 돌려준다.
     /// </summary>
-    public IReadOnlyDictionary<string, string> Extras => _extras ?? EmptyExtras;
+    [JsonInclude]
+    public IReadOnlyDictionary<string, string> Extras
+    {
+        get => _extras ?? EmptyExtras;
+        // Set only when a file is read; the keys stay case-insensitive as SetExtra keeps them.
+        private set => _extras = value.Count == 0 ? null : value.ToDictionary(p => p.Key, p => p.Value, StringComparer.OrdinalIgnoreCase);
+    }
 
     /// <summary>
     /// One shared, read-only empty instance is returned while no extras are set. This means reading

@@ -19,10 +19,12 @@ public sealed class DataServiceTests : IDisposable
     {
         var resources = new ResourceJsonService();
         var sample = resources.CreateSampleData();
+        sample[0].SetExtra("Shift", "B");
         resources.SaveToFile(sample, PathOf("resources.json"));
         var loaded = resources.LoadFromFile(PathOf("resources.json"));
 
         Assert.Equal(sample.Select(r => (r.Id, r.Name, r.CalendarId, r.Capacity)), loaded.Select(r => (r.Id, r.Name, r.CalendarId, r.Capacity)));
+        Assert.Equal("B", loaded[0].Extras["shift"]);
         Assert.Contains("김철수", File.ReadAllText(PathOf("resources.json")));
         Assert.Empty(resources.LoadFromFile(PathOf("missing.json")));
 

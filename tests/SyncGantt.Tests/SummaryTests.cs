@@ -35,6 +35,12 @@ public class SummaryTests
         Assert.True(host.Chart.IsTaskExpanded(20));
         Assert.Contains(grid.Rows.Cast<DataGridViewRow>(), r => r.DataBoundItem == tasks[23]);
         Assert.True(host.Renderer.TryGetTaskBounds(23, out _));
+
+        // Bulk edits and deletes roll the summary up as a move does.
+        host.Chart.ApplyToTasks([23], t => (t.StartDate, t.EndDate) = (t.StartDate.AddDays(2), t.EndDate.AddDays(2)));
+        Assert.Equal(tasks[23].EndDate, tasks[20].EndDate);
+        host.Chart.DeleteTasksByIds([21]);
+        Assert.Equal(tasks[22].StartDate, tasks[20].StartDate);
     }
 
     [Fact]

@@ -116,10 +116,13 @@ public class TaskEditTests
         using var host = new ChartHost();
         var task = host.Chart.GetTaskById(9);
         var (start, span) = (task.StartDate, task.Duration);
+        var link = host.Chart.GetTaskById(10).DependencyLinks.Single(l => l.PredecessorId == 9);
+        host.Chart.ShowDependencyViolations = true;
         host.Chart.SelectTaskById(9);
 
         host.Key(Keys.Control | Keys.Right);
         Assert.Equal(start.AddDays(1), task.StartDate);
+        Assert.True(link.IsViolated, "the cut now ends after the weld starts");
         host.Key(Keys.Shift | Keys.Right);
         Assert.Equal(start.AddDays(1).AddHours(1), task.StartDate);
         host.Key(Keys.Alt | Keys.Right);
@@ -129,5 +132,6 @@ public class TaskEditTests
         host.Key(Keys.Control | Keys.Left);
         Assert.Equal(start, task.StartDate);
         Assert.Equal(span, task.Duration);
+        Assert.False(link.IsViolated);
     }
 }

@@ -23,6 +23,10 @@ public class TasksJsonTests
             Assert.Equal(new[] { "Cut", "Weld" }, loaded.Select(t => t.Name));
             Assert.Equal(b.StartDate, loaded[1].StartDate);
             Assert.Equal(b.DependencyLinks[0], Assert.Single(loaded[1].DependencyLinks));
+
+            // Keys in another order (endDate before startDate) give the same dates.
+            File.WriteAllText(path, """[{"endDate":"2026-03-03T17:00:00","id":1,"startDate":"2026-03-02T08:00:00"}]""");
+            Assert.Equal((a.StartDate, a.EndDate), service.LoadFromFile(path).Select(t => (t.StartDate, t.EndDate)).Single());
         }
         finally
         {
