@@ -86,9 +86,9 @@ namespace SyncGantt.Services
         {
             if (resourceTasks.Count == 0) return false;
 
-            // 비교 전에 자기 자신을 뺀 목록을 복사해 둔다
+            // 비교 전에 자기 자신과 요약 작업을 뺀 목록을 복사해 둔다 (요약 작업은 자식과 겹친다)
             var safeList = resourceTasks
-                .Where(t => t.Id != task.Id)
+                .Where(t => t.Id != task.Id && !t.IsSummary)
                 .ToList();
 
             foreach (var r in safeList)

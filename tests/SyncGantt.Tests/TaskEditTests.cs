@@ -99,6 +99,11 @@ public class TaskEditTests
             if (mode == TaskMoveMode.Manual)
             {
                 Assert.Equal(start, first.StartDate);
+                // A summary is no peer of its own children: Teardown shrinks inside its summary's span.
+                var (teardown, bar) = (host.Chart.GetTaskById(21), host.Bar(21));
+                var end = teardown.EndDate;
+                host.Gesture(new Point((int)bar.Right - 1, (int)bar.MidY), new Point((int)bar.Right - 1 - day / 2, (int)bar.MidY));
+                Assert.True(teardown.EndDate < end, "a summary's child shrinks in Manual mode");
                 continue;
             }
 
