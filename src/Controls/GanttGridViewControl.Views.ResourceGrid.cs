@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Linq;
 using SyncGantt.Models;
 using SyncGantt.Utils;
@@ -81,7 +82,10 @@ public partial class GanttGridViewControl
         {
             if (dataGridView1.DataSource is BindingSource bindingSource)
             {
-                return !string.IsNullOrEmpty(bindingSource.Filter);
+                // The list's own filter is read too: under Mono the source stores Filter only after
+                // the list has raised its reset, so the reset's handlers would see no filter.
+                return !string.IsNullOrEmpty(bindingSource.Filter)
+                    || !string.IsNullOrEmpty((bindingSource.List as IBindingListView)?.Filter);
             }
             return false;
         }

@@ -28,8 +28,8 @@ internal sealed class TaskViewBacking
     public void InvalidateVisibleTasks() => _visibleTasksDirty = true;
 
     /// <summary>
-    /// The result is cached until InvalidateVisibleTasks or DisableFilter marks it dirty;
-    /// RecalculateFilter does not invalidate it.
+    /// The result is cached until InvalidateVisibleTasks, RecalculateFilter or DisableFilter
+    /// marks it dirty.
     /// </summary>
     public List<GanttTask> GetRenderTasks()
     {
@@ -86,6 +86,7 @@ internal sealed class TaskViewBacking
             }
             _useFilteredTasks = true;
         }
+        _visibleTasksDirty = true;
 
         _filteredTasks.RaiseListChangedEvents = true;
         _filteredTasks.ResetBindings();

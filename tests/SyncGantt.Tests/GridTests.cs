@@ -37,6 +37,14 @@ public class GridTests
 
         host.Chart.GetGanttGridView().ClearAllFilters();
         Assert.Equal(5, host.GridRows().Length);
+        // A first filter that matches no row leaves no bar on the chart.
+        popup = Popup(0);
+        popup.SetInitialFocus();
+        ChartHost.Field<TextBox>(popup, "searchValueTextBox").Text = "zzz";
+        Assert.True(host.WaitFor(() => host.GridRows().Length == 0), string.Join(",", host.GridRows()));
+        host.Pump();
+        Assert.DoesNotContain(host.Chart.GetTasks(), t => host.Renderer.TryGetTaskBounds(t.Id, out _));
+        host.Chart.GetGanttGridView().ClearAllFilters();
 
         host.Mouse("MouseClick", host.Header(0, l => l.TitleBounds), target: grid);
         host.Pump();
