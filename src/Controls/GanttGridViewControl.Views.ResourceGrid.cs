@@ -85,7 +85,8 @@ public partial class GanttGridViewControl
                 // The list's own filter is read too: under Mono the source stores Filter only after
                 // the list has raised its reset, so the reset's handlers would see no filter.
                 return !string.IsNullOrEmpty(bindingSource.Filter)
-                    || !string.IsNullOrEmpty((bindingSource.List as IBindingListView)?.Filter);
+                    || !string.IsNullOrEmpty((bindingSource.List as IBindingListView)?.Filter)
+                    || (IsResourceMode && (_visibleResourceIdFilter?.Count ?? 0) > 0);
             }
             return false;
         }
@@ -94,15 +95,15 @@ public partial class GanttGridViewControl
     /// <summary>
     /// 리소스 필터(바인딩 Filter 또는 행 가시성) 활성 여부.
     /// </summary>
-    internal bool HasAnyResourceFilter => HasResourceFilter || (IsResourceMode && (_visibleResourceIdFilter?.Count ?? 0) > 0);
+    internal bool HasAnyResourceFilter => HasResourceFilter;
 
     /// <summary>
     /// 현재 활성화된 리소스 필터 ID들 가져오기
     /// </summary>
     public List<int> GetActiveResourceFilter()
     {
-        // This always returns an empty list.
-        List<int> resourceIds = new();
+        // The ids of the rows the filters leave, or none while no filter is set.
+        List<int> resourceIds = HasResourceFilter ? GetActiveResourceIds() : new();
 
         return resourceIds;
     }

@@ -45,6 +45,12 @@ public class GridTests
         host.Pump();
         Assert.DoesNotContain(host.Chart.GetTasks(), t => host.Renderer.TryGetTaskBounds(t.Id, out _));
         host.Chart.GetGanttGridView().ClearAllFilters();
+        var view = host.Chart.GetGanttGridView();
+        view.ApplyResourceFilter([2, 1]);
+        Assert.Equal((true, "리소스 필터 활성"), (view.HasResourceFilter, view.GetResourceFilterStatus()));
+        Assert.Equal([1, 2], view.GetActiveResourceFilter());
+        view.RemoveResourceFilter();
+        Assert.Empty(view.GetActiveResourceFilter());
 
         host.Mouse("MouseClick", host.Header(0, l => l.TitleBounds), target: grid);
         host.Pump();
