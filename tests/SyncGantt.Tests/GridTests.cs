@@ -58,7 +58,10 @@ public class GridTests
         Assert.True(host.Bar(3).Top < host.Bar(1).Top, "the chart lanes follow the sorted rows");
 
         var rule = host.Chart.GetGanttGridView().ColorRuleManager.CreateRule();
+        var repainted = false;
+        grid.Invalidated += (_, _) => repainted = true;
         (rule.ColumnName, rule.Operator, rule.Value, rule.BackgroundColor) = ("Department", ComparisonOperator.Equals, "Quality", Color.Khaki);
+        Assert.True(repainted, "a rule edited through the rule list repaints the grid");
         var shot = host.Snapshot(grid);
         var qc = grid.GetCellDisplayRectangle(1, 3, false);
         var cut = grid.GetCellDisplayRectangle(1, 1, false);

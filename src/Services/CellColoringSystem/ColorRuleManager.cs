@@ -142,6 +142,7 @@ namespace SyncGantt.Services.CellColoringSystem
                 // The policy is registered again so that the column map is rebuilt from its
                 // current SupportedColumns.
                 RefreshPolicyMapping();
+                RefreshDataGridView();
             };
         }
 
