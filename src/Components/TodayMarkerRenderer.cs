@@ -79,7 +79,9 @@ internal sealed class TodayMarkerRenderer : IDisposable
             return;
 
         float radius = Math.Min(3.5f, (x2 - x1) / 2f - 1f);
-        if (radius < 4f)
+        // A column narrower than 6 px, the least width a header label is given
+        // (TimelineUnitThresholds.MinLabelWidth), has no room for the dot.
+        if (radius < 2f)
             return;
 
         // Placed 6 px above the same 48 px baseline the triangle uses.

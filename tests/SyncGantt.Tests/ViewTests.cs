@@ -18,6 +18,10 @@ public class ViewTests
         int Inks(int top) => Enumerable.Range(0, width).SelectMany(x => Enumerable.Range(top, 16).Select(y => shot.GetPixel(x, y).ToArgb())).Distinct().Count();
         Assert.True(Inks(4) > 3 && Inks(28) > 3, "both header rows carry labels");
 
+        // In Day zoom the today line goes with a dot on today's header column.
+        chart.SetTodayLineVisible(false);
+        Assert.True(ChartHost.Differ(shot, host.Snapshot(), new SKRect(0, 0, width, host.Renderer.EffectiveHeaderHeight)) > 0, "the today dot");
+        chart.SetTodayLineVisible(true);
         var body = new SKRect(0, host.Renderer.EffectiveHeaderHeight, width, host.Canvas.Height);
         foreach (var hide in new Action[] { () => chart.SetTodayLineVisible(false), () => chart.SetDependencyLinksVisible(false), () => chart.SetNonWorkingBackgroundVisible(false) })
         {
