@@ -249,5 +249,12 @@ public class FrameStats
 
     public void Print()
     {
+        Console.WriteLine($"Frames: {FrameCount} kept of {TotalFrames} in {SessionSeconds:F1} s, {AvgFps:F1} fps");
+        Console.WriteLine($"Frame ms: avg {AvgFrameMs:F2}, min {MinFrameMs:F2}, median {MedianFrameMs:F2}, p95 {P95FrameMs:F2}, " +
+                          $"p99 {P99FrameMs:F2}, max {MaxFrameMs:F2}; over 16 ms {FramesOver16ms}, over 33 ms {FramesOver33ms}");
+        Console.WriteLine($"Section avg ms: base layer {AvgBaseLayerMs:F2}, header {AvgHeaderMs:F2}, tasks {AvgTasksMs:F2}, overlay {AvgOverlayMs:F2}");
+        Console.WriteLine($"Cache: {CacheHitRate:F1}% hits ({CacheHits} hits, {CacheMisses} misses)");
+        Console.WriteLine($"Base layer: {BaseLayerRebuilds} rebuilds ({BaseLayerRebuildRate:F1}%), " +
+                          $"{BaseLayerIncrementals} incremental ({BaseLayerIncrementalRate:F1}%, avg {AvgBaseLayerIncrementalMs:F2} ms)");
     }
 }

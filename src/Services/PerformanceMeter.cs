@@ -124,6 +124,7 @@ public class PerformanceMeter
     {
         foreach (var m in _measurements.OrderBy(m => m.Category).ThenBy(m => m.Name))
         {
+            Console.WriteLine($"[{m.Category}] {m.Name}: {m.ElapsedMs:F2} ms, memory {m.MemoryDeltaBytes:+#;-#;0} bytes, GC {m.GcGen0}/{m.GcGen1}/{m.GcGen2}");
         }
     }
 
@@ -233,5 +234,9 @@ public record MeasurementStats
     public double P99Ms { get; init; }
     public double StdDevMs { get; init; }
 
-    public void Print() { }
+    public void Print()
+    {
+        Console.WriteLine($"[{Category}] {Name} x{Iterations}: avg {AvgMs:F3} ms, min {MinMs:F3}, median {MedianMs:F3}, " +
+                          $"p95 {P95Ms:F3}, p99 {P99Ms:F3}, max {MaxMs:F3}, std dev {StdDevMs:F3}");
+    }
 }

@@ -67,6 +67,19 @@ public sealed class ToolingTests : IDisposable
         Assert.Equal((600, 605L, 120, 75.0), (frames.FrameCount, frames.TotalFrames, frames.BaseLayerRebuilds, frames.CacheHitRate));
         var recent = profiler.GetRecentFrames();
         Assert.Equal(new[] { true, false, false, false, false, true }, recent.Take(6).Select(f => f.BaseLayerRebuilt));
+
+        var console = Console.Out;
+        var printed = new StringWriter();
+        Console.SetOut(printed);
+        try { meter.PrintSummary(); stats.Print(); frames.Print(); }
+        finally { Console.SetOut(console); }
+        var lines = printed.ToString().Split('\n');
+        Assert.StartsWith("[] scope:", lines[0]);
+        Assert.StartsWith("[data] sort:", lines[1]);
+        Assert.StartsWith("[] copy x20: avg", lines[2]);
+        Assert.StartsWith("Frames: 600 kept of 605", lines[3]);
+        Assert.Contains("(3 hits, 1 misses)", lines[6]);
+        Assert.Contains("120 rebuilds", lines[7]);
     }
 
     [Fact]
