@@ -37,6 +37,20 @@ public class GridTests
 
         host.Chart.GetGanttGridView().ClearAllFilters();
         Assert.Equal(5, host.GridRows().Length);
+        // A first filter that matches no row leaves no bar on the chart.
+        popup = Popup(0);
+        popup.SetInitialFocus();
+        ChartHost.Field<TextBox>(popup, "searchValueTextBox").Text = "zzz";
+        Assert.True(host.WaitFor(() => host.GridRows().Length == 0), string.Join(",", host.GridRows()));
+        host.Pump();
+        Assert.DoesNotContain(host.Chart.GetTasks(), t => host.Renderer.TryGetTaskBounds(t.Id, out _));
+        host.Chart.GetGanttGridView().ClearAllFilters();
+        var view = host.Chart.GetGanttGridView();
+        view.ApplyResourceFilter([2, 1]);
+        Assert.Equal((true, "리소스 필터 활성"), (view.HasResourceFilter, view.GetResourceFilterStatus()));
+        Assert.Equal([1, 2], view.GetActiveResourceFilter());
+        view.RemoveResourceFilter();
+        Assert.Empty(view.GetActiveResourceFilter());
 
         host.Mouse("MouseClick", host.Header(0, l => l.TitleBounds), target: grid);
         host.Pump();
@@ -44,7 +58,10 @@ public class GridTests
         Assert.True(host.Bar(3).Top < host.Bar(1).Top, "the chart lanes follow the sorted rows");
 
         var rule = host.Chart.GetGanttGridView().ColorRuleManager.CreateRule();
+        var repainted = false;
+        grid.Invalidated += (_, _) => repainted = true;
         (rule.ColumnName, rule.Operator, rule.Value, rule.BackgroundColor) = ("Department", ComparisonOperator.Equals, "Quality", Color.Khaki);
+        Assert.True(repainted, "a rule edited through the rule list repaints the grid");
         var shot = host.Snapshot(grid);
         var qc = grid.GetCellDisplayRectangle(1, 3, false);
         var cut = grid.GetCellDisplayRectangle(1, 1, false);
