@@ -36,7 +36,7 @@ internal sealed class AuxChartControl : UserControl
     private AuxBaseLayerKey? _renderedKey; // 마지막 렌더 시점의 콘텐츠 키(회전 판정용)
 
     // ── 툴팁 ──
-    private readonly ToolTip _toolTip;
+    private readonly GanttToolTip _toolTip;
     /// <summary>마지막으로 표시한 툴팁 문구 — 같은 문구에 대한 Show 재호출을 생략합니다.</summary>
     private string? _lastTooltipText;
     /// <summary>마지막 툴팁 표시 위치 — 아주 경미한 좌표 변화는 재표시하지 않도록 합니다.</summary>

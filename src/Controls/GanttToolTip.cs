@@ -20,6 +20,7 @@ internal sealed class GanttToolTip : ToolTip
     private const int PaddingY = 6;
     private readonly Color _textColor = ColorTranslator.FromHtml("#1A1D23");
     private readonly Color _borderColor = ColorTranslator.FromHtml("#E7E9EF");
+    private string? _shownText;
 
     public GanttToolTip()
     {
@@ -31,6 +32,15 @@ internal sealed class GanttToolTip : ToolTip
     }
 
     internal ResolvedFontStyle TextStyle => _style;
+
+    /// <summary>
+    /// Shows the text and keeps it for the popup's size: Mono's Show leaves GetToolTip empty.
+    /// </summary>
+    public new void Show(string text, IWin32Window window, int x, int y, int duration)
+    {
+        _shownText = text;
+        base.Show(text, window, x, y, duration);
+    }
 
     internal Size MeasureText(string? text)
     {
@@ -68,7 +78,7 @@ internal sealed class GanttToolTip : ToolTip
 
     private void OnPopup(object? sender, PopupEventArgs e)
     {
-        var text = e.AssociatedControl is { } control ? GetToolTip(control) : null;
+        var text = _shownText ?? (e.AssociatedControl is { } control ? GetToolTip(control) : null);
         // The popup size comes from the same measurement that Render uses, so the drawn text fits
         // the window.
         e.ToolTipSize = MeasureText(text);

@@ -15,7 +15,7 @@ internal sealed class ResourceRowTooltipController : IDisposable
 {
     private readonly DataGridView _grid;
     private readonly Func<bool> _isResourceMode;
-    private readonly ToolTip _toolTip;
+    private readonly GanttToolTip _toolTip;
     private readonly ResourceTooltipContentService _contentService = new();
     private ResourceTooltipSettings _settings = ResourceTooltipSettings.Default;
     private string? _currentText;

@@ -11,8 +11,13 @@ public class TooltipTests
     public void TaskBarAndViolatedLinkShowTheirTooltips()
     {
         using var host = new ChartHost();
+        var tip = ChartHost.Field<GanttToolTip>(host.Tooltips, "_toolTip");
+        var popup = Size.Empty;
+        tip.Popup += (_, e) => popup = e.ToolTipSize;
         host.MoveTo(Center(host.Bar(1)));
         Assert.Contains("A-100 Cut", host.Tooltips.CurrentTaskTooltipText);
+        // The popup is sized for the text it shows.
+        Assert.Equal(tip.MeasureText(host.Tooltips.CurrentTaskTooltipText), popup);
 
         // The weld is moved to start before the cut ends: its FS link is violated, and hovering the link says so.
         host.Chart.ShowDependencyViolations = true;
