@@ -13,7 +13,7 @@ public partial class GanttGridViewControl
     public int FirstDisplayedScrollingRowIndex
     {
         get => dataGridView1.FirstDisplayedScrollingRowIndex;
-        set => dataGridView1.FirstDisplayedScrollingRowIndex = value;
+        set => MonoWinForms.SetFirstDisplayedScrollingRowIndex(dataGridView1, value);
     }
 
     /// <summary>화면 기준 첫 표시 행의 '보이는 행' 인덱스.</summary>
@@ -28,7 +28,7 @@ public partial class GanttGridViewControl
         var rowIndex = GridVisibleRowIndex.AbsoluteIndexOf(dataGridView1.Rows, visibleOrdinal);
         if (rowIndex < 0) return false;
         // Visible ordinal is turned into an absolute row index so hidden rows are skipped.
-        dataGridView1.FirstDisplayedScrollingRowIndex = rowIndex;
+        MonoWinForms.SetFirstDisplayedScrollingRowIndex(dataGridView1, rowIndex);
         return true;
     }
 

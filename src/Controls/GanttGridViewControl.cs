@@ -453,7 +453,7 @@ namespace SyncGantt.Controls
         private void InitializeComponent()
         {
             components = new Container();
-            dataGridView1 = new DataGridView();
+            dataGridView1 = new RowScrollingDataGridView();
             columnHeaderContextMenu = new ContextMenuStrip(components);
             clearFiltersMenuItem = new ToolStripMenuItem();
             ((System.ComponentModel.ISupportInitialize)dataGridView1).BeginInit();

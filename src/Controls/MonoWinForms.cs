@@ -20,6 +20,16 @@ internal static class MonoWinForms
         if (!IsMono) HookDpiChanged(control, handler);
     }
 
+    /// <summary>
+    /// Sets the grid's first displayed row. Mono's DataGridView only keeps the value; its rows follow the hidden
+    /// vertical bar when it handles a resize, which a <see cref="RowScrollingDataGridView"/> asks for.
+    /// </summary>
+    public static void SetFirstDisplayedScrollingRowIndex(DataGridView grid, int rowIndex)
+    {
+        grid.FirstDisplayedScrollingRowIndex = rowIndex;
+        if (IsMono && grid is RowScrollingDataGridView rows) rows.ScrollRowsTo(rowIndex);
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static int DeviceUnits(Control control, int value) => control.LogicalToDeviceUnits(value);
 
@@ -28,5 +38,49 @@ internal static class MonoWinForms
     {
         control.DpiChangedAfterParent -= handler;
         control.DpiChangedAfterParent += handler;
+    }
+}
+
+/// <summary>
+/// A DataGridView whose rows can be scrolled under Mono: the vertical bar takes the offset of the row's top,
+/// and the grid scrolls its rows to the bar's value as it does on a resize.
+/// </summary>
+internal sealed class RowScrollingDataGridView : DataGridView
+{
+    private int _rowsOffset;
+    private bool _inWheel;
+
+    internal void ScrollRowsTo(int rowIndex)
+    {
+        var offset = 0;
+        for (var i = 0; i < rowIndex; i++)
+            if (Rows[i].Visible) offset += Rows[i].Height;
+        VerticalScrollBar.Maximum = Math.Max(VerticalScrollBar.Maximum, offset);
+        VerticalScrollBar.Value = _rowsOffset = offset;
+        OnResize(EventArgs.Empty);
+    }
+
+    /// <summary>Mono's wheel moves the bar a few pixels after the MouseWheel handlers chose the row.</summary>
+    protected override void OnMouseWheel(MouseEventArgs e)
+    {
+        _inWheel = true;
+        base.OnMouseWheel(e);
+        _inWheel = false;
+        if (MonoWinForms.IsMono) ScrollRowsTo(FirstDisplayedScrollingRowIndex);
+    }
+
+    /// <summary>
+    /// Mono also scrolls the rows on its own (to a new current cell), keeps FirstDisplayedScrollingRowIndex and
+    /// reports a horizontal scroll: the top row is read back and the scroll reported as vertical.
+    /// </summary>
+    protected override void OnScroll(ScrollEventArgs e)
+    {
+        if (MonoWinForms.IsMono && !_inWheel && VerticalScrollingOffset != _rowsOffset)
+        {
+            _rowsOffset = VerticalScrollingOffset;
+            FirstDisplayedScrollingRowIndex = HitTest(1, ColumnHeadersHeight + 1).RowIndex;
+            e = new ScrollEventArgs(e.Type, e.OldValue, e.NewValue, ScrollOrientation.VerticalScroll);
+        }
+        base.OnScroll(e);
     }
 }

@@ -124,7 +124,15 @@ public class ViewTests
             host.Mouse("MouseWheel", new Point(300, 300), MouseButtons.None, delta: -240);
             host.Pump();
             Assert.Equal(2, chart.GetGanttGridView().FirstDisplayedScrollingRowIndex);
+            Assert.Equal(2, host.Grid.HitTest(1, host.Grid.ColumnHeadersHeight + 1).RowIndex);
             Assert.Equal(2 * host.Renderer.RowHeight, host.Renderer.ScrollY);
+
+            // Opening the task tree with a task selected scrolls the grid to its row, and the chart with it.
+            chart.SelectTask(chart.GetTasks().Single(t => t.Id == 12));
+            chart.EnableTaskTreeGridMode();
+            host.Pump();
+            var top = host.Grid.HitTest(1, host.Grid.ColumnHeadersHeight + 1).RowIndex;
+            Assert.Equal((top, top * host.Renderer.RowHeight), (chart.GetGanttGridView().FirstDisplayedScrollingRowIndex, host.Renderer.ScrollY));
         }
         finally
         {
