@@ -35,7 +35,11 @@ public class GridTests
         Assert.True(host.WaitFor(() => host.GridRows().Length == 3), string.Join(",", host.GridRows()));
         Assert.Equal(["Cutting line", "Welding line", "Assembly line"], host.GridRows());
 
-        host.Chart.GetGanttGridView().ClearAllFilters();
+        // A right click on a header opens its menu, whose item clears every filter.
+        host.Mouse("MouseClick", host.Header(0, l => l.TitleBounds), MouseButtons.Right, target: grid);
+        var menu = grid.Columns[0].HeaderCell.ContextMenuStrip!;
+        Assert.True(menu.Visible);
+        menu.Items[0].PerformClick();
         Assert.Equal(5, host.GridRows().Length);
 
         host.Mouse("MouseClick", host.Header(0, l => l.TitleBounds), target: grid);

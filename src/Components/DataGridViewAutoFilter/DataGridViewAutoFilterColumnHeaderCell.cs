@@ -164,12 +164,18 @@ public class DataGridViewAutoFilterColumnHeaderCell : DataGridViewColumnHeaderCe
 
     /// <summary>
     /// Mono's DataGridView raises ColumnHeaderMouseClick but never hands the click to the header
-    /// cell's OnMouseClick, so under Mono the grid's event passes it on.
+    /// cell's OnMouseClick, nor opens the cell's ContextMenuStrip on a right click, so under Mono
+    /// the grid's event passes the click on and opens the menu.
     /// </summary>
     internal static void RouteMonoHeaderClicks(DataGridView grid)
     {
         if (!MonoWinForms.IsMono) return;
         grid.ColumnHeaderMouseClick += (_, e) => (grid.Columns[e.ColumnIndex].HeaderCell as DataGridViewAutoFilterColumnHeaderCell)?.OnMouseClick(e);
+        grid.ColumnHeaderMouseClick += (_, e) =>
+        {
+            if (e.Button == MouseButtons.Right)
+                grid.Columns[e.ColumnIndex].HeaderCell.ContextMenuStrip?.Show(grid, grid.GetCellDisplayRectangle(e.ColumnIndex, -1, false).Location + new Size(e.X, e.Y));
+        };
     }
 
     /// <summary>
