@@ -231,6 +231,8 @@ namespace SyncGantt.Controls
         {
             dataGridView1.AlternatingRowsDefaultCellStyle.BackColor =
                 _enableAlternateRowBackground ? _alternateRowBackColor : Color.Empty;
+            // Mono's grid does not repaint for a changed style.
+            dataGridView1.Invalidate();
         }
         #endregion
 

@@ -48,7 +48,10 @@ public class AppearanceTests
 
         var grid = host.Grid;
         host.Chart.SetAlternateRowBackgroundVisible(true);
+        var repainted = false;
+        grid.Invalidated += (_, _) => repainted = true;
         host.Chart.SetAlternateRowBackColor(Color.Khaki);
+        Assert.True(repainted, "the grid repaints in its new row colour");
         var rows = host.Snapshot(grid);
         var r0 = grid.GetRowDisplayRectangle(0, false);
         var r1 = grid.GetRowDisplayRectangle(1, false);
