@@ -455,7 +455,7 @@ namespace SyncGantt.Controls
         private void InitializeComponent()
         {
             components = new Container();
-            dataGridView1 = new RowScrollingDataGridView();
+            dataGridView1 = new MonoDataGridView();
             columnHeaderContextMenu = new ContextMenuStrip(components);
             clearFiltersMenuItem = new ToolStripMenuItem();
             ((System.ComponentModel.ISupportInitialize)dataGridView1).BeginInit();

@@ -22,12 +22,12 @@ internal static class MonoWinForms
 
     /// <summary>
     /// Sets the grid's first displayed row. Mono's DataGridView only keeps the value; its rows follow the hidden
-    /// vertical bar when it handles a resize, which a <see cref="RowScrollingDataGridView"/> asks for.
+    /// vertical bar when it handles a resize, which a <see cref="MonoDataGridView"/> asks for.
     /// </summary>
     public static void SetFirstDisplayedScrollingRowIndex(DataGridView grid, int rowIndex)
     {
         grid.FirstDisplayedScrollingRowIndex = rowIndex;
-        if (IsMono && grid is RowScrollingDataGridView rows) rows.ScrollRowsTo(rowIndex);
+        if (IsMono && grid is MonoDataGridView rows) rows.ScrollRowsTo(rowIndex);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -42,13 +42,15 @@ internal static class MonoWinForms
 }
 
 /// <summary>
-/// A DataGridView whose rows can be scrolled under Mono: the vertical bar takes the offset of the row's top,
-/// and the grid scrolls its rows to the bar's value as it does on a resize.
+/// The grid's DataGridView, which mends under Mono its row scrolling and Ctrl+click; elsewhere it is a plain
+/// DataGridView. Rows scroll through the vertical bar: it takes the offset of the row's top, and the grid scrolls
+/// its rows to the bar's value as it does on a resize.
 /// </summary>
-internal sealed class RowScrollingDataGridView : DataGridView
+internal sealed class MonoDataGridView : DataGridView
 {
     private int _rowsOffset;
     private bool _inWheel;
+    private bool _holdSelectionChanged;
 
     internal void ScrollRowsTo(int rowIndex)
     {
@@ -82,5 +84,32 @@ internal sealed class RowScrollingDataGridView : DataGridView
             e = new ScrollEventArgs(e.Type, e.OldValue, e.NewValue, ScrollOrientation.VerticalScroll);
         }
         base.OnScroll(e);
+    }
+
+    /// <summary>
+    /// Mono's mouse-down on a bound grid moves the list position, which selects the clicked row alone, and Ctrl
+    /// then toggles it off: with Ctrl held the rows selected before are kept, the clicked row toggled, and the
+    /// selection change raised once.
+    /// </summary>
+    protected override void OnMouseDown(MouseEventArgs e)
+    {
+        var row = HitTest(e.X, e.Y).RowIndex;
+        if (!MonoWinForms.IsMono || ModifierKeys != Keys.Control || row < 0)
+        {
+            base.OnMouseDown(e);
+            return;
+        }
+        var kept = SelectedRows.Cast<DataGridViewRow>().Select(r => r.Index).ToList();
+        _holdSelectionChanged = true;
+        base.OnMouseDown(e);
+        foreach (var i in kept) Rows[i].Selected = true;
+        Rows[row].Selected = !kept.Contains(row);
+        _holdSelectionChanged = false;
+        base.OnSelectionChanged(EventArgs.Empty);
+    }
+
+    protected override void OnSelectionChanged(EventArgs e)
+    {
+        if (!_holdSelectionChanged) base.OnSelectionChanged(e);
     }
 }

@@ -1,3 +1,4 @@
+using System.Reflection;
 using SyncGantt.Models;
 using SyncGantt.Tests.Support;
 
@@ -46,6 +47,16 @@ public class SelectionTests
         grid.Rows.Cast<DataGridViewRow>().Single(r => ((GanttTask)r.DataBoundItem).Id == 7).Selected = true;
         host.Pump();
         Assert.Equal(new[] { 7 }, Selected(host));
+
+        // Ctrl+click on task 3's row adds it; Ctrl is held in the X keyboard state that Mono's WinForms reads.
+        var keyboard = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11")!.GetField("Keyboard", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+        var keys = ChartHost.Field<byte[]>(keyboard, "key_state_table");
+        var row3 = grid.InnerDataGridView.GetRowDisplayRectangle(grid.Rows.Cast<DataGridViewRow>().Single(r => ((GanttTask)r.DataBoundItem).Id == 3).Index, false);
+        keys[(int)Keys.ControlKey] = 0x80;
+        host.Mouse("MouseDown", new Point(row3.Left + 20, row3.Top + row3.Height / 2), target: grid.InnerDataGridView);
+        keys[(int)Keys.ControlKey] = 0;
+        Assert.Equal(new[] { 3, 7 }, Selected(host));
+        Assert.Equal(new[] { 3, 7 }, GridSelection(host));
     }
 
     [Fact]
