@@ -231,6 +231,8 @@ namespace SyncGantt.Controls
         {
             dataGridView1.AlternatingRowsDefaultCellStyle.BackColor =
                 _enableAlternateRowBackground ? _alternateRowBackColor : Color.Empty;
+            // Mono's grid does not repaint for a changed style.
+            dataGridView1.Invalidate();
         }
         #endregion
 
@@ -453,7 +455,7 @@ namespace SyncGantt.Controls
         private void InitializeComponent()
         {
             components = new Container();
-            dataGridView1 = new DataGridView();
+            dataGridView1 = new MonoDataGridView();
             columnHeaderContextMenu = new ContextMenuStrip(components);
             clearFiltersMenuItem = new ToolStripMenuItem();
             ((System.ComponentModel.ISupportInitialize)dataGridView1).BeginInit();
