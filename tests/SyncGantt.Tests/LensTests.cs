@@ -61,7 +61,7 @@ public class LensTests
         host.Chart.SetLensPreviewEnabled(false);
         Assert.Equal(LensPreviewState.Idle, host.Lens.State);
 
-        host.Chart.SetLensPreviewSettings(new LensPreviewSettings { HoverDelayMs = 1, AutoCloseMs = 30, TriggerThresholdPx = 12 });
+        host.Chart.SetLensPreviewSettings(new LensPreviewSettings { HoverDelayMs = 1, AutoCloseMs = 200, TriggerThresholdPx = 12 });
         host.MoveTo(Center(host.Bar(1)));
         OpenOverInspection(host);
         Assert.True(host.WaitFor(() => host.Lens.State == LensPreviewState.Idle), "the lens closes by itself after its auto-close time");
