@@ -13,6 +13,7 @@ public class ViewTests
         using var host = new ChartHost();
         var chart = host.Chart;
         chart.FitDateRangeIntoView(DateTime.Now.AddDays(-1), chart.GetTasks().Max(t => t.EndDate));
+        chart.SetZoom(ZoomLevel.Day);
         var shot = host.Snapshot();
         var width = host.Canvas.Width;
         int Inks(int top) => Enumerable.Range(0, width).SelectMany(x => Enumerable.Range(top, 16).Select(y => shot.GetPixel(x, y).ToArgb())).Distinct().Count();
