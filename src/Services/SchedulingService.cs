@@ -48,7 +48,8 @@ namespace SyncGantt.Services
 
         public void ChainMove(GanttTask movedTask, IList<GanttTask> resourceTasks, Func<GanttTask, IWorkCalendarService> calendarResolver)
         {
-            var chain = new List<GanttTask>(resourceTasks);
+            // As in RowOverlapResolver, summaries are neither pushed nor raise the row end (they span their children).
+            var chain = resourceTasks.Where(t => !t.IsSummary).ToList();
             // The moved task is added if missing so it takes part in the sort; membership is
             // judged by Id.
             if (!chain.Any(t => t.Id == movedTask.Id))

@@ -90,7 +90,7 @@ public class TaskEditTests
         {
             using var host = new ChartHost();
             host.Chart.TaskMoveMode = mode;
-            var (first, peer) = (host.Chart.GetTaskById(1), host.Chart.GetTaskById(5));
+            var (first, peer, teardown) = (host.Chart.GetTaskById(1), host.Chart.GetTaskById(5), host.Chart.GetTaskById(21));
             var (start, peerStart) = (first.StartDate, peer.StartDate);
             var from = ChartHost.Center(host.Bar(1));
             var day = host.At(start.AddDays(1), 1).X - host.At(start, 1).X;
@@ -100,7 +100,7 @@ public class TaskEditTests
             {
                 Assert.Equal(start, first.StartDate);
                 // A summary is no peer of its own children: Teardown shrinks inside its summary's span.
-                var (teardown, bar) = (host.Chart.GetTaskById(21), host.Bar(21));
+                var bar = host.Bar(21);
                 var end = teardown.EndDate;
                 host.Gesture(new Point((int)bar.Right - 1, (int)bar.MidY), new Point((int)bar.Right - 1 - day / 2, (int)bar.MidY));
                 Assert.True(teardown.EndDate < end, "a summary's child shrinks in Manual mode");
@@ -112,6 +112,15 @@ public class TaskEditTests
             Assert.True(mode != TaskMoveMode.Auto || peer.StartDate >= first.EndDate, $"{mode}: the peer follows");
             Assert.True(mode != TaskMoveMode.Stack || host.Bar(1).Top != host.Bar(5).Top, "stacked bars lie in separate lanes");
             Assert.True(mode != TaskMoveMode.Overlap || ChartHost.Field<int?>(host.Chart, "_overlapTopTaskId") == 1, "the dropped bar is drawn on top");
+            if (mode != TaskMoveMode.Auto)
+                continue;
+
+            // The summary is no peer either: Teardown moves two days and Install follows only as far as they overlap.
+            var (install, teardownStart) = (host.Chart.GetTaskById(22), teardown.StartDate);
+            from = ChartHost.Center(host.Bar(21));
+            host.Gesture(from, new Point(from.X + 2 * day, from.Y));
+            Assert.InRange(teardown.StartDate - teardownStart.AddDays(2), -Pixelish, Pixelish);
+            Assert.InRange(install.StartDate - teardown.EndDate, TimeSpan.Zero, TimeSpan.FromDays(3));
         }
     }
 
