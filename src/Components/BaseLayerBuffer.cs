@@ -149,6 +149,7 @@ internal sealed class BaseLayerBuffer : IDisposable
         {
             // scroll verso il basso: il contenuto sale, la striscia scoperta è in fondo e la fascia di bordo sotto
             // l'header va ridisegnata
+            stripHeight += BodyEdgeBandHeight;
             stripTop = bufferH - stripHeight;
             // The band under the header now holds content that was moved up against it and must be
             // redrawn.
