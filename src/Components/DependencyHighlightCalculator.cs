@@ -82,18 +82,25 @@ public static class DependencyHighlightCalculator
 
         // Two bounded walks: everything upstream of a seed (collected through incoming
         // links, keyed by their predecessor) and everything downstream (outgoing links,
-        // keyed by their successor). The result is every link ending at a reachable node.
+        // keyed by their successor). The result is every link walked by either pass.
         var upstream = CollectReachable(anchors, index.Incoming, link => link.PredecessorId);
-        // Upstream and downstream nodes are merged into one set, so a seed reached both ways is
-        // counted once.
-        upstream.UnionWith(CollectReachable(anchors, index.Outgoing, link => link.SuccessorId));
+        // Upstream and downstream nodes are kept apart, so each contributes only the links in
+        // its own direction.
+        var downstream = CollectReachable(anchors, index.Outgoing, link => link.SuccessorId);
 
-        // The incoming links of every reachable node are gathered, which can include links from
-        // nodes outside the walk. For the chain A→B→C seeded at B, the set is {A,B,C} and the
-        // result is A→B and B→C.
+        // The incoming links of every upstream node and the outgoing links of every downstream
+        // node are gathered. For the chain A→B→C seeded at B, upstream is {A,B}, downstream is
+        // {B,C}, and the result is A→B and B→C.
         foreach (int nodeId in upstream)
         {
             foreach (var link in index.Incoming(nodeId))
+            {
+                result.Add(link);
+            }
+        }
+        foreach (int nodeId in downstream)
+        {
+            foreach (var link in index.Outgoing(nodeId))
             {
                 result.Add(link);
             }
