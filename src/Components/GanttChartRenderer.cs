@@ -1026,9 +1026,9 @@ internal sealed class GanttChartRenderer : IDisposable
 
         // Bar geometry from the row height.
         var barMetrics = RowBarMetricsMath.Resolve(RowHeight);
-        // The content height counts only the visible slice of tasks, which limits the opacity
-        // layer to rows that are actually drawn.
-        RenderTaskLayer(canvas, viewport, visibleTasks.Count * Math.Max(1, RowHeight), () =>
+        // The content height counts every task row, because RenderTaskLayer subtracts the full
+        // vertical scroll; this limits the opacity layer to where rows end.
+        RenderTaskLayer(canvas, viewport, tasks.Count * Math.Max(1, RowHeight), () =>
             _taskRenderer.Render(canvas, viewport, visibleTasks,
                 scale, ViewStart, ViewEnd,
                 ScrollX, ScrollY, ppu,
