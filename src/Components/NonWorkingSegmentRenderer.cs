@@ -341,9 +341,10 @@ internal sealed class NonWorkingSegmentRenderer : IDisposable
             var periodStart = period.Start;
             var periodEnd = period.End;
 
-            if (currentStart < periodStart)
+            var segmentEnd = periodStart < clampedEnd ? periodStart : clampedEnd;
+            if (currentStart < segmentEnd)
             {
-                result.Add((currentStart, periodStart));
+                result.Add((currentStart, segmentEnd));
             }
 
             currentStart = periodEnd > currentStart ? periodEnd : currentStart;
