@@ -222,7 +222,7 @@ internal sealed class BaseLayerBuffer : IDisposable
         _originY = plan.OriginY;
         // The rows are moved first; the clip that follows limits painting to the uncovered rows,
         // so moved content is never overwritten.
-        BitmapVerticalShift.ShiftRows(_bitmap!, plan.ShiftTop, bufferH, plan.ShiftDy);
+        BitmapVerticalShift.ShiftRows(_bitmap!, plan.ShiftTop, bufferH, -plan.ShiftDy);
         using var repaint = new SKRegion();
         repaint.SetRect(SKRectI.Create(0, plan.StripTop, bufferW, plan.StripHeight));
         if (plan.EdgeBandHeight > 0)

@@ -34,8 +34,8 @@ internal static class BitmapVerticalShift
         // Whole rows are copied as one block of RowBytes each, so row padding moves along with the
         // pixels.
         int byteCount = overlapRows * rowBytes;
-        span.Slice(destinationRow * rowBytes, byteCount)
-            .CopyTo(span.Slice(sourceRow * rowBytes, byteCount));
+        span.Slice(sourceRow * rowBytes, byteCount)
+            .CopyTo(span.Slice(destinationRow * rowBytes, byteCount));
     }
 
     private static Span<byte> GetWritableSpan(SKBitmap bitmap)
