@@ -170,12 +170,12 @@ internal sealed class TaskBarPainter : IDisposable
     public void DrawTaskBar(SKCanvas canvas, SKRect rect, float barHeight, TaskBarStyle? styleOverride, SKColor? barColorOverride)
     {
         var style = styleOverride ?? _style;
-        // _accentPaint is shared across bars, so a per-bar override is saved here and restored
+        // _barPaint is shared across bars, so a per-bar override is saved here and restored
         // after drawing; otherwise the next bar would inherit this colour.
-        var originalAccentColor = _accentPaint.Color;
+        var originalBarColor = _barPaint.Color;
         if (barColorOverride.HasValue)
         {
-            _accentPaint.Color = barColorOverride.Value;
+            _barPaint.Color = barColorOverride.Value;
         }
 
         // Drawn first so the bar fill, outline and stripe all paint over it.
@@ -227,7 +227,7 @@ internal sealed class TaskBarPainter : IDisposable
 
         if (barColorOverride.HasValue)
         {
-            _accentPaint.Color = originalAccentColor;
+            _barPaint.Color = originalBarColor;
         }
     }
 
@@ -494,7 +494,7 @@ internal sealed class TaskBarPainter : IDisposable
 
         foreach (var blur in _blurCache.Values)
         {
-            blur.Dispose();
+            blur?.Dispose();
         }
         _blurCache.Clear();
     }
