@@ -123,6 +123,7 @@ namespace SyncGantt.Components
 
             void TryClaim(int i, float width, Choice choice, bool reserveUpgrades)
             {
+                if (!Fits(candidates[i].CellWidth, width, minGap)) return;
                 float left = candidates[i].BoundaryX - width / 2f;
                 float right = left + width;
 
