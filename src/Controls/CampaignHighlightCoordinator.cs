@@ -177,6 +177,8 @@ internal sealed class CampaignHighlightCoordinator
             return false;
 
         _snapshotSignature = signature;
+        _bands = null;
+        _highlightDirty = true;
 
         _snapshot.Clear();
         _tasksById.Clear();
