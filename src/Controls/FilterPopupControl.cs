@@ -603,16 +603,19 @@ namespace SyncGantt.Controls
 
             // ItemCheck fires before the CheckedListBox commits the new state. The work is
             // deferred so that UpdateCheckAllState and the filter run after the list reflects the
-            // click. e.NewValue is still read from the captured args.
+            // click. e.NewValue and the clicked item are read before the work is deferred.
+            var clickedObject = filterCheckedListBox.Items[e!.Index];
+            bool newChecked = e.NewValue == CheckState.Checked;
             this.BeginInvoke((MethodInvoker)delegate
             {
                 // Windows CheckedListBox에서 클릭한 항목의 상태를 FilterItem에 반영
                 // e.CurrentValue가 아닌 e.NewValue를 사용하여 클릭한 항목의 새로운 상태 확인
-                if (filterCheckedListBox.Items[e!.Index] is SyncGantt.Models.Filter.FilterItem item)
+                if (clickedObject is SyncGantt.Models.Filter.FilterItem item)
                 {
-                    // This uses NewValue because the item's checked state in the list has not yet
-                    // changed when ItemCheck is raised.
-                    item.IsChecked = (e.NewValue == CheckState.Checked);
+                    // The list may have been rebuilt since ItemCheck was raised, so the item is
+                    // located again and takes the state the list now shows.
+                    int index = filterCheckedListBox.Items.IndexOf(item);
+                    item.IsChecked = index >= 0 ? filterCheckedListBox.GetItemChecked(index) : newChecked;
                 }
 
                 currentState.Mode = SyncGantt.Models.Filter.FilterMode.CheckBoxList;
@@ -773,6 +776,8 @@ namespace SyncGantt.Controls
 
         private void RestoreTextSearchMode()
         {
+            string? savedValue = currentState.SearchValue;
+            string? savedValue2 = currentState.SearchValue2;
             for (int i = 0; i < conditionComboBox.Items.Count; i++)
             {
                 if (conditionComboBox.Items[i] is ComboBoxItem item && item.Value == currentState.Condition)
@@ -786,8 +791,10 @@ namespace SyncGantt.Controls
             }
             // The real values are written with WindowText still possibly unset, so a restored
             // value could keep the gray placeholder colour.
-            searchValueTextBox.Text = currentState.SearchValue ?? "";
-            searchValue2TextBox.Text = currentState.SearchValue2 ?? "";
+            searchValueTextBox.Text = savedValue ?? "";
+            searchValue2TextBox.Text = savedValue2 ?? "";
+            currentState.SearchValue = savedValue;
+            currentState.SearchValue2 = savedValue2;
 
             if (currentState.Mode == SyncGantt.Models.Filter.FilterMode.TextSearch)
             {
