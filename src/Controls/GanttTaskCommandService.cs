@@ -238,6 +238,7 @@ internal sealed class GanttTaskCommandService
         IWorkCalendarService calendar = _host.CalendarCache.GetOrCreate(map);
         _host.SchedulingService.Recalculate(task, calendar);
 
+        _host.MarkResourceAllocationsDirty();
         _host.NotifyTaskDataChanged();
         _host.RefreshFilteredTasksIfActive();
         _host.MarkRowLayoutsDirty();
