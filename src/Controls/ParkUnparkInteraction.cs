@@ -362,6 +362,11 @@ internal sealed class ParkUnparkInteraction : IDisposable
 
     public void UnparkAtDropPosition(int taskId, Point cursorScreen, Point anchor)
     {
+        if (_context.IsReadOnly)
+        {
+            _context.InvalidateGantt(contentChanged: false);
+            return;
+        }
         var parked = _context.Parking.Find(taskId);
         if (parked == null)
         {
