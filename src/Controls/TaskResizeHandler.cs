@@ -150,6 +150,9 @@ internal sealed class TaskResizeHandler
         // the properties before the restore callback runs.
         var originalStart = OriginalStart;
         var originalEnd = OriginalEnd;
+        var originalWorkingDuration = _originalWorkingDuration;
+        var originalEffortHours = _originalEffortHours;
+        var resizeTask = ResizeTask;
 
         var calendar = context.ResolveCalendar(ResizeTask);
         var (newStart, newEnd) = GetPreviewDates(context.Renderer, calendar);
@@ -172,10 +175,10 @@ internal sealed class TaskResizeHandler
             calendar,
             onManualConflict: () =>
             {
-                ResizeTask.StartDate = originalStart;
-                ResizeTask.EndDate = originalEnd;
-                ResizeTask.WorkingDuration = _originalWorkingDuration;
-                ResizeTask.EffortHours = _originalEffortHours;
+                resizeTask.StartDate = originalStart;
+                resizeTask.EndDate = originalEnd;
+                resizeTask.WorkingDuration = originalWorkingDuration;
+                resizeTask.EffortHours = originalEffortHours;
             });
 
         ResetState();
