@@ -85,9 +85,9 @@ namespace SyncGantt.Services.CellColoringSystem
         /// <returns>着色結果、対象外の場合はnull</returns>
         public CellColorResult? EvaluateColor(string columnName, object? value, object? rowData = null)
         {
-            // The key holds only the value's hash, so two different values that share a hash share
-            // a cached result, and a null value shares key 0 with anything that hashes to 0.
-            var cacheKey = new CacheKey(columnName, value?.GetHashCode() ?? 0);
+            // The key holds the value itself alongside its hash, so only equal values share a
+            // cached result.
+            var cacheKey = new CacheKey(columnName, value?.GetHashCode() ?? 0) { Value = value };
             
             // キャッシュから取得
             if (_colorCache.TryGetValue(cacheKey, out var cachedResult))
@@ -137,6 +137,9 @@ namespace SyncGantt.Services.CellColoringSystem
         /// <summary>
         /// キャッシュキー構造体
         /// </summary>
-        private readonly record struct CacheKey(string ColumnName, int ValueHash);
+        private readonly record struct CacheKey(string ColumnName, int ValueHash)
+        {
+            public object? Value { get; init; }
+        }
     }
 }
