@@ -19,10 +19,11 @@ public sealed class ResourceTooltipContentService
     {
         var lines = new List<string>();
 
-        // Template items are handled before the Visible check, so a template item shows even when
-        // Visible is false.
+        // The Visible check applies to every item, template items included.
         foreach (var item in settings.Items.OrderBy(i => i.Order))
         {
+            if (!item.Visible) continue;
+
             if (item.IsTemplateMode)
             {
                 var resolved = ResolveFormatTemplate(resource, item.FormatTemplate, out bool allFieldsEmpty);
@@ -32,8 +33,6 @@ public sealed class ResourceTooltipContentService
                     lines.Add(resolved);
                 continue;
             }
-
-            if (!item.Visible) continue;
 
             var value = ResolveFieldValue(resource, item.Source);
             if (string.IsNullOrEmpty(value)) continue;
