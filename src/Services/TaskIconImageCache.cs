@@ -297,13 +297,21 @@ public sealed class TaskIconImageCache : IDisposable
 
             // Fill and fill-rule are looked up on the element itself first, then on its ancestors,
             // as in SVG.
-            if (string.Equals(FindInheritedValue(element, "fill"), "none", StringComparison.OrdinalIgnoreCase))
+            var fill = FindInheritedValue(element, "fill");
+            if (fill is not null && !IsBlackFill(fill))
                 return false;
 
             paths.Add((data, ResolveFillType(element)));
         }
 
         return paths.Count > 0;
+    }
+
+    private static bool IsBlackFill(string fill)
+    {
+        return string.Equals(fill, "black", StringComparison.OrdinalIgnoreCase)
+            || string.Equals(fill, "#000", StringComparison.OrdinalIgnoreCase)
+            || string.Equals(fill, "#000000", StringComparison.OrdinalIgnoreCase);
     }
 
     private static SKPathFillType ResolveFillType(System.Xml.Linq.XElement pathElement)
@@ -396,7 +404,9 @@ public sealed class TaskIconImageCache : IDisposable
     [
         "transform",
         "stroke",
-        "style"
+        "style",
+        "fill-opacity",
+        "opacity"
     ];
 
     private static string BuildCacheKey(string resolvedPath, int preferredSizePx)
