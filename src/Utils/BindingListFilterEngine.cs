@@ -379,6 +379,7 @@ namespace SyncGantt.Utils
                     string pattern = UnescapeLike(valueStr.Trim('%'));
                     return !actualValue.Contains(pattern, StringComparison.OrdinalIgnoreCase);
                 }
+                return !CompareString(actualValue, "LIKE", valueStr);
             }
 
             // Ordering is ordinal, case-insensitive, so "10" < "9" for text values.
