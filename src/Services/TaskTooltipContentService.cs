@@ -13,9 +13,11 @@ public sealed class TaskTooltipContentService
     {
         var lines = new List<string>();
 
-        // Items are emitted in Order, not list order; template items ignore Visible.
+        // Items are emitted in Order, not list order; a hidden item is skipped, template or not.
         foreach (var item in settings.Items.OrderBy(i => i.Order))
         {
+            if (!item.Visible) continue;
+
             if (item.IsTemplateMode)
             {
                 var resolved = ResolveFormatTemplate(task, item.FormatTemplate);
@@ -23,7 +25,7 @@ public sealed class TaskTooltipContentService
                 if (!string.IsNullOrEmpty(resolved))
                     lines.Add(resolved);
             }
-            else if (item.Visible)
+            else
             {
                 var caption = ResolveCaptionValue(task, item.Source);
                 if (!string.IsNullOrEmpty(caption))
