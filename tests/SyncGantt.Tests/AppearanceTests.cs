@@ -57,6 +57,11 @@ public class AppearanceTests
         var r1 = grid.GetRowDisplayRectangle(1, false);
         Assert.Equal(Color.Khaki.ToArgb(), rows.GetPixel(r1.Right - 5, r1.Top + 3).ToArgb());
         Assert.NotEqual(Color.Khaki.ToArgb(), rows.GetPixel(r0.Right - 5, r0.Top + 3).ToArgb());
+
+        // A shadow with no blur is drawn and the chart still closes cleanly.
+        host.Chart.SetTaskBarStyle(new TaskBarStyle { ShadowBlurRadius = 0 });
+        host.Snapshot();
+        host.Chart.Dispose();
     }
 
     [Fact]

@@ -15,6 +15,7 @@ public class ContextMenuTests
         public bool EditTask(IWin32Window owner, GanttTask taskClone, IReadOnlyList<Resource> resources)
         {
             taskClone.Name = "Edited";
+            taskClone.AssignResource(resources.Single(r => r.Id == 5));
             return true;
         }
 
@@ -47,9 +48,14 @@ public class ContextMenuTests
         Assert.Equal(noon, added.StartDate);
         Assert.Equal(new[] { 1 }, added.AssignedResourceIds);
 
+        host.ShowAux();
         host.MenuCommand(Center(host.Bar(7)), "_editMenuItem");
         Assert.Equal((ContextMenuTargetKind.Task, (int?)7), (requests[1].Target, requests[1].TaskId));
-        Assert.Equal("Edited", host.Chart.GetTasks().Single(t => t.Id == 7).Name);
+        var edited = host.Chart.GetTasks().Single(t => t.Id == 7);
+        Assert.Equal("Edited", edited.Name);
+        // The histogram's allocations move with the edit: the maintenance crew has the task once, the assembly line not at all.
+        Assert.Same(edited, Assert.Single(host.Chart.GetResources().Single(r => r.Id == 5).Allocations, a => a.TaskId == 7).Task);
+        Assert.DoesNotContain(host.Chart.GetResources().Single(r => r.Id == 3).Allocations, a => a.TaskId == 7);
 
         host.MenuCommand(Center(host.Bar(11)), "_parkMenuItem");
         Assert.Contains(host.Chart.UnassignedParking.Parked, p => p.Task.Id == 11);

@@ -31,6 +31,11 @@ public class DependencyTests
         Assert.Contains(conflicts.Last().Result.Conflicts, c => c.Link.SuccessorId == 4);
         Assert.Contains(chart.DependencyViolationIcon, host.Renderer.TaskIconResolver!(chart.GetTaskById(4)));
 
+        // The chain through 2 is 1→2→3→4: the weld's link into 4 is not walked from 2.
+        chart.HighlightDependencyChain(2);
+        Assert.Equal(new[] { (1, 2), (2, 3), (3, 4) }, host.Renderer.DependencyVisibleFilter!.OrderBy(k => k));
+        chart.SetDependencyDisplayMode(DependencyDisplayMode.All);
+
         // Start-to-start the inspection may begin once the weld has begun: no violation, no icon.
         Assert.True(chart.ChangePrecedenceType(10, 4, DependencyType.SS));
         Assert.Equal(DependencyType.SS, Link(host, 10, 4)!.Type);

@@ -39,6 +39,9 @@ public class FilterRuleTests
         Assert.Equal(["Spare_1"], Left("Capacity", TextSearchCondition.LessThan, "8"));
         Assert.Equal(["Cutting line", "QC inspector"], Left("Capacity", TextSearchCondition.Between, "8", "16"));
         Assert.Equal(3, Left("Name", TextSearchCondition.Contains, "").Length);
+        var list = Resources();
+        list.Filter = "[Name] NOT LIKE 'QC%'";
+        Assert.Equal(["Cutting line", "Spare_1"], list.Select(r => r.Name));
     }
 
     [Fact]
@@ -101,6 +104,9 @@ public class FilterRuleTests
         Assert.Null(Back("Capacity", 8d));
         Rule("Priority", ComparisonOperator.GreaterThanOrEqual, "9", Color.Green);
         Assert.Equal(Color.Green, Back("Priority", 10));
+        Rule("Priority", ComparisonOperator.LessThan, "1", Color.Silver);
+        Assert.Equal(Color.Silver, Back("Priority", 0));
+        Assert.Null(Back("Priority", null));
         Rule("Department", ComparisonOperator.NotEquals, "Quality", Color.Khaki);
         Assert.Equal(Color.Khaki, Back("Department", "Production"));
         Assert.Null(Back("Department", "QUALITY"));

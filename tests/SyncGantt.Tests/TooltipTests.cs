@@ -70,5 +70,12 @@ public class TooltipTests
 
         host.Mouse("MouseMove", new Point(row.Left + 20, grid.Height - 2), MouseButtons.None, target: grid);
         Assert.Null(controller.CurrentText);
+
+        // With the name item turned off the tooltip leaves the name out.
+        var settings = ResourceTooltipSettings.Default;
+        settings.Items.Single(i => i.Order == 1).Visible = false;
+        host.Chart.SetResourceTooltipSettings(settings);
+        host.Mouse("MouseMove", new Point(row.Left + 20, row.Top + row.Height / 2), MouseButtons.None, target: grid);
+        Assert.DoesNotContain("Welding line", controller.CurrentText);
     }
 }
