@@ -6,7 +6,7 @@ namespace SyncGantt.Tests;
 
 public class ViewTests
 {
-    /// <summary>Job 1 beyond ShowChartTests: the header has two rows of labels; the today line, links and non-working shading are painted.</summary>
+    /// <summary>Showing the chart, beyond ShowChartTests: the header has two rows of labels; the today line, links and non-working shading are painted.</summary>
     [Fact]
     public void ChartPaintsTwoHeaderRowsTodayLineLinksAndNonWorkingTime()
     {
