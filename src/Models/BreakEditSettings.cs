@@ -10,11 +10,11 @@ public sealed class BreakEditSettings
     /// <summary>
     /// Alpha 64 of 255 gives about 25% opacity. Alpha 96 gives about 38%.
     /// </summary>
-    public SKColor PreviewFillColor { get; set; } = SKColor.Parse("#3D6BFF").WithAlpha(64);
+    public SKColor PreviewFillColor { get; set; } = SKColor.Parse("#3D6BFF").WithAlpha(GanttConstants.BreakEditPreviewFillAlpha);
 
     public SKColor PreviewBorderColor { get; set; } = SKColor.Parse("#3D6BFF");
 
-    public SKColor BlockFillColor { get; set; } = SKColor.Parse("#6B7280").WithAlpha(96);
+    public SKColor BlockFillColor { get; set; } = SKColor.Parse("#6B7280").WithAlpha(GanttConstants.BreakEditBlockFillAlpha);
 
     public SKColor CalendarBlockFillColor { get; set; } = SKColor.Parse("#7C8DB5").WithAlpha(96);
 
@@ -25,7 +25,7 @@ public sealed class BreakEditSettings
     /// <summary>
     /// The unit is hours. No clamping is done here.
     /// </summary>
-    public double MaxCalendarBreakHours { get; set; } = 8.0;
+    public double MaxCalendarBreakHours { get; set; } = GanttConstants.BreakEditMaxCalendarBreakHours;
 
     public static BreakEditSettings Default => new();
 
@@ -52,14 +52,14 @@ public sealed class BreakEditSettings
     /// </summary>
     public BreakEditSettings Clone() => (BreakEditSettings)MemberwiseClone();
 
-    private float _taskBarOpacity = 0.35f;
+    private float _taskBarOpacity = GanttConstants.BreakEditTaskBarOpacity;
 
     public float TaskBarOpacity
     {
         get => _taskBarOpacity;
         // NaN goes back to the 0.35 default. Other values are clamped, so 1.5 becomes 1 and -2
         // becomes 0.
-        set => _taskBarOpacity = float.IsNaN(value) ? 0.35f : Math.Clamp(value, 0.0f, 1.0f);
+        set => _taskBarOpacity = float.IsNaN(value) ? GanttConstants.BreakEditTaskBarOpacity : Math.Clamp(value, 0.0f, 1.0f);
     }
 
     private int _snapStepMinutes = 0;

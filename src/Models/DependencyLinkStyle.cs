@@ -23,14 +23,14 @@ public sealed class DependencyLinkStyle
 
     // --- 두께·화살표 ---
 
-    public float StrokeWidth { get; set; } = 0.75f;
+    public float StrokeWidth { get; set; } = GanttConstants.DependencyLineStrokeWidth;
 
     /// <summary>
     /// Added to StrokeWidth, which gives 1.25 for a selected line at the default values.
     /// </summary>
     public float SelectedStrokeWidthDelta { get; set; } = 0.5f;
 
-    public float ArrowSize { get; set; } = 5.0f;
+    public float ArrowSize { get; set; } = GanttConstants.DependencyArrowSize;
 
     public ArrowHeadStyle ArrowStyle { get; set; }
 
@@ -48,15 +48,15 @@ public sealed class DependencyLinkStyle
 
     public DependencyRoutingStyle RoutingStyle { get; set; }
 
-    public float CornerRadius { get; set; } = 4.0f;
+    public float CornerRadius { get; set; } = GanttConstants.DependencyCornerRadius;
 
     public float TaskEdgePadding { get; set; }
 
-    public float ChannelPadding { get; set; } = 10.0f;
+    public float ChannelPadding { get; set; } = GanttConstants.DependencyChannelPadding;
 
-    public float ArrowLeadIn { get; set; } = 12.0f;
+    public float ArrowLeadIn { get; set; } = GanttConstants.DependencyArrowLeadIn;
 
-    public float MinHorizontalStub { get; set; } = 20.0f;
+    public float MinHorizontalStub { get; set; } = GanttConstants.DependencyMinHorizontalStub;
 
     // --- 위반 강조 ---
 
@@ -71,7 +71,7 @@ public sealed class DependencyLinkStyle
 
     // --- Hit test ---
 
-    public float HitTolerance { get; set; } = 5.0f;
+    public float HitTolerance { get; set; } = GanttConstants.DependencyHitTolerance;
 
     // --- 배지 ---
 
@@ -83,17 +83,17 @@ public sealed class DependencyLinkStyle
     /// Counts of the same size or above turn into a badge, depending on BadgeEnabled. No range is
     /// enforced here.
     /// </summary>
-    public int BadgeThreshold { get; set; } = 3;
+    public int BadgeThreshold { get; set; } = GanttConstants.DependencyBadgeDefaultThreshold;
 
-    public float BadgeRadius { get; set; } = 7f;
+    public float BadgeRadius { get; set; } = GanttConstants.DependencyBadgeRadius;
 
     public SKColor BadgeBackgroundColor { get; set; } = SKColor.Parse("#2A2F38");
 
     public SKColor BadgeTextColor { get; set; } = SKColors.White;
 
-    public float BadgeTextSize { get; set; } = 9f;
+    public float BadgeTextSize { get; set; } = GanttConstants.DependencyBadgeTextSize;
 
-    public float BadgeOffsetX { get; set; } = 4f;
+    public float BadgeOffsetX { get; set; } = GanttConstants.DependencyBadgeOffsetX;
 
     // --- Hover: 미리보기 + 툴팁 ---
 

@@ -249,7 +249,7 @@ public static class GanttConstants
     public const int TooltipGapAutoPopDelay = 1800;
     // 일정표/비근무 바 툴팁 최대 노출 시간(ms).
     public const int TooltipSimpleAutoPopDelay = 3000;
-    /// <summary>화이트 브랜드 팔레트(디자인 토큰). Phase 1 이후로는 런타임 코드가 이 상수를
+    /// <summary>화이트 브랜드 팔레트(디자인 토큰). 런타임 코드는 이 상수를
     /// 직접 참조하지 않고 <see cref="SyncGantt.Helpers.GanttColorResolver"/>(alpha 파생/오버라이드
     /// + 다크 매핑)를 경유한다. 본 상수는 디자인 토큰 분석/팔레트 출력과 GanttColorResolver의
     /// 구조 회귀 테스트가 단일 출처로 참조한다(밤색 잔재가 브랜드 소스에 재유입되지 않는지 가드).
@@ -320,7 +320,7 @@ public static class GanttConstants
     public const string GridViewHeaderBgHex = "#FAFBFC";
     // 날짜 경계선색(시안 GRID_MAJOR).
     public const string DateBoundaryLineColorHex = "#A0A0A0";
-    // 날짜 단위선색(시안 GRID_V = 날짜 간격선(Round1 보류)과 동일).
+    // 날짜 단위선색(시안 GRID_V = 날짜 간격선과 동일).
     public const string DateUnitLineColorHex = "#D5D9E2";
     // 선택 행 배경(모던, BLUE_50).
     public const string SelectedRowColorHex = "#EEF3FF";
@@ -471,7 +471,7 @@ public static class GanttConstants
     public const string MovableResourceColorHex = "#DBEAFE";
     // 이동 가능 리소스 전역 획 alpha(옅게).
     public const byte MovableResourceAlpha = 100;
-    // 이동 불가능 리소스 팝업 틴트 기본 hex(옅은 레드, MOD-RF-050 가독성 계약: 전역 획 alpha←100과
+    // 이동 불가능 리소스 팝업 틴트 기본 hex(옅은 레드, 가독성 계약: 전역 획 alpha←100과
     // 팝업 솔리드 틴트←72의 격차를 줄여 두 색이 같은 색조로 바뀌던 현상을 방지).
     public const string NonMovableResourceColorHex = "#FEE2E2";
     // 이동 불가능 리소스 팝업 틴트 전역 획 alpha(더 옅게).
@@ -611,7 +611,7 @@ public static class GanttConstants
     public const string BreakEditBlockBorderColorHex = "#4B5563";
     // 선택된 휴식/간  블록 테두리 강조 선.
     public const float BreakEditSelectedBorderStrokeWidth = 2f;
-    // 달력 자원의 휴식/간 블록 색(빨강/url 색과 겹치지 않는 푸른 회색 톤, MOD-BK-010의 결정론적
+    // 달력 자원의 휴식/간 블록 색(빨강/url 색과 겹치지 않는 푸른 회색 톤, 결정론적
     // 배정 입력).
     public const string BreakEditCalendarBlockColorHex = "#7C8DB5";
     // 휴식/간 블록 드래그 시작/처리 툴팁 라벨 글자 크기(보유 자원 라벨 본문보다 조금 작게).

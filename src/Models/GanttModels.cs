@@ -13,10 +13,10 @@ namespace SyncGantt.Models
     public sealed class TaskBarStyle
     {
         public CornerStyle CornerStyle { get; set; } = CornerStyle.Rounded;
-        public float CornerRadius { get; set; } = 4f;
-        public float ChamferSize { get; set; } = 3f;
+        public float CornerRadius { get; set; } = GanttConstants.TaskBarCornerRadius;
+        public float ChamferSize { get; set; } = GanttConstants.TaskBarChamferSize;
         public float BorderWidth { get; set; } = 0f;
-        public SKColor BorderColor { get; set; } = new SKColor(26, 29, 35, 20);
+        public SKColor BorderColor { get; set; } = new SKColor(26, 29, 35, GanttConstants.TaskBarBorderAlpha);
         /// <summary>
         /// A width of zero or less draws no border. The default width is 0, so BorderColor has no
         /// effect until a positive width is set.
@@ -66,13 +66,13 @@ namespace SyncGantt.Models
         /// </summary>
         public FillPatternType EffectiveProgressPattern => ProgressFillPattern ?? FillPattern;
         public bool EnableShadow { get; set; } = true;
-        public float ShadowOffsetX { get; set; } = 0f;
-        public float ShadowOffsetY { get; set; } = 1f;
-        public float ShadowBlurRadius { get; set; } = 2f;
+        public float ShadowOffsetX { get; set; } = GanttConstants.TaskBarShadowOffsetX;
+        public float ShadowOffsetY { get; set; } = GanttConstants.TaskBarShadowOffsetY;
+        public float ShadowBlurRadius { get; set; } = GanttConstants.TaskBarShadowBlurRadius;
         /// <summary>
         /// As a byte, opacity is limited to 0..255, and the default 12 gives a faint shadow.
         /// </summary>
-        public byte ShadowAlpha { get; set; } = 12;
+        public byte ShadowAlpha { get; set; } = GanttConstants.TaskBarShadowAlpha;
         /// <summary>
         /// Pill uses half the bar height so the ends are semicircles; a 20 px bar gets radius 10.
         /// Chamfered yields 0 because its corners come from ChamferSize. CornerRadius is not

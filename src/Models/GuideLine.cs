@@ -13,8 +13,8 @@ public sealed class GuideLine
     public DateTime Date { get; set; }
     public string? Label { get; set; }
     public GuideLineLabelSide LabelSide { get; set; }
-    public float DashLength { get; set; } = 4f;
-    public float DashGap { get; set; } = 3f;
+    public float DashLength { get; set; } = GanttConstants.GuideLineDashLength;
+    public float DashGap { get; set; } = GanttConstants.GuideLineDashGap;
 
     /// <summary>
     /// Returns a dash array of on/off lengths. Dotted uses fixed 2px dots with DashGap spacing. Any

@@ -12,22 +12,22 @@ public sealed class LensPreviewSettings
     public bool Enabled { get; set; } = true;
 
     /// <summary>돋보기 배율 계수. 원래 픽셀 폭에 곱해 돋보기 안의 가로 폭을 정한다. 값이 1이면 원본 그대로다.</summary>
-    public float Magnification { get; set; } = 8.0f;
+    public float Magnification { get; set; } = GanttConstants.LensDefaultMagnification;
 
     /// <summary>가로 트리거의 픽셀 임계치. 마우스 아래 가까운 막대의 시간 폭이 이 값 이하일 때 돋보기가 뜬다. 기본값은 16픽셀이다.</summary>
-    public float TriggerSpanPx { get; set; } = 16.0f;
+    public float TriggerSpanPx { get; set; } = GanttConstants.LensTriggerSpanPx;
 
     /// <summary>세로 트리거의 픽셀 임계치. 한 틱 안에 겹친 막대의 세로 폭 전체가 이 값 이하일 때 돋보기가 뜬다. 기본값은 8픽셀이다.</summary>
-    public float TriggerThresholdPx { get; set; } = 8.0f;
+    public float TriggerThresholdPx { get; set; } = GanttConstants.LensTriggerThresholdPx;
 
     /// <summary>세로 트리거가 성립하는 최소 겹침 막대 수. 기본값은 1이며 이 값 이상이면서 픽셀 조건을 만족할 때 돋보기가 뜬다.</summary>
-    public int TriggerMinCount { get; set; } = 1;
+    public int TriggerMinCount { get; set; } = GanttConstants.LensTriggerMinCount;
 
     /// <summary>마우스가 멈춘 뒤 돋보기가 드러나기까지의 지연 시간(밀리초). 기본값은 250밀리초이며 0이면 즉시 드러난다.</summary>
-    public int HoverDelayMs { get; set; } = 250;
+    public int HoverDelayMs { get; set; } = GanttConstants.LensHoverDelayMs;
 
     /// <summary>마우스가 멈춘 뒤 돋보기가 자동으로 사라지기까지의 시간(밀리초). 기본값은 5000밀리초이며 0이면 마우스가 움직이기 전까지 켜져 있다.</summary>
-    public int AutoCloseMs { get; set; } = 5000;
+    public int AutoCloseMs { get; set; } = GanttConstants.LensAutoCloseMs;
 
     /// <summary>이 인스턴스의 복제본. 편집 중 상태를 다이얼로그 안에 두어 돋보기 컨트롤과 다이얼로그가 같은 인스턴스를 가리키지 않게 한다.</summary>
     public LensPreviewSettings Clone()

@@ -60,10 +60,10 @@ public readonly struct NonWorkingSegmentStyle
             {
                 DisplayMode = NonWorkingDisplayMode.None,
                 Color = SKColor.Parse("#3D6BFF"),
-                StrokeWidth = 1.0f,
-                DashLength = 3f,
-                DashGap = 3f,
-                Alpha = 255,
+                StrokeWidth = GanttConstants.NonWorkingSegmentStrokeWidth,
+                DashLength = GanttConstants.NonWorkingSegmentDashLength,
+                DashGap = GanttConstants.NonWorkingSegmentDashGap,
+                Alpha = GanttConstants.NonWorkingSegmentAlpha,
                 HeightRatio = 0.2f,
             };
         }

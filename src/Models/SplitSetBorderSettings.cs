@@ -15,7 +15,7 @@ public sealed class SplitSetBorderSettings
     public SKColor Color { get; set; } = SKColors.Black;
 
     /// <summary>경계선 굵기 (기본 2)</summary>
-    public float StrokeWidth { get; set; } = 2f;
+    public float StrokeWidth { get; set; } = GanttConstants.SplitSetBorderDefaultStrokeWidth;
 
     /// <summary>경계선 스타일</summary>
     public BorderDashStyle DashStyle { get; set; }
@@ -23,7 +23,7 @@ public sealed class SplitSetBorderSettings
     /// <summary>
     /// 분할 세트 영역 상하 여백(px). 경계선이 세트 첫 조각과 마지막 조각 사이를 벌어져 보이게 합니다.
     /// </summary>
-    public float VerticalOverflow { get; set; } = 3f;
+    public float VerticalOverflow { get; set; } = GanttConstants.SplitSetBorderDefaultVerticalOverflow;
 
     /// <summary>
     /// Each read builds a fresh instance, so mutating the returned default does not leak into other

@@ -6,7 +6,7 @@ public sealed class SummaryBarStyle
 {
     public SKColor BarColor { get; set; } = SKColor.Parse("#2A2F38");
     public SKColor ProgressColor { get; set; } = SKColor.Parse("#3D6BFF");
-    public float BarHeight { get; set; } = 8f;
+    public float BarHeight { get; set; } = GanttConstants.SummaryBarHeight;
     public bool ShowEndCaps { get; set; } = true;
     public bool ShowProgress { get; set; } = true;
     public bool ShowCaption { get; set; } = true;

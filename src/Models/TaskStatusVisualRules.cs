@@ -6,10 +6,10 @@ namespace SyncGantt.Models;
 
 public sealed class TaskStatusIconSettings
 {
-    private float _defaultScaleRatio = 0.8f;
-    private float _minIconPx = 10f;
-    private float _maxIconPx = 26f;
-    private int _outsideMarginPx = 2;
+    private float _defaultScaleRatio = GanttConstants.DefaultTaskStatusIconScaleRatio;
+    private float _minIconPx = GanttConstants.DefaultTaskStatusIconMinPx;
+    private float _maxIconPx = GanttConstants.DefaultTaskStatusIconMaxPx;
+    private int _outsideMarginPx = GanttConstants.DefaultTaskStatusIconOutsideMarginPx;
 
     public TaskStatusIconPlacement DefaultPlacement { get; set; } = TaskStatusIconPlacement.InsideRight;
 

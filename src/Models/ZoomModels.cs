@@ -9,7 +9,7 @@ public sealed class ZoomFactorChangedEventArgs : EventArgs
 
 public sealed class ZoomFactorState : IDisposable
 {
-    private int _percent = 100;
+    private int _percent = GanttConstants.ZoomFactorDefault;
 
     public ZoomFactorState()
     {
@@ -24,7 +24,7 @@ public sealed class ZoomFactorState : IDisposable
         {
             // Values are clamped to 50–300 before comparison, so a zoom step past a limit raises
             // no Changed event once the limit is reached.
-            var clamped = Math.Clamp(value, 50, 300);
+            var clamped = Math.Clamp(value, GanttConstants.ZoomFactorMin, GanttConstants.ZoomFactorMax);
             if (_percent == clamped) return;
             _percent = clamped;
             Changed?.Invoke(_percent);
@@ -42,13 +42,13 @@ public sealed class ZoomFactorState : IDisposable
         return _percent;
     }
 
-    public int ZoomIn(int step = 10)
+    public int ZoomIn(int step = GanttConstants.ZoomFactorStep)
     {
         Percent += step;
         return _percent;
     }
 
-    public int ZoomOut(int step = 10)
+    public int ZoomOut(int step = GanttConstants.ZoomFactorStep)
     {
         Percent -= step;
         return _percent;
@@ -56,7 +56,7 @@ public sealed class ZoomFactorState : IDisposable
 
     public int Reset()
     {
-        Percent = 100;
+        Percent = GanttConstants.ZoomFactorDefault;
         return _percent;
     }
 

@@ -53,27 +53,26 @@ internal static class CalendarBreakDerivation
         // The scan is capped at 1100 dates counted from rangeStart (start date plus 1099 days,
         // inclusive), so a very wide range yields rows only for that leading stretch and the tail
         // is silently dropped.
-        var ceiling = rangeStart.Date.AddDays(1099);
+        var ceiling = rangeStart.Date.AddDays(GanttConstants.BreakEditCalendarDeriveMaxDays - 1);
         if (last > ceiling)
         {
             last = ceiling;
         }
         for (var day = rangeStart.Date; day <= last; day = day.AddDays(1))
         {
-            var resolved = ResolveDay(calendar, day);
-            if (resolved is not { } day2)
+            if (ResolveDay(calendar, day) is not { } resolvedDay)
             {
                 continue;
             }
 
-            if (day2.Working.Count == 0)
+            if (resolvedDay.Working.Count == 0)
             {
-                result.Add(new WorkBreak(day2.Window.Start, day2.Window.End, day2.Name, null, BreakOrigin.Calendar));
+                result.Add(new WorkBreak(resolvedDay.Window.Start, resolvedDay.Window.End, resolvedDay.Name, null, BreakOrigin.Calendar));
                 continue;
             }
 
-            var workingRanges = day2.Working.Select(w => (w.Start, w.End)).ToList();
-            foreach (var (start, end) in Complement(day2.Window.Start, day2.Window.End, workingRanges))
+            var workingRanges = resolvedDay.Working.Select(w => (w.Start, w.End)).ToList();
+            foreach (var (start, end) in Complement(resolvedDay.Window.Start, resolvedDay.Window.End, workingRanges))
             {
                 // The length limit is only applied to complement rows; a fully closed day always
                 // yields its whole-window row.
@@ -82,7 +81,7 @@ internal static class CalendarBreakDerivation
                     continue;
                 }
 
-                result.Add(new WorkBreak(start, end, day2.Name, null, BreakOrigin.Calendar));
+                result.Add(new WorkBreak(start, end, resolvedDay.Name, null, BreakOrigin.Calendar));
             }
         }
 
@@ -632,7 +631,7 @@ internal static class CalendarBreakDerivation
 
         for (var i = 0; i < a.Count; i++)
         {
-            if (a[i].Start != b[i].Start || a[i].End != b[i].End || Math.Abs(a[i].CapacityFactor - b[i].CapacityFactor) > 1e-9)
+            if (a[i].Start != b[i].Start || a[i].End != b[i].End || Math.Abs(a[i].CapacityFactor - b[i].CapacityFactor) > GanttConstants.NumericEpsilon)
             {
                 return false;
             }

@@ -36,8 +36,7 @@ public static class IconManager
         try
         {
             // Icons are resolved relative to the executable folder, not the current directory.
-            var appPath = Application.StartupPath;
-            var iconPath = Path.Combine(appPath, IconFolder, svgFileName);
+            var iconPath = Path.Combine(Application.StartupPath, IconFolder, svgFileName);
 
             if (!File.Exists(iconPath))
             {

@@ -235,8 +235,7 @@ namespace SyncGantt.Services
             // Inactive resources are left out, so they have no key in the result.
             foreach (var resource in resources.Where(r => r.IsActive))
             {
-                var availabilityPercentage = resource.GetAvailability(date);
-                availability[resource.Id] = availabilityPercentage;
+                availability[resource.Id] = resource.GetAvailability(date);
             }
             
             return availability;

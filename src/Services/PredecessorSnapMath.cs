@@ -5,7 +5,7 @@ using SyncGantt.Models;
 namespace SyncGantt.Services;
 
 /// <summary>
-/// S2-B Phase A — 선행 Task 스냅을 위한 순수 수학 로직.
+/// 선행 Task 스냅을 위한 순수 수학 로직.
 /// Forms/렌더링 어디에도 의존하지 않아 단위 테스트와 데모 없이 검증 가능하다.
 /// </summary>
 internal static class PredecessorSnapMath
@@ -69,7 +69,7 @@ internal static class PredecessorSnapMath
 }
 
 /// <summary>
-/// S2-B Phase A — Snap 후보 캐시/세션 타입.
+/// Snap 후보 캐시/세션 타입.
 /// 드래그 한 번 동안 선행 관계 후보를 1회 구축하고, 행별 후보를 캐시해 재사용한다.
 /// </summary>
 internal sealed class PredecessorSnapSession

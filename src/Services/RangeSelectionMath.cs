@@ -6,7 +6,7 @@ using SyncGantt.Models;
 namespace SyncGantt.Services;
 
 /// <summary>
-/// S2-C Phase B — 범위 선택(Range Selection) 규칙의 순수 함수 모음.
+/// 범위 선택(Range Selection) 규칙의 순수 함수 모음.
 /// WinForms/렌더링(GraphControl) 어디에도 의존하지 않아, 데모 환경 없이도 단위 테스트가
 /// 가능하다. GraphControl은 이 함수의 결과 태스크 목록을 받아 후처리에 쓰고,
 /// 이 파일은 오직 "어떤 태스크들이 선택되는가"만 결정한다.

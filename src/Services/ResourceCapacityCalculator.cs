@@ -27,14 +27,14 @@ public static class ResourceCapacityCalculator
 
         // The loop stops after 366 days even when toDate is later, so long ranges are cut to about
         // a year; a fromDate after toDate yields no points.
-        while (day <= end && iterations++ < 366)
+        while (day <= end && iterations++ < GanttConstants.MaxCalendarDays)
         {
             // Capacity is the working hours between this midnight and the next as resolved by the
             // calendar.
             var capacityHours = calendar.GetWorkingDuration(day, day.AddDays(1)).TotalHours;
             // Points mark only changes: five 8-hour days then a 0-hour day give two points, at day
             // 1 and day 6; consumers must carry each value forward.
-            if (previous == null || Math.Abs(capacityHours - previous.Value) > 1e-9)
+            if (previous == null || Math.Abs(capacityHours - previous.Value) > GanttConstants.NumericEpsilon)
             {
                 points.Add(new ResourceCapacityPoint
                 {

@@ -29,7 +29,7 @@ internal static class TaskBarStyleEditApplier
 
     /// <summary>
     /// 모달 컨텍스트 구성 — ▶스타일 초안은 유효(상속)값으로 시작(색 변경 없이 열고 닫아도
-    /// Diff에 변경 없음, T7), ▶modeOverride는 명시된 경우만.
+    /// Diff에 변경 없음), ▶modeOverride는 명시된 경우만.
     /// 이 기준값은 ChangeSet 판정의 "상속 유지" 기준과 항상 같은 컬러링 경로(대표 작업)로 계산됨
     /// </summary>
     internal static TaskBarStyleEditContext BuildContext(
@@ -134,7 +134,7 @@ internal static class TaskBarStyleEditApplier
     private static bool ColorEditChanged(bool wasAuto, SKColor initial, SKColor? edited)
     {
         if (edited is null) return !wasAuto;   // 표준 복귀(자동 기본으로 되돌리기) = 초기 직접일 때만 변경
-        if (wasAuto) return true;   // 초기 자동에서 자동값과 같은 값도 변경(D-5)
+        if (wasAuto) return true;   // 초기 자동에서 자동값과 같은 값도 변경
         return edited.Value != initial;   // 초기 직접: 값이 바뀔 때만 변경
     }
 }

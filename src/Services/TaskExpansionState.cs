@@ -1,9 +1,9 @@
 namespace SyncGantt.Services;
 
 /// <summary>
-/// 트리 전환기(FR-E-1-11, T-11) — step1-implementation.md §1 D3.
+/// 트리 전환기.
 ///
-/// "접힌 집합"을 권위 상태로 둔다(fold 2026-07-26 §D-E-1). `IsExpanded`는
+/// "접힌 집합"을 권위 상태로 둔다. `IsExpanded`는
 /// 역산 파생이다 — 플래그를 이중 저장하지 않아 저장 권위가 흔들리지 않는다.
 ///
 /// 이 집합은 **뷰 상태**이지 작업 데이터가 아니다. 그래서 Gantt의
@@ -65,7 +65,7 @@ public sealed class TaskExpansionState
     public void Clear() => _collapsedTaskIds.Clear();
 
     /// <summary>
-    /// 단건 정리(SchedulingService.DeleteTask 선행 훅, T-11 §T38).
+    /// 단건 정리(SchedulingService.DeleteTask 선행 훅).
     /// 작업이 삭제되면 그 id가 이 집합에 남아 다른 작업을 접힌 것으로
     /// 오인시키지 않도록 한다.
     /// </summary>
@@ -73,12 +73,12 @@ public sealed class TaskExpansionState
 }
 
 /// <summary>
-/// 펼침 상태 변경 사실(FR-E-1-11, T-11 §T36의 "미니멀 이벤트").
+/// 펼침 상태 변경 사실("미니멀 이벤트").
 ///
 /// 역할 분담: 이 이벤트는 "상태가 바뀌었다"와 "어느 행이 바뀌었는지"만
 /// 알린다. 가시 행의 재계산 자체는 구독 측(GanttChart)이 자기 캐시를
 /// 스스로 비우는 것으로 끝난다. 따라서 이 이벤트는 데이터도 `Tasks` 정본도
-/// 변경시키지 않는다(§D5) — UndoRedo에 기록되지도 않는다(§D7 Undo 경계).
+/// 변경시키지 않는다 — UndoRedo에 기록되지도 않는다(Undo 경계).
 /// </summary>
 public sealed class TaskExpansionChangedEventArgs : EventArgs
 {

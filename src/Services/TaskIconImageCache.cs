@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Drawing.Imaging;
 using SkiaSharp;
+using SyncGantt.Models;
 
 namespace SyncGantt.Services;
 
@@ -13,7 +14,7 @@ public sealed class TaskIconImageCache : IDisposable
     /// <summary>
     /// 32 MiB budget, measured by EstimateImageBytes, which counts 4 bytes per pixel.
     /// </summary>
-    private const long CacheMaxBytes = 32L * 1024L * 1024L;
+    private const long CacheMaxBytes = GanttConstants.TaskIconCacheMaxBytes;
 
     /// <summary>
     /// Keys are compared ignoring case, so paths that differ only in case share one entry.

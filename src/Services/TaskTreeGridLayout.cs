@@ -1,4 +1,5 @@
 using System.Drawing;
+using SyncGantt.Models;
 
 namespace SyncGantt.Services;
 
@@ -12,22 +13,22 @@ public static class TaskTreeGridLayout
     public static int GetIndentOffset(int depth)
     {
         // Negative depths clamp to zero; depth 2 gives 32 px.
-        return Math.Max(0, depth) * 16;
+        return Math.Max(0, depth) * GanttConstants.TreeGridIndentWidth;
     }
 
     /// <summary>글리프(▼/▶) 영역: (Left + 6 + IndentOffset, Top + (Height - 9) / 2, 9, 9).</summary>
     public static Rectangle GetGlyphBounds(Rectangle cellBounds, int depth)
     {
-        int x = cellBounds.Left + 6 + GetIndentOffset(depth);
+        int x = cellBounds.Left + GanttConstants.TreeGridCellLeftPadding + GetIndentOffset(depth);
         // Centers the 9 px glyph: a 24 px row gives Top + 7.
-        int y = cellBounds.Top + (cellBounds.Height - 9) / 2;
-        return new Rectangle(x, y, 9, 9);
+        int y = cellBounds.Top + (cellBounds.Height - GanttConstants.TreeGridGlyphSize) / 2;
+        return new Rectangle(x, y, GanttConstants.TreeGridGlyphSize, GanttConstants.TreeGridGlyphSize);
     }
 
     /// <summary>이름 텍스트 시작 X: GlyphBounds.Right + 4.</summary>
     public static int GetTextLeft(Rectangle cellBounds, int depth)
     {
-        return GetGlyphBounds(cellBounds, depth).Right + 4;
+        return GetGlyphBounds(cellBounds, depth).Right + GanttConstants.TreeGridGlyphTextGap;
     }
 
     /// <summary>주어진 점(location)이 글리프 영역 위에 있는지 판정한다 (요약 행 전용).</summary>
@@ -38,7 +39,7 @@ public static class TaskTreeGridLayout
 
         var glyph = GetGlyphBounds(cellBounds, depth);
         // The hit area is widened by 3 px per side, so a 15x15 square accepts clicks.
-        glyph.Inflate(3, 3);
+        glyph.Inflate(GanttConstants.TreeGridGlyphHitPadding, GanttConstants.TreeGridGlyphHitPadding);
         return glyph.Contains(location);
     }
 }

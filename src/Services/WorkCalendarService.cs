@@ -128,7 +128,7 @@ public class WorkCalendarService : IWorkCalendarService
                 return seg.Start;
 
         // Looks up to 366 days ahead; if nothing works in that span, dt comes back unchanged.
-        for (var i = 0; i < 366; i++)
+        for (var i = 0; i < GanttConstants.MaxCalendarDays; i++)
         {
             probe = probe.Date.AddDays(1);
             var next = GetResolvedSegments(probe).FirstOrDefault(s => s.CapacityFactor > 0);
@@ -211,7 +211,7 @@ public class WorkCalendarService : IWorkCalendarService
                 return seg.End;
         }
 
-        for (var safety = 0; safety < 366; safety++)
+        for (var safety = 0; safety < GanttConstants.MaxCalendarDays; safety++)
         {
             d = d.AddDays(-1);
             var last = GetResolvedSegments(d).LastOrDefault(s => s.CapacityFactor > 0);
@@ -231,13 +231,13 @@ public class WorkCalendarService : IWorkCalendarService
     public DateTime AddEffortHours(DateTime start, double effortHours)
     {
         // Zero, negative and tiny efforts below 1e-9 return start unsnapped.
-        if (effortHours <= 1e-9) return start;
+        if (effortHours <= GanttConstants.NumericEpsilon) return start;
 
         var cursor = SnapToNextWorking(start);
         var remaining = effortHours;
-        var safety = 100000;
+        var safety = GanttConstants.SafetyGuardLimit;
 
-        while (remaining > 1e-9 && safety-- > 0)
+        while (remaining > GanttConstants.NumericEpsilon && safety-- > 0)
         {
             var segments = GetResolvedSegments(cursor);
             ResolvedWorkSegment? target = null;
@@ -286,7 +286,7 @@ public class WorkCalendarService : IWorkCalendarService
             // Effort is wall time times capacity: 4 h at 0.5 gives 2 h of effort, and 1 h of
             // effort still to go needs 2 h of wall time.
             var effortInSeg = hoursOfSpan * capacity;
-            if (effortInSeg >= remaining - 1e-9)
+            if (effortInSeg >= remaining - GanttConstants.NumericEpsilon)
             {
                 var wallHours = remaining / capacity;
                 return segEntry.AddHours(wallHours);
@@ -308,7 +308,7 @@ public class WorkCalendarService : IWorkCalendarService
         var safety = 0;
         // Walks one calendar day per pass and stops after 366 days, so longer spans are
         // undercounted.
-        while (safety < 366 && cursor < end)
+        while (safety < GanttConstants.MaxCalendarDays && cursor < end)
         {
             safety++;
             var nextDay = cursor.Date.AddDays(1);
@@ -318,11 +318,11 @@ public class WorkCalendarService : IWorkCalendarService
             foreach (var s in segments)
             {
                 if (s.CapacityFactor <= 0) continue;
-                var verLow = cursor > s.Start ? cursor : s.Start;
-                var verHigh = dayEnd < s.End ? dayEnd : s.End;
-                if (verHigh > verLow)
+                var overlapStart = cursor > s.Start ? cursor : s.Start;
+                var overlapEnd = dayEnd < s.End ? dayEnd : s.End;
+                if (overlapEnd > overlapStart)
                 {
-                    var hours = (verHigh - verLow).TotalHours;
+                    var hours = (overlapEnd - overlapStart).TotalHours;
                     total += hours * s.CapacityFactor;
                 }
             }
@@ -341,7 +341,7 @@ public class WorkCalendarService : IWorkCalendarService
 
         var cursor = SnapToNextWorking(start);
         var left = workingDuration;
-        var safety = 100000;
+        var safety = GanttConstants.SafetyGuardLimit;
 
         while (left > TimeSpan.Zero && safety-- > 0)
         {
@@ -385,7 +385,7 @@ public class WorkCalendarService : IWorkCalendarService
         var total = TimeSpan.Zero;
         var cursor = start;
         var safety = 0;
-        while (safety < 366 && cursor < end)
+        while (safety < GanttConstants.MaxCalendarDays && cursor < end)
         {
             safety++;
             var nextDay = cursor.Date.AddDays(1);
@@ -394,10 +394,10 @@ public class WorkCalendarService : IWorkCalendarService
             foreach (var s in segments)
             {
                 if (s.CapacityFactor <= 0) continue;
-                var verLow = cursor > s.Start ? cursor : s.Start;
-                var verHigh = dayEnd < s.End ? dayEnd : s.End;
-                if (verHigh > verLow)
-                    total += verHigh - verLow;
+                var overlapStart = cursor > s.Start ? cursor : s.Start;
+                var overlapEnd = dayEnd < s.End ? dayEnd : s.End;
+                if (overlapEnd > overlapStart)
+                    total += overlapEnd - overlapStart;
             }
 
             cursor = dayEnd;

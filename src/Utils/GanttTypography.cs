@@ -1,4 +1,5 @@
 using SkiaSharp;
+using SyncGantt.Models;
 
 namespace SyncGantt.Utils;
 
@@ -10,10 +11,10 @@ internal static class GanttTypography
     /// <summary>Built-in size in pixels.</summary>
     public static float Size(GanttTypographyRole role) => role switch
     {
-        GanttTypographyRole.Body => 12f,
-        GanttTypographyRole.Caption => 11f,
-        GanttTypographyRole.Header => 11f,
-        GanttTypographyRole.Small => 9f,
+        GanttTypographyRole.Body => GanttConstants.TypeBodySize,
+        GanttTypographyRole.Caption => GanttConstants.TypeCaptionSize,
+        GanttTypographyRole.Header => GanttConstants.TypeHeaderSize,
+        GanttTypographyRole.Small => GanttConstants.TypeSmallSize,
         _ => 12f,
     };
 

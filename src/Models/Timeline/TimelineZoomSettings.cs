@@ -204,7 +204,7 @@ public sealed class TimelineZoomState : IDisposable
     /// scaled by the factor.
     /// Factor represents the zoom increment (default 1.2 = 20% increase per click).
     /// </summary>
-    public bool ZoomIn(float factor = 1.2f)
+    public bool ZoomIn(float factor = GanttConstants.ZoomInFactor)
     {
         // The cast truncates: 24 * 1.2 = 28.8 becomes 28.
         int newPixels = (int)(_currentPixelsPerUnit * factor);
@@ -224,7 +224,7 @@ public sealed class TimelineZoomState : IDisposable
     /// scaled by the factor.
     /// Factor represents the zoom decrement (default 0.8 = 20% decrease per click).
     /// </summary>
-    public bool ZoomOut(float factor = 0.8f)
+    public bool ZoomOut(float factor = GanttConstants.ZoomOutFactor)
     {
         // The cast truncates: 24 * 0.8 = 19.2 becomes 19.
         int newPixels = (int)(_currentPixelsPerUnit * factor);
