@@ -36,11 +36,11 @@ internal sealed class BreakEditRenderer : IDisposable
 
     private readonly SKPaint _fillPaint = new() { Style = SKPaintStyle.Fill, IsAntialias = false };
     private readonly SKPaint _borderPaint = new() { Style = SKPaintStyle.Stroke, StrokeWidth = 1f, IsAntialias = false };
-    private readonly SKPaint _selectedBorderPaint = new() { Style = SKPaintStyle.Stroke, StrokeWidth = 2f, IsAntialias = false };
+    private readonly SKPaint _selectedBorderPaint = new() { Style = SKPaintStyle.Stroke, StrokeWidth = GanttConstants.BreakEditSelectedBorderStrokeWidth, IsAntialias = false };
     private readonly SKPaint _labelBackPaint = new() { Style = SKPaintStyle.Fill, IsAntialias = true };
     private readonly SKPaint _labelTextPaint = new()
     {
-        TextSize = 11,
+        TextSize = GanttConstants.BreakEditDragLabelTextSize,
         IsAntialias = true,
         Typeface = GanttFonts.CreateMedium(),
     };

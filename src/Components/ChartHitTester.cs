@@ -87,15 +87,15 @@ internal sealed class ChartHitTester
 
         // The handle zone is 6 px inside each end, so a bar needs at least 12 px of width to keep
         // the two zones apart.
-        const int handle = 6;
+        const int handle = GanttConstants.ResizeEdgeZonePx;
         if (rect.Width < handle * 2)
         {
             // Too short for two separate handles: resize from whichever end was grabbed.
-            float left = Math.Abs(x - rect.Left);
-            float right = Math.Abs(x - rect.Right);
+            float distToLeft = Math.Abs(x - rect.Left);
+            float distToRight = Math.Abs(x - rect.Right);
             // The tie goes to Left, so a click exactly at the midpoint of a short bar resizes its
             // start.
-            return left <= right ? ResizeEdge.Left : ResizeEdge.Right;
+            return distToLeft <= distToRight ? ResizeEdge.Left : ResizeEdge.Right;
         }
 
         // Left is tested first, so on a bar exactly 12 px wide the shared middle pixel resolves to

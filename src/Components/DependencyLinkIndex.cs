@@ -216,7 +216,7 @@ namespace SyncGantt.Components
                 hash = Mix(hash, dep.SuccessorId);
 
                 // Identity catches replacement even if endpoints coincide.
-                hash = Mix(hash, unchecked((int)System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(dep)));
+                hash = Mix(hash, System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(dep));
             }
             return hash;
         }

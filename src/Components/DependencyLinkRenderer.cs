@@ -60,8 +60,8 @@ public sealed class DependencyLinkRenderer : IDisposable
     private (int TaskId, bool IsPred)? _activeBadge;
     private bool _activeBadgePinned;
 
-    // 依赖连线样式（P2 渲染收敛）：从 DependencyLinkStyle.Default 取首版默认值
-    // P2.4：init → setter，支持运行时切换样式（触发 Paint 池重建）
+    // 依赖连线样式：从 DependencyLinkStyle.Default 取首版默认值
+    // init → setter，支持运行时切换样式（触发 Paint 池重建）
     private DependencyLinkStyle _style = DependencyLinkStyle.Default;
     public DependencyLinkStyle Style
     {
@@ -194,7 +194,7 @@ public sealed class DependencyLinkRenderer : IDisposable
             IsAntialias = true,
             Color = _style.ConflictColor,
         };
-        // P2.5：把 style 交给 BadgeRenderer，它会构造自己的 Paint
+        // 把 style 交给 BadgeRenderer，它会构造自己的 Paint
         _badgeRenderer.ApplyStyle(_style);
 
         // 普通 / 选中连线的虚线模式
@@ -377,7 +377,7 @@ public sealed class DependencyLinkRenderer : IDisposable
             SKRect predRect = taskBounds[dep.PredecessorId];
             SKRect succRect = taskBounds[dep.SuccessorId];
 
-            // P1.2: 优化水平滚动卡顿 - 视口裁剪优化
+            // 优化水平滚动卡顿 - 视口裁剪优化
             // 如果依赖关系完全在视口外，跳过渲染
             if (IsFullyOutsideViewport(predRect, succRect, viewport)) continue;
 
@@ -425,7 +425,7 @@ public sealed class DependencyLinkRenderer : IDisposable
             canvas.Restore();
         }
 
-        // P2.5：badge 标记渲染
+        // badge 标记渲染
         if (badgeEnabled)
         {
             // Badge targets are gathered only after all links are drawn, so badges paint on top of
@@ -552,7 +552,7 @@ public sealed class DependencyLinkRenderer : IDisposable
 
     /// <summary>
     /// 预览绘制。箭头尖端按 _style.ArrowPosition 对齐线端点，
-    /// 与 Render 主路径视觉一致（PR 3）。
+    /// 与 Render 主路径视觉一致。
     /// </summary>
     public void RenderPreviewLine(SKCanvas canvas, Rectangle viewport, float startX, float startY, float endX, float endY)
     {
@@ -571,7 +571,7 @@ public sealed class DependencyLinkRenderer : IDisposable
     public bool TryHitDependency(float x, float y, out int predId, out int succId) =>
         _hitTester.TryHit(x, y, out predId, out succId);
 
-    /// <summary>尝试命中 badge 标记像素（P2.5）</summary>
+    /// <summary>尝试命中 badge 标记像素</summary>
     public bool TryHitBadge(float x, float y, out int taskId, out bool isPredecessorSide) =>
         _badgeRenderer.TryHitBadge(x, y, out taskId, out isPredecessorSide);
 

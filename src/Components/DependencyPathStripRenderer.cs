@@ -403,7 +403,7 @@ namespace SyncGantt.Components
 
             var scale = syncState.Scale;
             var scrollX = syncState.ScrollX;
-            var ppd = AuxChartProjection.GetPixelsPerUnit(syncState);
+            var ppu = AuxChartProjection.GetPixelsPerUnit(syncState);
 
             // Center bars vertically within the viewport
             var barTop = viewport.Top + ((viewport.Height - BarHeight) / 2f);
@@ -412,8 +412,8 @@ namespace SyncGantt.Components
             for (var i = 0; i < tasks.Count; i++)
             {
                 var task = tasks[i];
-                var barX = scale.DateToPixel(task.StartDate, viewport.Left, ppd, scrollX);
-                var barEndX = scale.DateToPixel(task.EndDate, viewport.Left, ppd, scrollX);
+                var barX = scale.DateToPixel(task.StartDate, viewport.Left, ppu, scrollX);
+                var barEndX = scale.DateToPixel(task.EndDate, viewport.Left, ppu, scrollX);
                 // Bars are at least MinBarWidth wide, so a task with equal or reversed dates still
                 // gets a visible 3 px bar.
                 var barWidth = Math.Max(barEndX - barX, MinBarWidth);
@@ -621,9 +621,9 @@ namespace SyncGantt.Components
             var scale = syncState.Scale;
             // The scale is read without a null check; callers here run only after the scale has
             // been checked for null.
-            var ppd = AuxChartProjection.GetPixelsPerUnit(syncState);
-            var barX = scale.DateToPixel(t.StartDate, viewport.Left, ppd, syncState.ScrollX);
-            var barEndX = scale.DateToPixel(t.EndDate, viewport.Left, ppd, syncState.ScrollX);
+            var ppu = AuxChartProjection.GetPixelsPerUnit(syncState);
+            var barX = scale.DateToPixel(t.StartDate, viewport.Left, ppu, syncState.ScrollX);
+            var barEndX = scale.DateToPixel(t.EndDate, viewport.Left, ppu, syncState.ScrollX);
             // A task counts as left only when its end is left of the viewport and as right only
             // when its start is past it; a bar that spans the viewport counts as neither.
             if (barEndX < viewport.Left)

@@ -37,7 +37,7 @@ internal sealed class GanttChartRenderer : IDisposable
     private readonly HiddenSeamRenderer _hiddenSeamRenderer;
     private readonly Subject<System.Drawing.Rectangle> _viewportChangedSubject = new();
     private readonly TaskBarHits _taskBars = new();
-    private readonly SKPaint _dynamicGridPaint = new() { Style = SKPaintStyle.Stroke, StrokeWidth = 0.5f, IsAntialias = true };
+    private readonly SKPaint _dynamicGridPaint = new() { Style = SKPaintStyle.Stroke, StrokeWidth = GanttConstants.GridLineStrokeWidth, IsAntialias = true };
     private readonly SelectionOverlayRenderer _selectionOverlayRenderer = new();
     private readonly InteractionOverlayRenderer _interactionOverlayRenderer = new();
     private readonly SplitSetBorderRenderer _splitSetBorderRenderer = new();
@@ -351,7 +351,7 @@ internal sealed class GanttChartRenderer : IDisposable
     public ITimelineScale CurrentScale => _scaleManager.Scale;
 
     /// <summary>Header height including the optional non-working band.</summary>
-    public int EffectiveHeaderHeight => 48 + (ShowNonWorkingHeaderBand ? 8 : 0);
+    public int EffectiveHeaderHeight => GanttConstants.HeaderHeight + (ShowNonWorkingHeaderBand ? 8 : 0);
 
     public TaskBarStyle TaskBarStyle
     {
@@ -873,7 +873,7 @@ internal sealed class GanttChartRenderer : IDisposable
         int ppu = _scaleManager.EffectivePixelsPerUnit;
 
         // Header background
-        var headerRect = SKRect.Create(viewport.X, viewport.Y, viewport.Width, 48);
+        var headerRect = SKRect.Create(viewport.X, viewport.Y, viewport.Width, GanttConstants.HeaderHeight);
         _headerBackgroundPaint.Color = _colorTheme.HeaderColor;
         canvas.DrawRect(headerRect, _headerBackgroundPaint);
 
@@ -884,7 +884,7 @@ internal sealed class GanttChartRenderer : IDisposable
         // Clamps the line's end to the viewport. Example: viewport X 0, width 800, chart end at
         // 1200 gives 800; an end at -50 gives 0.
         float chartRight = Math.Min(viewport.X + viewport.Width, Math.Max(viewport.X, chartEndX));
-        canvas.DrawLine(viewport.X, viewport.Y + 48, chartRight, viewport.Y + 48, _headerBorderPaint);
+        canvas.DrawLine(viewport.X, viewport.Y + GanttConstants.HeaderHeight, chartRight, viewport.Y + GanttConstants.HeaderHeight, _headerBorderPaint);
 
         // Today (only in Day zoom with the today line shown)
         DateTime? todayInPeriod = _scaleManager.ZoomState.CurrentLevel == ZoomLevel.Day && ShowTodayLine
@@ -911,7 +911,7 @@ internal sealed class GanttChartRenderer : IDisposable
 
         if (ShowNonWorkingHeaderBand)
         {
-            int bandTop = viewport.Y + 48;
+            int bandTop = viewport.Y + GanttConstants.HeaderHeight;
             var bandRect = SKRect.Create(viewport.X, bandTop, viewport.Width, 8);
             // The band reuses the header paint, whose color was just set to HeaderColor.
             canvas.DrawRect(bandRect, _headerBackgroundPaint);

@@ -104,7 +104,7 @@ internal sealed class GanttTimelineHeaderRenderer : System.IDisposable
 
         // Over-scan so a label just past the boundary still takes part in
         // label placement.
-        var over = timeSeries ? 80f : 0f;
+        var over = timeSeries ? GanttConstants.HeaderLabelLayoutMarginPx : 0f;
 
         // Find the first time unit that is at least partially visible.
         // This is O(1) with the mathematical scale.
@@ -201,7 +201,7 @@ internal sealed class GanttTimelineHeaderRenderer : System.IDisposable
                 _cellBgPaint.Color = SKColor.Parse("#E7E9EF");
                 var markW = System.Math.Min(width, 5f);
                 var markTop = viewport.Y + 40f;
-                canvas.DrawRect(SKRect.Create(startX, markTop, markW, viewport.Y + 48 - markTop), _cellBgPaint);
+                canvas.DrawRect(SKRect.Create(startX, markTop, markW, viewport.Y + GanttConstants.HeaderHeight - markTop), _cellBgPaint);
             }
 
             // The circled date's label is suppressed unless it is the tinted today cell.
@@ -238,7 +238,7 @@ internal sealed class GanttTimelineHeaderRenderer : System.IDisposable
                 // when zoomed out.
                 if (thresholds.CanOwnSeparator(width) && thresholds.ClearsLastLine(startX, lastVerticalLineX))
                 {
-                    canvas.DrawLine(startX, viewport.Y + 24f, startX, viewport.Y + 48, _borderPaint);
+                    canvas.DrawLine(startX, viewport.Y + 24f, startX, viewport.Y + GanttConstants.HeaderHeight, _borderPaint);
                     lastVerticalLineX = startX;
                 }
             }
@@ -323,7 +323,7 @@ internal sealed class GanttTimelineHeaderRenderer : System.IDisposable
                 width,
                 24f)))
             {
-                canvas.DrawText(bottomLabel, bX, viewport.Y + 40f, _textPaint);
+                canvas.DrawText(bottomLabel, bX, viewport.Y + GanttConstants.HeaderBottomTextBaselineY, _textPaint);
             }
         }
         finally
@@ -434,7 +434,7 @@ internal sealed class GanttTimelineHeaderRenderer : System.IDisposable
                     textWidth + 2f,
                     24f)))
                 {
-                    canvas.DrawText(text!, labelX, viewport.Y + 40f, _textPaint);
+                    canvas.DrawText(text!, labelX, viewport.Y + GanttConstants.HeaderBottomTextBaselineY, _textPaint);
                 }
                 drawn[ci] = true;
             }
@@ -447,8 +447,8 @@ internal sealed class GanttTimelineHeaderRenderer : System.IDisposable
         // Pass 2: ticks (one line-draw per unit). A cell gets a tick when its
         // label was drawn or it is wide enough to own a separator.
         _tickPaint.Color = gridColor;
-        var rowBottom = viewport.Y + 48;
-        var serifOnlyLastVerticalLineX = float.NegativeInfinity;
+        var rowBottom = viewport.Y + GanttConstants.HeaderHeight;
+        var lastTickX = float.NegativeInfinity;
         for (int i = 0; i < cells.Count; i++)
         {
             var cell = cells[i];
@@ -459,12 +459,12 @@ internal sealed class GanttTimelineHeaderRenderer : System.IDisposable
             {
                 continue;
             }
-            if (!thresholds.ClearsLastLine(cell.StartX, serifOnlyLastVerticalLineX))
+            if (!thresholds.ClearsLastLine(cell.StartX, lastTickX))
             {
                 continue;
             }
             canvas.DrawLine(cell.StartX, rowBottom - TimeAxisTickMath.LengthFor(cell.Tier), cell.StartX, rowBottom, _tickPaint);
-            serifOnlyLastVerticalLineX = cell.StartX;
+            lastTickX = cell.StartX;
         }
     }
 
@@ -504,10 +504,10 @@ internal sealed class GanttTimelineHeaderRenderer : System.IDisposable
         if (step == System.TimeSpan.Zero) return;
 
         _subTickPaint.Color = gridColor;
-        var rowBottom = viewport.Y + 48;
-        var tickTop = rowBottom - 4f;
+        var rowBottom = viewport.Y + GanttConstants.HeaderHeight;
+        var tickTop = rowBottom - GanttConstants.HeaderSubTickLength;
         float lastSubTickX = float.NegativeInfinity;
-        const float minSubTickGap = 1f;
+        const float minSubTickGap = GanttConstants.MinTickGapPx;
         var probe = current + step;
         // Sub-ticks fall strictly inside the unit. For Hour8 with a 2 h step, ticks land at +2 h,
         // +4 h and +6 h. Ticks within 0.5 px of either unit edge are dropped so they do not
@@ -611,7 +611,7 @@ internal sealed class GanttTimelineHeaderRenderer : System.IDisposable
                 var groupCenterX = group.StartX + (groupWidth - labelWidth) / 2;
                 using (new ClipScope(canvas, SKRect.Create(group.StartX, viewport.Y, groupWidth, 24f)))
                 {
-                    canvas.DrawText(label, groupCenterX, viewport.Y + 16f, _textPaint);
+                    canvas.DrawText(label, groupCenterX, viewport.Y + GanttConstants.HeaderTopTextBaselineY, _textPaint);
                 }
 
                 if (topTextOverride is not null)

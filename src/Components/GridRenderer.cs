@@ -10,7 +10,7 @@ internal sealed class GridRenderer : IDisposable
     private readonly SKPaint _gridPaint = new()
     {
         Style = SKPaintStyle.Stroke,
-        StrokeWidth = 0.5f,
+        StrokeWidth = GanttConstants.GridLineStrokeWidth,
         IsAntialias = true
     };
     private readonly SKPaint _dateBoundaryPaint = new()

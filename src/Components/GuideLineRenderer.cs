@@ -84,9 +84,9 @@ internal sealed class GuideLineRenderer : IDisposable
             _linePaint.SetDash(line.GetDashPattern() ?? Array.Empty<float>(), 0f);
             // When snapping succeeds, antialiasing is turned off for a crisp line; gx is used
             // either way.
-            bool hasGuideAa =
+            bool snapped =
                 CrispLineMath.TrySnap(x, line.StrokeWidth, out float gx);
-            _linePaint.Paint.IsAntialias = !hasGuideAa;
+            _linePaint.Paint.IsAntialias = !snapped;
             canvas.DrawLine(gx,
                             viewport.Y,
                             gx,

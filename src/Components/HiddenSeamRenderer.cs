@@ -15,7 +15,7 @@ internal sealed class HiddenSeamRenderer : IDisposable
     private readonly SKPaint _seamLabelPaint = new()
     {
         IsAntialias = true,
-        TextSize = 9f,
+        TextSize = GanttConstants.SeamLabelTextSize,
         Color = SKColors.Gray
     };
     private readonly SKPaint _gapFillPaint = new()
@@ -74,7 +74,7 @@ internal sealed class HiddenSeamRenderer : IDisposable
         float top = viewport.Y;
         float bottomOuterHalf = viewport.Y + 24f;
         // Lower seam segments span from minBoundaryY down to 48px; the upper tier is the top 24px.
-        float bottomMatte = viewport.Y + 48;
+        float headerBottom = viewport.Y + GanttConstants.HeaderHeight;
 
         float minBoundaryY = TimeAxisTickMath.IsTimeSeries(currentLevel)
             ? viewport.Y + 40f
@@ -122,8 +122,8 @@ internal sealed class HiddenSeamRenderer : IDisposable
                 }
             }
 
-            canvas.DrawLine(startX, minBoundaryY, startX, bottomMatte, boundaryPaint);
-            canvas.DrawLine(endX, minBoundaryY, endX, bottomMatte, boundaryPaint);
+            canvas.DrawLine(startX, minBoundaryY, startX, headerBottom, boundaryPaint);
+            canvas.DrawLine(endX, minBoundaryY, endX, headerBottom, boundaryPaint);
         }
     }
 
@@ -270,7 +270,7 @@ internal sealed class HiddenSeamRenderer : IDisposable
 
         // The non-Background gap fill is the seam colour at alpha 28 of 255; RenderGapBackground
         // overwrites this colour, and the next EnsureSeamPaint restores it.
-        _gapFillPaint.Color = HiddenSeamColor.WithAlpha(28);
+        _gapFillPaint.Color = HiddenSeamColor.WithAlpha(GanttConstants.GapFillAlpha);
     }
 
     private void RenderGapBackground(

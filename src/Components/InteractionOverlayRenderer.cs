@@ -26,8 +26,8 @@ internal sealed class InteractionOverlayRenderer : IDisposable
 
     public InteractionOverlayRenderer()
     {
-        _movableRowPaint = new SKPaint { Style = SKPaintStyle.Fill, Color = SKColor.Parse("#DBEAFE").WithAlpha(100) };
-        _nonMovableRowPaint = new SKPaint { Style = SKPaintStyle.Fill, Color = SKColor.Parse("#FEE2E2").WithAlpha(60) };
+        _movableRowPaint = new SKPaint { Style = SKPaintStyle.Fill, Color = SKColor.Parse("#DBEAFE").WithAlpha(GanttConstants.MovableResourceAlpha) };
+        _nonMovableRowPaint = new SKPaint { Style = SKPaintStyle.Fill, Color = SKColor.Parse("#FEE2E2").WithAlpha(GanttConstants.NonMovableResourceAlpha) };
         _rubberBandFillPaint = new SKPaint { Style = SKPaintStyle.Fill, IsAntialias = false };
         var todayColor = SKColor.Parse("#E5484D");
         _todayLinePaint = new OwnedDashedPaint(
@@ -281,7 +281,7 @@ internal sealed class InteractionOverlayRenderer : IDisposable
         {
             // 마일스톤(다이아몬드) 드래그 미리보기 — 사각 오버레이는 다이아 모양과 맞지 않아
             // centerX 중심 다이아몬드로 표시.
-            var diamond = TaskBarShapeHelper.GetMilestoneRect(rect.MidX, rect.Top, rect.Height, 18f);
+            var diamond = TaskBarShapeHelper.GetMilestoneRect(rect.MidX, rect.Top, rect.Height, GanttConstants.MilestoneDiamondSize);
             var path = TaskBarShapeHelper.CreateDiamondPath(diamond);
             canvas.DrawPath(path, fill);
             canvas.DrawPath(path, stroke);

@@ -63,7 +63,7 @@ internal sealed class LensPreviewRenderer : IDisposable
         _shadowPaint = new SKPaint
         {
             Style = SKPaintStyle.Fill,
-            Color = SKColors.Black.WithAlpha(40),
+            Color = SKColors.Black.WithAlpha(GanttConstants.LensShadowAlpha),
             IsAntialias = true,
             MaskFilter = SKMaskFilter.CreateBlur(SKBlurStyle.Normal, 4f)
         };
@@ -339,8 +339,7 @@ internal sealed class LensPreviewRenderer : IDisposable
 
         // 팝업 전용 절대 스케일.
         float magFactor = magnification > 0.0001f ? magnification : 1f;
-        float nudgedMag = magFactor;
-        float nudgedPixelsPerUnit = basePixelsPerUnit * nudgedMag;
+        float nudgedPixelsPerUnit = basePixelsPerUnit * magFactor;
 
         // 소스 중심의 월드 단위 위치를 팝업 중앙에 맞춘다.
         double anchorWorldX = ((sourceBounds.Left + sourceBounds.Right) / 2f + baseScrollX) / Math.Max(0.0001f, basePixelsPerUnit);

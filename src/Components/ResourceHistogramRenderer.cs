@@ -59,7 +59,7 @@ public sealed class ResourceHistogramRenderer : IAuxChartRenderer, IDisposable, 
     private readonly SKPaint _verticalGridPaint = new() { Color = SKColor.Parse("#F2F4F7"), Style = SKPaintStyle.Stroke, StrokeWidth = 0.5f };
     private readonly SKPaint _baselineLinePaint = new() { Color = SKColor.Parse("#F2F4F7"), Style = SKPaintStyle.Stroke, StrokeWidth = 1f, IsAntialias = false };
     private readonly SKPaint _rowAltPaint = new() { Color = SKColor.Parse("#F6F7F9"), Style = SKPaintStyle.Fill };
-    private readonly SKPaint _barTextPaint = new() { Color = SKColor.Parse("#1A1D23"), TextSize = 9, IsAntialias = true, Typeface = GanttFonts.CreateDefault(), TextAlign = SKTextAlign.Center };
+    private readonly SKPaint _barTextPaint = new() { Color = SKColor.Parse("#1A1D23"), TextSize = GanttConstants.HistogramBarTextSize, IsAntialias = true, Typeface = GanttFonts.CreateDefault(), TextAlign = SKTextAlign.Center };
     private ResourceHistogramData? _cachedData;
     private bool _dataDirty = true;
     private readonly AuxSelectionOverlay _selection = new();

@@ -26,12 +26,12 @@ public sealed class ResourceUsageGridRenderer : IAuxChartRenderer, IDisposable, 
         _darkTextPaint.TextSize = cellStyle.Size;
         _darkTextPaint.Color = resolved.Color ?? SKColor.Parse("#37474F");
     }
-    private readonly SKPaint _cellTextPaint = new() { Color = SKColors.White, TextSize = 12, IsAntialias = true, TextAlign = SKTextAlign.Center, Typeface = GanttFonts.CreateDefault() };
-    private readonly SKPaint _darkTextPaint = new() { Color = SKColor.Parse("#37474F"), TextSize = 12, IsAntialias = true, TextAlign = SKTextAlign.Center, Typeface = GanttFonts.CreateDefault() };
+    private readonly SKPaint _cellTextPaint = new() { Color = SKColors.White, TextSize = GanttConstants.UsageGridTextSize, IsAntialias = true, TextAlign = SKTextAlign.Center, Typeface = GanttFonts.CreateDefault() };
+    private readonly SKPaint _darkTextPaint = new() { Color = SKColor.Parse("#37474F"), TextSize = GanttConstants.UsageGridTextSize, IsAntialias = true, TextAlign = SKTextAlign.Center, Typeface = GanttFonts.CreateDefault() };
     private readonly SKPaint _heatmapPaint = new() { Style = SKPaintStyle.Fill, IsAntialias = true };
     private readonly SKPaint _emptyCellPaint = new() { Color = SKColor.Parse("#F5F5F5"), Style = SKPaintStyle.Fill, IsAntialias = true };
     private readonly SKPaint _whiteBgPaint = new() { Color = SKColors.White, Style = SKPaintStyle.Fill };
-    private readonly SKPaint _selectedCellBorderPaint = new() { Color = SKColor.Parse("#16191F"), Style = SKPaintStyle.Stroke, StrokeWidth = 3f, IsAntialias = true };
+    private readonly SKPaint _selectedCellBorderPaint = new() { Color = SKColor.Parse("#16191F"), Style = SKPaintStyle.Stroke, StrokeWidth = GanttConstants.UsageGridSelectedBorderWidth, IsAntialias = true };
 
     // 히트맵 색상 (테마 반영)
     private SKColor ColorIdle = SKColor.Parse("#F5F5F5");
@@ -67,7 +67,7 @@ public sealed class ResourceUsageGridRenderer : IAuxChartRenderer, IDisposable, 
         if (_cachedData == null || _cachedData.ResourceRows.Count == 0) return;
         _selection.Sync(_cachedData, syncState);
 
-        int rowHeight = 44;
+        int rowHeight = GanttConstants.AuxChartRowHeight;
         int scrollX = syncState.ScrollX;
         var scale = syncState.Scale;
         double ppu = AuxChartProjection.GetPixelsPerUnit(syncState);
@@ -148,13 +148,13 @@ public sealed class ResourceUsageGridRenderer : IAuxChartRenderer, IDisposable, 
     public int GetContentHeight(AuxChartSyncState syncState)
     {
         EnsureData(syncState);
-        return (_cachedData?.ResourceRows.Count ?? 0) * 44;
+        return (_cachedData?.ResourceRows.Count ?? 0) * GanttConstants.AuxChartRowHeight;
     }
 
     public string? GetTooltipText(int x, int y, AuxChartSyncState syncState, int scrollY)
     {
         if (syncState.Scale == null || _cachedData == null || _cachedData.ResourceRows.Count == 0) return null;
-        int rowHeight = 44;
+        int rowHeight = GanttConstants.AuxChartRowHeight;
         int rowIndex = (y + scrollY) / rowHeight;
         if (rowIndex < 0 || rowIndex >= _cachedData.ResourceRows.Count) return null;
 

@@ -73,12 +73,12 @@ namespace SyncGantt.Components
             var scale = syncState.Scale;
             var ppu = AuxChartProjection.GetPixelsPerUnit(syncState);
             var scrollX = syncState.ScrollX;
-            var seconds = _cachedData.SharedYAxisMax;
+            var yMax = _cachedData.SharedYAxisMax;
             // The shared max divides every Y mapping, so zero or a negative max would give an
             // infinite or inverted scale; nothing is drawn then.
-            if (seconds <= 0) return;
+            if (yMax <= 0) return;
 
-            const float topPad = 6f;
+            const float topPad = GanttConstants.SubResourceChartPadding;
             var chartTop = viewport.Top + topPad;
             var chartBottom = viewport.Bottom - topPad;
             var chartHeight = chartBottom - chartTop;
@@ -86,7 +86,7 @@ namespace SyncGantt.Components
             // Maps a value to a pixel row with 0 at chartBottom and SharedYAxisMax at chartTop;
             // e.g. with max 100, chartHeight 200 and bottom 300, a value of 25 lands at 250.
             // Values above the max land above chartTop.
-            float Y(double y) => chartBottom - (float)(y / seconds) * chartHeight;
+            float Y(double y) => chartBottom - (float)(y / yMax) * chartHeight;
             float X(DateTime t) => scale.DateToPixel(t, viewport.Left, ppu, scrollX);
             // A viewport no taller than twice the padding leaves no room to plot, and the grid
             // would be drawn upside down.

@@ -48,7 +48,7 @@ namespace SyncGantt.Components
         private readonly SKPaint _glyphPaint = new SKPaint
         {
             Style = SKPaintStyle.Stroke,
-            StrokeWidth = 1.5f,
+            StrokeWidth = GanttConstants.SummaryToggleGlyphStroke,
             IsAntialias = true,
             Color = GlyphColor,
             StrokeCap = SKStrokeCap.Round,

@@ -126,7 +126,7 @@ internal sealed class TaskBarPainter : IDisposable
             return;
         }
 
-        const float stripeWidth = 3f;
+        const float stripeWidth = GanttConstants.TaskBarLeftAccentWidth;
 
         // Skip bars no wider than the stripe itself.
         if (rect.Width <= stripeWidth)

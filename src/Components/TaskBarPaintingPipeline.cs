@@ -48,11 +48,11 @@ internal static class TaskBarPaintingPipeline
         if (task.ProgressColor is { } c) { return c; }
         // Progress derived from a custom bar colour is darkened 30% toward black, so it stays
         // visible over that body.
-        if (task.BarColor is { } b) { return b.Blend(SKColors.Black, 0.3f); }
+        if (task.BarColor is { } b) { return b.Blend(SKColors.Black, GanttConstants.ProgressDarkenFactor); }
         // The preset accent at alpha 31 of 255 gives a faint progress tint when no explicit colour
         // exists.
         return (preset ?? TaskBarStatePresets.Light[TaskBarStatePresets.DeriveState(task)])
-            .Accent.WithAlpha(31);
+            .Accent.WithAlpha(GanttConstants.ProgressAccentAlpha);
     }
 
     /// <summary>
@@ -65,7 +65,7 @@ internal static class TaskBarPaintingPipeline
     /// prepare/teardown 段的静音色：Body 与 <see cref="GanttConstants.PrepareTeardownMuteTarget"/> 按 0.5 混合。
     /// </summary>
     internal static SKColor ResolvePrepareTeardownTone(SKColor bodyColor) =>
-        bodyColor.Blend(GanttConstants.PrepareTeardownMuteTarget, 0.5f);
+        bodyColor.Blend(GanttConstants.PrepareTeardownMuteTarget, GanttConstants.PrepareTeardownMuteFactor);
 
     #endregion
 
@@ -122,11 +122,11 @@ internal static class TaskBarPaintingPipeline
         // Any prepare or teardown window, or a strictly positive prepare or teardown duration,
         // selects the three-segment path; zero or null durations with no windows fall back to a
         // single bar.
-        var segmentPreress = effectiveWindows is { Prepare: not null } or { Teardown: not null }
+        var hasPrepareOrTeardown = effectiveWindows is { Prepare: not null } or { Teardown: not null }
             || task.PrepareDuration is { } pd && pd > TimeSpan.Zero
             || task.TeardownDuration is { } td && td > TimeSpan.Zero;
 
-        if (segmentPreress)
+        if (hasPrepareOrTeardown)
         {
             PaintThreeSegments(
                 canvas,
@@ -196,14 +196,14 @@ internal static class TaskBarPaintingPipeline
             StrokeWidth = 1f,
             IsAntialias = true,
         },
-        new float[] { 3f, 2f });
+        new float[] { GanttConstants.PrepareTeardownDashLength, GanttConstants.PrepareTeardownDashGap });
 
     private static readonly OwnedDashedPaint SegmentEnvelopeOutline = new(
         new SKPaint
         {
             Style = SKPaintStyle.Stroke,
             Color = GanttConstants.SegmentEnvelopeOutlineColor,
-            StrokeWidth = 1f,
+            StrokeWidth = GanttConstants.SegmentEnvelopeOutlineWidth,
             IsAntialias = true,
         },
         default(ReadOnlySpan<float>));
@@ -248,7 +248,7 @@ internal static class TaskBarPaintingPipeline
     private static void PaintSingleBar(SKCanvas canvas, GanttTask task, SKRect taskRect, TaskBarPainter painter)
     {
         painter.DrawTaskBar(canvas, taskRect, taskRect.Height, task.BarStyleOverride, null);
-        var accentW = painter.EnableLeftAccentStripe ? 3f : 0f;
+        var accentW = painter.EnableLeftAccentStripe ? GanttConstants.TaskBarLeftAccentWidth : 0f;
         // Skip progress when the bar is no wider than the stripe, leaving nothing to fill.
         if (task.Progress > 0 && taskRect.Width > accentW)
         {
@@ -279,12 +279,12 @@ internal static class TaskBarPaintingPipeline
 
         // prepare/teardown 段使用静音色；强调线在 prepare 足够宽时画在 prepare 段，否则画在主段
         var originalBarColor = painter.BarColor;
-        var toneBody = ResolvePrepareTeardownTone(originalBarColor);
+        var mutedSegmentColor = ResolvePrepareTeardownTone(originalBarColor);
         var originalStripe = painter.EnableLeftAccentStripe;
         // The stripe goes on the prepare segment only when that segment is wider than the 3 px
         // stripe; otherwise it moves to the main segment, so exactly one segment carries it when
         // the stripe is enabled.
-        var prepareHasMainDisambiguation = segments.HasPrepare && segments.PrepareRect.Width > 3f;
+        var stripeOnPrepare = segments.HasPrepare && segments.PrepareRect.Width > GanttConstants.TaskBarLeftAccentWidth;
 
         // The painter is shared across tasks, so its colour and stripe flag are restored in
         // finally; skipping this would leak the muted tone or a cleared stripe into the next task
@@ -295,21 +295,21 @@ internal static class TaskBarPaintingPipeline
             {
                 // Prepare and teardown are drawn in the body colour blended halfway toward the
                 // mute target.
-                painter.BarColor = toneBody;
-                painter.EnableLeftAccentStripe = prepareHasMainDisambiguation && originalStripe;
+                painter.BarColor = mutedSegmentColor;
+                painter.EnableLeftAccentStripe = stripeOnPrepare && originalStripe;
                 painter.DrawTaskBar(canvas, segments.PrepareRect, segments.PrepareRect.Height, task.BarStyleOverride, null);
             }
 
             if (segments.HasMain)
             {
                 painter.BarColor = originalBarColor;
-                painter.EnableLeftAccentStripe = !prepareHasMainDisambiguation && originalStripe;
+                painter.EnableLeftAccentStripe = !stripeOnPrepare && originalStripe;
                 painter.DrawTaskBar(canvas, segments.MainRect, segments.MainRect.Height, task.BarStyleOverride, null);
             }
 
             if (segments.HasTeardown)
             {
-                painter.BarColor = toneBody;
+                painter.BarColor = mutedSegmentColor;
                 // Teardown never carries the stripe.
                 painter.EnableLeftAccentStripe = false;
                 painter.DrawTaskBar(canvas, segments.TeardownRect, segments.TeardownRect.Height, task.BarStyleOverride, null);
@@ -326,7 +326,7 @@ internal static class TaskBarPaintingPipeline
         {
             // Dividers are inset by up to 2 px, or 15% of height on short bars. For example, a 10
             // px bar gets a 1.5 px inset.
-            var borderInset = Math.Min(2f, taskRect.Height * 0.15f);
+            var borderInset = Math.Min(GanttConstants.PrepareTeardownDividerInset, taskRect.Height * 0.15f);
             var borderTop = taskRect.Top + borderInset;
             var borderBottom = taskRect.Bottom - borderInset;
             var borderPaint = PrepareTeardownDivider.Paint;
@@ -347,7 +347,7 @@ internal static class TaskBarPaintingPipeline
         }
 
         // 进度覆盖仅画于主段，扣除主段上的强调线宽度
-        var progressAccentShrink = originalStripe && !prepareHasMainDisambiguation ? 3f : 0f;
+        var progressAccentShrink = originalStripe && !stripeOnPrepare ? GanttConstants.TaskBarLeftAccentWidth : 0f;
         if (task.Progress > 0 && segments.HasMain)
         {
             if (segments.MainRect.Width > progressAccentShrink)

@@ -133,8 +133,8 @@ internal static class TaskBarPatternFactory
             (int)MathF.Round(logicalHeight * deviceScale));
 
         // Map content units exactly onto the whole-pixel tile bitmap.
-        var contentScaleX = (float)pixelWidth / logicalWidth;
-        var contentScaleY = (float)pixelHeight / logicalHeight;
+        var contentScaleX = pixelWidth / logicalWidth;
+        var contentScaleY = pixelHeight / logicalHeight;
 
         using var bitmap = new SKBitmap(pixelWidth, pixelHeight, isOpaque: false);
 

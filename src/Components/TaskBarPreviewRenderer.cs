@@ -77,7 +77,7 @@ public sealed class TaskBarPreviewRenderer : IDisposable
         var barRect = CalculateBarRect(info);
         var barColor = baseBarColor ?? SKColor.Parse("#3D6BFF");
         // By default the progress colour is the bar colour blended 30% toward black.
-        var fillProgressColor = progressColor ?? barColor.Blend(SKColors.Black, 0.3f);
+        var fillProgressColor = progressColor ?? barColor.Blend(SKColors.Black, GanttConstants.ProgressDarkenFactor);
 
         RenderFill(canvas, barRect, style, barColor);
         RenderProgress(canvas, barRect, style, fillProgressColor, progressLayout);
@@ -98,7 +98,7 @@ public sealed class TaskBarPreviewRenderer : IDisposable
         TaskBarStyle style,
         SKColor color)
     {
-        const float stripeWidth = 3f;
+        const float stripeWidth = GanttConstants.TaskBarLeftAccentWidth;
         // Bars no wider than the 3-unit stripe get no stripe.
         if (rect.Width <= stripeWidth)
         {

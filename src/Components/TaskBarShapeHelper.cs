@@ -59,7 +59,7 @@ namespace SyncGantt.Components
         /// <summary>
         /// Gets the bounds for a milestone marker with a fixed size (default 18px).
         /// </summary>
-        public static SKRect GetMilestoneRect(float anchorX, float barTop, float barHeight, float size = 18)
+        public static SKRect GetMilestoneRect(float anchorX, float barTop, float barHeight, float size = GanttConstants.MilestoneDiamondSize)
         {
             // Use fixed size or height-limited size, no dynamic scaling
             float diamondSize = Math.Min(size, barHeight);

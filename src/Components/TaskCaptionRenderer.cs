@@ -73,18 +73,18 @@ internal sealed class TaskCaptionRenderer : IDisposable
 
         var overflowMode = settings.OverflowMode;
 
-        // 축소(Phase B3): 막대가 허용 최소 폭 이하이면 캡션을 건너뜀
+        // 축소: 막대가 허용 최소 폭 이하이면 캡션을 건너뜀
         if (!allowNarrow && taskRect.Width <= settings.NarrowBar.MinInsideWidthPx)
             return;
 
         // Horizontal inset from both bar ends. In Clip mode it shrinks to a quarter of the bar
         // width; a 20px bar gets 5px per side instead of 8px, so a 10px text zone remains instead
         // of 4px.
-        var min1 = 8f;
+        var horizontalInset = GanttConstants.TaskTextPaddingX;
         if (overflowMode == CaptionOverflowMode.Clip)
-            min1 = Math.Min(min1, taskRect.Width / 4f);
-        var zoneLeft = taskRect.Left + min1;
-        var zoneRight = taskRect.Right - min1;
+            horizontalInset = Math.Min(horizontalInset, taskRect.Width / 4f);
+        var zoneLeft = taskRect.Left + horizontalInset;
+        var zoneRight = taskRect.Right - horizontalInset;
 
         // Collect caption items grouped by alignment columns
         // 가로정렬별 세로 쌓임 그리기

@@ -146,7 +146,7 @@ internal sealed class TaskRenderer : IDisposable
 
         BeginFrameProjection(scale, pixelsPerUnit, scrollX);
 
-        float ms = milestoneSize ?? 18f;
+        float ms = milestoneSize ?? GanttConstants.MilestoneDiamondSize;
 
         // 只在全量重绘时清空；局部重绘时保留脏带之外的条宽度缓存，离屏行会被下面的荒废剔除一并清掉。
         if (partialRenderBands == null)
@@ -302,7 +302,7 @@ internal sealed class TaskRenderer : IDisposable
 
         BeginFrameProjection(scale, pixelsPerUnit, scrollX);
 
-        float ms = milestoneSize ?? 18f;
+        float ms = milestoneSize ?? GanttConstants.MilestoneDiamondSize;
 
         // Both selection paints are recoloured on every call, because the paint objects live for
         // the renderer's lifetime.

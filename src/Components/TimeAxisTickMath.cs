@@ -72,7 +72,7 @@ namespace SyncGantt.Components
 
         /// <summary>Tick line length per tier, in device pixels.</summary>
         public static float LengthFor(TimeAxisTier tier)
-            => tier == TimeAxisTier.Group ? 8f : 6f;
+            => tier == TimeAxisTier.Group ? GanttConstants.HeaderGroupTickLength : GanttConstants.HeaderTickLength;
 
         /// <summary>
         /// True when a unit's own start sits hidden under a collapsed non-working range. The

@@ -1,5 +1,6 @@
 using SkiaSharp;
 using SyncGantt.Components.Skia;
+using SyncGantt.Models;
 using SyncGantt.Models.Timeline;
 using System;
 using System.Drawing;
@@ -21,7 +22,7 @@ internal sealed class TodayMarkerRenderer : IDisposable
         SKColor color = SKColor.Parse("#E5484D");
         var paint = new SKPaint { Style = SKPaintStyle.Stroke, Color = color, StrokeWidth = 1f, IsAntialias = true };
         // Dash pattern: 4 px drawn, 3 px gap. The wrapper owns and disposes the stroke paint.
-        _linePaint = new OwnedDashedPaint(paint, stackalloc float[] { 4f, 3f });
+        _linePaint = new OwnedDashedPaint(paint, stackalloc float[] { GanttConstants.TodayLineDashLength, GanttConstants.TodayLineDashGap });
         _fillPaint = new SKPaint { Style = SKPaintStyle.Fill, Color = color, IsAntialias = true };
     }
 
@@ -46,8 +47,8 @@ internal sealed class TodayMarkerRenderer : IDisposable
         {
             // The triangle sits 48 px below the viewport top, pointing downward from a 10 px wide
             // base.
-            float baselineY = viewport.Y + 48;
-            float triangleSize = 5f;
+            float baselineY = viewport.Y + GanttConstants.HeaderHeight;
+            float triangleSize = GanttConstants.TodayLineTriangleSize;
             // The path is reused across frames and must be reset before it is rebuilt.
             _trianglePath.Reset();
             _trianglePath.MoveTo(x - triangleSize, baselineY);
@@ -75,17 +76,17 @@ internal sealed class TodayMarkerRenderer : IDisposable
         float centerX = (x1 + x2) / 2f;
         // The 3.5 px margin lets a dot whose centre is just outside the edge still be drawn partly
         // visible.
-        if (centerX < viewport.X - 3.5f || centerX > viewport.X + viewport.Width + 3.5f)
+        if (centerX < viewport.X - GanttConstants.TodayDotRadius || centerX > viewport.X + viewport.Width + GanttConstants.TodayDotRadius)
             return;
 
-        float radius = Math.Min(3.5f, (x2 - x1) / 2f - 1f);
+        float radius = Math.Min(GanttConstants.TodayDotRadius, (x2 - x1) / 2f - 1f);
         // A column narrower than 6 px, the least width a header label is given
         // (TimelineUnitThresholds.MinLabelWidth), has no room for the dot.
         if (radius < 2f)
             return;
 
         // Placed 6 px above the same 48 px baseline the triangle uses.
-        float centerY = viewport.Y + 48 - 6f;
+        float centerY = viewport.Y + GanttConstants.HeaderHeight - 6f;
         canvas.DrawCircle(centerX, centerY, radius, _fillPaint);
     }
 

@@ -448,7 +448,7 @@ public sealed class UnassignedTasksRenderer : IAuxChartRenderer, IDisposable, IA
         if (!task.IsMilestoneEffective) return flatRect;
         // A milestone is drawn as an 18 px diamond at the bar's left edge, so its hit area differs
         // from the flat rectangle.
-        return TaskBarShapeHelper.GetMilestoneRect(flatRect.Left, flatRect.Top, BarHeight, 18f);
+        return TaskBarShapeHelper.GetMilestoneRect(flatRect.Left, flatRect.Top, BarHeight, GanttConstants.MilestoneDiamondSize);
     }
 
     /// <inheritdoc />

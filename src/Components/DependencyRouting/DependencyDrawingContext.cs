@@ -39,7 +39,7 @@ internal sealed class DependencyDrawingContext
     public DependencyLinkStyle Style => _style;
 
     /// <summary>Minimum clearance for routing around obstacles.</summary>
-    public float MinClearance => RowHeight * 0.4f;
+    public float MinClearance => RowHeight * GanttConstants.DependencyClearanceRatio;
 
     /// <summary>Delegate for preparing arrow drawing (selection, hit-test grouping, paint styling).</summary>
     public Func<TaskDependency, bool, (SKPaint paint, SKPaint arrowPaint, (int, int) hitKey, float tol)> PrepareArrowDrawing { get; }

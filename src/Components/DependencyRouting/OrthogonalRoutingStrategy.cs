@@ -74,7 +74,7 @@ internal sealed class OrthogonalRoutingStrategy : IDependencyRoutingStrategy
         // kept at x ≥ 2 so it stays on the canvas.
         if (gap < 0)
         {
-            float minClearance = (rowHeight ?? GanttConstants.RowHeight) * 0.4f;
+            float minClearance = (rowHeight ?? GanttConstants.RowHeight) * GanttConstants.DependencyClearanceRatio;
             float targetGapY = endY >= startY ? predRect.Bottom + minClearance : predRect.Top - minClearance;
             float vertX = startX + style.ArrowLeadIn + spreadOffset;
             float leadX = Math.Max(endX - style.ArrowLeadIn, 2f);
@@ -130,8 +130,7 @@ internal sealed class OrthogonalRoutingStrategy : IDependencyRoutingStrategy
         // Same row: loop below both bars and come back in from the left, with x kept at 2 or more.
         if (Math.Abs(startY - endY) < 1f)
         {
-            float ssMinClearance = context.MinClearance;
-            float gapY = Math.Max(predRect.Bottom, succRect.Bottom) + ssMinClearance;
+            float gapY = Math.Max(predRect.Bottom, succRect.Bottom) + context.MinClearance;
             float vertX = Math.Max(startX - style.MinHorizontalStub, 2f);
             float leadX = Math.Max(endX - style.ArrowLeadIn, 2f);
             waypoints = new[] {
@@ -178,8 +177,7 @@ internal sealed class OrthogonalRoutingStrategy : IDependencyRoutingStrategy
         // the right.
         if (Math.Abs(startY - endY) < 1f)
         {
-            float ffMinClearance = context.MinClearance;
-            float gapY = Math.Max(predRect.Bottom, succRect.Bottom) + ffMinClearance;
+            float gapY = Math.Max(predRect.Bottom, succRect.Bottom) + context.MinClearance;
             float vertX = startX + style.MinHorizontalStub;
             float leadX = endX + style.ArrowLeadIn;
             waypoints = new[] {
