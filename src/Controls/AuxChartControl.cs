@@ -79,9 +79,9 @@ internal sealed class AuxChartControl : UserControl
         // SystemColors.Info(노란 말풍선) 대신 얕은 회색 — 캔버스 흰 배경과 톤을 맞춥니다.
         _toolTip = new GanttToolTip()
         {
-            InitialDelay = 0,
-            ReshowDelay = 50,
-            AutoPopDelay = 5000,
+            InitialDelay = GanttConstants.TooltipInitialDelay,
+            ReshowDelay = GanttConstants.TooltipReshowDelay,
+            AutoPopDelay = GanttConstants.TooltipAutoPopDelay,
             ShowAlways = true,
             UseAnimation = false,
             UseFading = false,
@@ -351,7 +351,7 @@ internal sealed class AuxChartControl : UserControl
 
         // The pixels-per-unit value is truncated to an int here, so fractional densities lose
         // their fraction before they reach the guide-line renderer.
-        int ticksPerUnit = (int)AuxChartProjection.GetPixelsPerUnit(_syncState);
+        int pixelsPerUnit = (int)AuxChartProjection.GetPixelsPerUnit(_syncState);
 
         // RebuildBaseLayer 의 offscreen 캔버스에서만 호출되므로 ScrollX 는 이 시점에
         // 버퍼 기준값(_bufferOriginX)으로 바뀌어 있습니다.
@@ -359,7 +359,7 @@ internal sealed class AuxChartControl : UserControl
             canvas,
             new Rectangle(0, 0, logicalWidth, logicalHeight),
             scaleFrame,
-            ticksPerUnit,
+            pixelsPerUnit,
             _syncState.ScrollX,
             _syncState.ViewStart,
             _syncState.ViewEnd,
@@ -483,15 +483,15 @@ internal sealed class AuxChartControl : UserControl
         if (text != null)
         {
             // 마우스 커서 오른쪽 12px, 아래 18px에 툴팁을 배치합니다.
-            var pos = new Point(e.X + 12, e.Y + 18);
+            var pos = new Point(e.X + GanttConstants.TooltipOffsetX, e.Y + GanttConstants.TooltipOffsetY);
             // 문구가 바뀌었거나 커서가 8px 이상 이동했을 때만 다시 표시합니다 —
             // 작은 떨림마다 말풍선이 다시 그려지며 흔들리지 않도록 합니다.
             if (!string.Equals(_lastTooltipText, text, StringComparison.Ordinal)
-                || Math.Abs(pos.X - _lastTooltipPos.X) >= 8
-                || Math.Abs(pos.Y - _lastTooltipPos.Y) >= 8)
+                || Math.Abs(pos.X - _lastTooltipPos.X) >= GanttConstants.TooltipMoveThreshold
+                || Math.Abs(pos.Y - _lastTooltipPos.Y) >= GanttConstants.TooltipMoveThreshold)
             {
                 // 5초 자동 숨김으로 고정 표시(정지 시 깜박임 방지)
-                _toolTip.Show(text, AuxCanvas, pos.X, pos.Y, 5000);
+                _toolTip.Show(text, AuxCanvas, pos.X, pos.Y, GanttConstants.TooltipAutoPopDelay);
                 _lastTooltipText = text;
                 _lastTooltipPos = pos;
             }

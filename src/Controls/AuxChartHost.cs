@@ -64,7 +64,7 @@ internal sealed class AuxChartHost : AuxGanttPanelHostBase
             int available = _outerSplit.Height;
             // The distance is measured from the top, so the band height is subtracted from the
             // full height. The position is only set when Panel1 still keeps its minimum size.
-            int desired = available - ScaleLength(150);
+            int desired = available - ScaleLength(GanttConstants.AuxChartDefaultHeight);
             if (available > 0 && desired >= _outerSplit.Panel1MinSize)
             {
                 // Setting SplitterDistance can throw while the layout is not yet settled, and a

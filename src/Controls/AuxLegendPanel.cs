@@ -503,7 +503,7 @@ internal sealed class AuxLegendPanel : UserControl
     {
         var res = _activeResourcesCache;
         if (res is null) return;
-        const int rowH = 44;
+        const int rowH = GanttConstants.AuxChartRowHeight;
         // Cached per model build.
         var histogramRows = _resourceHistogramData?.ResourceRows;
         for (var i = 0; i < res.Count; i++)

@@ -1,3 +1,4 @@
+using SyncGantt.Models;
 using SyncGantt.Utils;
 
 namespace SyncGantt.Controls;
@@ -27,7 +28,7 @@ internal sealed class BContextMenuRenderer : ToolStripProfessionalRenderer
         // half the item height rather than an offset from Bounds.Top.
         using var pen = new System.Drawing.Pen(System.Drawing.ColorTranslator.FromHtml("#EDEFF3"));
         var y = e.Item.Bounds.Height / 2;
-        const int inset = 6;
+        const int inset = GanttConstants.ContextMenuSeparatorInsetX;
         e.Graphics.DrawLine(pen, e.Item.Bounds.Left + inset, y,
                             e.Item.Bounds.Right - inset, y);
     }
@@ -38,7 +39,7 @@ internal sealed class BContextMenuRenderer : ToolStripProfessionalRenderer
         // background from the color table.
         if (!e.Item.Selected && !(e.Item is ToolStripMenuItem mi && mi.Pressed)) return;
 
-        const int inset = 2;   // pill inset from popup edges
+        const int inset = GanttConstants.ContextMenuItemInset;   // pill inset from popup edges
         // The pill is built from the origin, since item backgrounds are painted in item-local
         // coordinates; a 2px inset on each side shrinks a 24px-high item to 20px.
         var rect = new Rectangle(
@@ -48,7 +49,7 @@ internal sealed class BContextMenuRenderer : ToolStripProfessionalRenderer
 
         using var brush = new System.Drawing.SolidBrush(
             System.Drawing.ColorTranslator.FromHtml("#F1F3F7"));
-        using var path = RoundedRectHelper.CreatePath(rect, 5);
+        using var path = RoundedRectHelper.CreatePath(rect, GanttConstants.ContextMenuItemRadius);
         // Anti-aliasing is switched on only for the rounded fill, then the previous mode is
         // restored so later painting on the shared Graphics is unchanged.
         var prev = e.Graphics.SmoothingMode;

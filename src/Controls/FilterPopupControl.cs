@@ -5,6 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 using SyncGantt.Services.FilterService;
+using SyncGantt.Models;
 using SyncGantt.Models.Filter;
 using SyncGantt.Utils;
 
@@ -125,7 +126,7 @@ namespace SyncGantt.Controls
             try
             {
                 this.BackColor = Color.White;
-                this.Size = new Size(280, this.Height);
+                this.Size = new Size(GanttConstants.FilterPopupWidth, this.Height);
                 this.Padding = new Padding(1);
 
                 Font medium = GanttFonts.CreateGdiMediumFont(9f);
@@ -140,8 +141,8 @@ namespace SyncGantt.Controls
                 // The 2 pixels subtracted here are the 1-pixel Padding on each side. For a width
                 // of 280, the panel is 278 wide and the fields are 278 - 24 = 254 wide.
                 int panelWidth = this.Width - 2;
-                int hPad = 12;
-                int vPad = 10;
+                int hPad = GanttConstants.FilterPopupContentPaddingX;
+                int vPad = GanttConstants.FilterPopupContentPaddingTop;
                 int fieldWidth = panelWidth - hPad * 2;
 
                 textSearchModePanel.Width = panelWidth;
@@ -163,7 +164,7 @@ namespace SyncGantt.Controls
 
                 AddBStyleHeaderFooter();
 
-                const int radius = 8;
+                const int radius = GanttConstants.FilterPopupRadius;
                 // This lambda is not detached in Dispose. It also applies only to a radius of 8,
                 // which must match the value used in OnPaintBDesignBorder.
                 this.Resize += (_, __) => ApplyRoundedRegion(radius);
@@ -184,9 +185,9 @@ namespace SyncGantt.Controls
         {
             Font semiBold = GanttFonts.CreateGdiFont(9.5f, FontStyle.Bold);
             Font small = GanttFonts.CreateGdiMediumFont(8.5f);
-            const int hPad = 12;
+            const int hPad = GanttConstants.FilterPopupContentPaddingX;
 
-            Panel header = new Panel { Dock = DockStyle.Top, Height = 34, BackColor = Color.White };
+            Panel header = new Panel { Dock = DockStyle.Top, Height = GanttConstants.FilterPopupHeaderHeight, BackColor = Color.White };
             Label lblTitle = new Label { Text = "필터", Font = semiBold, ForeColor = ColorTranslator.FromHtml("#1A1D23"), AutoSize = true, Location = new Point(hPad + 2, 10) };
             LinkLabel btnClear = new LinkLabel
             {
@@ -231,7 +232,7 @@ namespace SyncGantt.Controls
 
             // The total height is the 34-pixel header, plus the condition panel, plus a fixed 220
             // for the list area. With the normal 62-pixel panel that gives 34 + 62 + 220 = 316.
-            this.Height = 34 + textSearchModePanel.Height + 220;
+            this.Height = GanttConstants.FilterPopupHeaderHeight + textSearchModePanel.Height + GanttConstants.FilterPopupBodyMinHeight;
         }
 
         /// <summary>
@@ -240,7 +241,7 @@ namespace SyncGantt.Controls
         private void OnPaintBDesignBorder(object? sender, PaintEventArgs e)
         {
             using (Pen bp = new Pen(ColorTranslator.FromHtml("#E7E9EF")))
-            using (GraphicsPath gp = RoundedRectHelper.CreatePath(new Rectangle(0, 0, Width - 1, Height - 1), 8))
+            using (GraphicsPath gp = RoundedRectHelper.CreatePath(new Rectangle(0, 0, Width - 1, Height - 1), GanttConstants.FilterPopupRadius))
             {
                 var old = e.Graphics.SmoothingMode;
                 e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
@@ -659,8 +660,7 @@ namespace SyncGantt.Controls
         {
             if (conditionComboBox.SelectedItem is ComboBoxItem item)
             {
-                var selectedCondition = item.Value;
-                currentState.Condition = selectedCondition;
+                currentState.Condition = item.Value;
                 // 텍스트 검색 모드로 설정
                 currentState.Mode = SyncGantt.Models.Filter.FilterMode.TextSearch;
 

@@ -562,8 +562,7 @@ public partial class GanttChartControl
 
             if (_showDependencyViolations)
             {
-                var deps = task.DependencyLinks;
-                if (deps is { Count: > 0 })
+                if (task.DependencyLinks is { Count: > 0 })
                 {
                     foreach (var d in task.DependencyLinks)
                     {

@@ -191,14 +191,14 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
         var totalContentUnits = Math.Max(0.0, visRightPos - visLeftPos);
         // The value computed here is the content width in logical pixels, with pixels-per-unit
         // floored at 1. For example, 40.2 units at 25 px gives ceil(1005) = 1005.
-        var height = Math.Max(1, (int)Math.Ceiling(totalContentUnits * Math.Max(1, effPx)));
+        var contentWidth = Math.Max(1, (int)Math.Ceiling(totalContentUnits * Math.Max(1, effPx)));
         // The bar is shown only when content is wider than the viewport. For example, a Panel2
         // width of 1500 device px at a scale of 1.5 is a 1000 logical px viewport.
-        _hScrollNeeded = height > logicalViewportWidth;
+        _hScrollNeeded = contentWidth > logicalViewportWidth;
         // Maximum is set before Value is touched. WinForms clamps Value when Maximum shrinks, and
         // ScrollX is resynced from the clamped value below.
         RightHScrollBar.Minimum = 0;
-        RightHScrollBar.Maximum = Math.Max(0, height);
+        RightHScrollBar.Maximum = Math.Max(0, contentWidth);
         RightHScrollBar.LargeChange = Math.Max(1, logicalViewportWidth);
         RightHScrollBar.SmallChange = Math.Max(1, effPx);
         RightHScrollBar.Visible = _hScrollNeeded;
@@ -477,8 +477,8 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
             if (!_taskDragHandler.IsDragging)
                 return null;
             // The pointer's current Y is rebuilt from the drag start plus the accumulated offset.
-            var justY = _taskDragHandler.DragStartMouseY + _taskDragHandler.CurrentDragOffsetY;
-            return ResolveDropTargetResourceAtY(justY);
+            var dropY = _taskDragHandler.DragStartMouseY + _taskDragHandler.CurrentDragOffsetY;
+            return ResolveDropTargetResourceAtY(dropY);
         }
     }
 

@@ -764,7 +764,7 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
         // Panel2 wants 200 px but is capped at the space left after Panel1MinSize and the
         // splitter, and floored at 1. Example: width 300, Panel1MinSize 50, splitter 4 gives avail
         // 246, so the minimum is 200. Width 150 gives avail 96, so the minimum is 96.
-        MainSplitContainer.Panel2MinSize = Math.Clamp(200, 1, Math.Max(1, avail));
+        MainSplitContainer.Panel2MinSize = Math.Clamp(GanttConstants.LeftPanelDiagramMinWidth, 1, Math.Max(1, avail));
     }
 
     private void ApplyDragTravelLimit()
@@ -780,7 +780,7 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
         // Panel2's minimum is whatever remains right of the wider of the grid's full width and the
         // current splitter position, held between 200 and the largest value Panel1MinSize allows.
         // This stops the splitter from being dragged left of that point.
-        MainSplitContainer.Panel2MinSize = Math.Clamp(rightMin, 200, Math.Max(200, maxAllowed));
+        MainSplitContainer.Panel2MinSize = Math.Clamp(rightMin, GanttConstants.LeftPanelDiagramMinWidth, Math.Max(GanttConstants.LeftPanelDiagramMinWidth, maxAllowed));
     }
 
     private void EnsureMainPanelsLaidOut()

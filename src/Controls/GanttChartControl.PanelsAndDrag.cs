@@ -186,7 +186,7 @@ namespace SyncGantt.Controls
             int dy = _taskDragHandler.CurrentDragOffsetY;
             // The pointer must have moved at least 5 pixels from the drag start before auto-scroll
             // starts; a pull of 3 by 4 is exactly 5 and already scrolls.
-            if (Math.Sqrt((double)dx * dx + (double)dy * dy) < 5d)
+            if (Math.Sqrt((double)dx * dx + (double)dy * dy) < GanttConstants.MinDragDistance)
             {
                 return;
             }
@@ -448,7 +448,7 @@ namespace SyncGantt.Controls
                 return 18;
             }
 
-            return 26;
+            return GanttConstants.TaskBarHeight;
         }
 
         private void ClearDragHighlight()
@@ -581,7 +581,7 @@ namespace SyncGantt.Controls
             {
                 int dx = Math.Abs(e.X - _lensPendingDragMouseDown.X);
                 int dy = Math.Abs(e.Y - _lensPendingDragMouseDown.Y);
-                if (dx >= 5 || dy >= 5)
+                if (dx >= GanttConstants.MinDragDistance || dy >= GanttConstants.MinDragDistance)
                 {
                     StartLensDrag(_lensPendingDragTask);
                 }

@@ -182,10 +182,10 @@ namespace SyncGantt.Controls
         public void SetZoomFactor(int percent) => _zoomFactorState.Set(percent);
 
         /// <summary>按步长放大(每次 +10%),返回实际生效后的百分比。</summary>
-        public int ZoomInFactor() => _zoomFactorState.ZoomIn(10);
+        public int ZoomInFactor() => _zoomFactorState.ZoomIn(GanttConstants.ZoomFactorStep);
 
         /// <summary>按步长缩小(每次 -10%),返回实际生效后的百分比。</summary>
-        public int ZoomOutFactor() => _zoomFactorState.ZoomOut(10);
+        public int ZoomOutFactor() => _zoomFactorState.ZoomOut(GanttConstants.ZoomFactorStep);
 
         /// <summary>恢复基线 100%。</summary>
         public void ResetZoomFactor() => _zoomFactorState.Reset();

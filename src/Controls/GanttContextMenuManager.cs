@@ -39,8 +39,8 @@ internal sealed class GanttContextMenuManager : IDisposable
         _contextMenu = new ContextMenuStrip
         {
             Renderer = new BContextMenuRenderer(),
-            Font = GanttFonts.CreateGdiMediumFont(9.5f),
-            Padding = new Padding(5, 5, 5, 5),
+            Font = GanttFonts.CreateGdiMediumFont(GanttConstants.ContextMenuFontSize),
+            Padding = new Padding(GanttConstants.ContextMenuContainerPadding),
             ShowImageMargin = false
         };
         // Both menus get the same rounded region, recomputed when they open at a new size.
@@ -118,8 +118,8 @@ internal sealed class GanttContextMenuManager : IDisposable
         _dependencyContextMenu = new ContextMenuStrip
         {
             Renderer = new BContextMenuRenderer(),
-            Font = GanttFonts.CreateGdiMediumFont(9.5f),
-            Padding = new Padding(5, 5, 5, 5),
+            Font = GanttFonts.CreateGdiMediumFont(GanttConstants.ContextMenuFontSize),
+            Padding = new Padding(GanttConstants.ContextMenuContainerPadding),
             ShowImageMargin = false
         };
         AttachRoundedRegion(_dependencyContextMenu);
@@ -262,7 +262,7 @@ internal sealed class GanttContextMenuManager : IDisposable
     internal ContextMenuStrip TaskMenu => _contextMenu;
     internal ContextMenuStrip DependencyMenu => _dependencyContextMenu;
 
-    private static void AttachRoundedRegion(ContextMenuStrip menu, int radius = 8)
+    private static void AttachRoundedRegion(ContextMenuStrip menu, int radius = GanttConstants.ContextMenuContainerRadius)
     {
         // Last applied size, captured per menu by the handler below; a new Region is built only
         // when the menu opens at a different width or height than last time.

@@ -48,7 +48,7 @@ namespace SyncGantt.Controls
         /// <summary>
         /// Unscaled header height, kept so zoom can rescale from it without compounding rounding.
         /// </summary>
-        private int _baseColumnHeadersHeight = 48;
+        private int _baseColumnHeadersHeight = GanttConstants.HeaderHeight;
         private ResolvedFontStyle _headerFontStyle = GanttFontResolver.Resolve(null, GanttFontScope.GridHeader);
         private ResolvedFontStyle _cellFontStyle = GanttFontResolver.Resolve(null, GanttFontScope.GridCell);
 
@@ -298,9 +298,9 @@ namespace SyncGantt.Controls
             // Math.Abs keeps negative ids inside the palette; example: id -7 gives 7 % 5 = 2, the
             // third colour.
             var color = ResourceAccentPalette[Math.Abs(resource.Id) % ResourceAccentPalette.Length];
-            const int diameter = 6;
+            const int diameter = GanttConstants.GridViewResourceDotSize;
             var place = new DrawingRect(
-                cellBounds.Left + 4,
+                cellBounds.Left + GanttConstants.GridViewResourceDotLeftPadding,
                 cellBounds.Top + (cellBounds.Height - diameter) / 2,
                 diameter,
                 diameter);

@@ -28,9 +28,9 @@ internal sealed class GanttTooltipManager : IDisposable
     {
         _toolTip = new GanttToolTip
         {
-            InitialDelay = 0,
-            ReshowDelay = 50,
-            AutoPopDelay = 5000,
+            InitialDelay = GanttConstants.TooltipInitialDelay,
+            ReshowDelay = GanttConstants.TooltipReshowDelay,
+            AutoPopDelay = GanttConstants.TooltipAutoPopDelay,
             ShowAlways = true,
             UseAnimation = false,
             UseFading = false
@@ -44,16 +44,16 @@ internal sealed class GanttTooltipManager : IDisposable
         var tooltipText = TaskTooltipContentService.FormatHiddenGapTooltip(gap);
 
         // Offset so the tooltip sits below and right of the cursor.
-        var pt = new Point(mouseX + 12, mouseY + 18);
+        var pt = new Point(mouseX + GanttConstants.TooltipOffsetX, mouseY + GanttConstants.TooltipOffsetY);
         var sameGap = _lastTooltipGapStart == gap.Start && _lastTooltipGapEnd == gap.End;
         var sameContent = string.Equals(_lastTooltipText, tooltipText, StringComparison.Ordinal);
         // Cursor moves under 8 pixels do not count as a new position, so small jitter does not
         // reshow the tooltip.
-        var samePoint = Math.Abs(pt.X - _lastTooltipPoint.X) < 8 && Math.Abs(pt.Y - _lastTooltipPoint.Y) < 8;
+        var samePoint = Math.Abs(pt.X - _lastTooltipPoint.X) < GanttConstants.TooltipMoveThreshold && Math.Abs(pt.Y - _lastTooltipPoint.Y) < GanttConstants.TooltipMoveThreshold;
 
         if (!_tooltipVisible || !sameGap || !sameContent || !samePoint)
         {
-            ShowCore(canvas, tooltipText, pt, 1800, TooltipKind.HiddenGap);
+            ShowCore(canvas, tooltipText, pt, GanttConstants.TooltipGapAutoPopDelay, TooltipKind.HiddenGap);
             _lastTooltipGapStart = gap.Start;
             _lastTooltipGapEnd = gap.End;
         }
@@ -67,11 +67,11 @@ internal sealed class GanttTooltipManager : IDisposable
     private void ShowSimpleTooltip(Control canvas, int mouseX, int mouseY, string tooltipText, TooltipKind kind)
     {
         _frameClaim = kind;
-        var pt = new Point(mouseX + 12, mouseY + 18);
+        var pt = new Point(mouseX + GanttConstants.TooltipOffsetX, mouseY + GanttConstants.TooltipOffsetY);
         // Simple tooltips reshow only on a change of kind or text, never for mouse movement alone.
         if (!_tooltipVisible || _tooltipKind != kind || !string.Equals(_lastTooltipText, tooltipText, StringComparison.Ordinal))
         {
-            ShowCore(canvas, tooltipText, pt, 3000, kind);
+            ShowCore(canvas, tooltipText, pt, GanttConstants.TooltipSimpleAutoPopDelay, kind);
         }
     }
 
@@ -93,7 +93,7 @@ internal sealed class GanttTooltipManager : IDisposable
             return;
         }
         Point pt = new Point(mouseX + 15, mouseY + 15);
-        ShowCore(canvas, tooltipText, pt, 5000, TooltipKind.Task);
+        ShowCore(canvas, tooltipText, pt, GanttConstants.TooltipAutoPopDelay, TooltipKind.Task);
         // Set after ShowCore because ShowCore clears the last task id.
         _lastTooltipTaskId = taskId;
     }

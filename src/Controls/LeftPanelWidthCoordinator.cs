@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using SyncGantt.Models;
 
 namespace SyncGantt.Controls;
 
@@ -66,11 +67,9 @@ internal sealed class LeftPanelWidthCoordinator {
         // Before the first layout the width is zero, and nothing could be resolved against it.
         if (main.Width <= 0) return;
 
-        const int absoluteLeft = 200;
-
         var target = SplitLayoutMath.ResolveLeftPanelDistance(
             _explicitRatio, _userWidth,
-            preferredWidth ?? 350, main.Width, main.Panel1MinSize, absoluteLeft,
+            preferredWidth ?? GanttConstants.DefaultLeftPanelWidth, main.Width, main.Panel1MinSize, GanttConstants.LeftPanelDiagramMinWidth,
             main.SplitterWidth, maxLeftWidth);
         // A null result means no target was resolved, and the current distance is left as it is.
         if (target is not { } dist) return;

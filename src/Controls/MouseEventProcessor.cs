@@ -94,7 +94,7 @@ internal sealed class MouseEventProcessor
     public required Func<int, TaskDragCommitContext> CreateDragCommitContext { get; init; }
 
     /// <summary>
-    /// 근무면·캘린더 준수 드롭 스냅 입력(SG-010). 미설정 시 스냅 비활성(<c>null</c> 반환).
+    /// 근무면·캘린더 준수 드롭 스냅 입력. 미설정 시 스냅 비활성(<c>null</c> 반환).
     /// </summary>
     public Func<GanttTask, DragSnapContext?>? BuildDragSnapContext { get; init; }
     public required Func<Control?> GetCanvas { get; init; }
@@ -104,7 +104,7 @@ internal sealed class MouseEventProcessor
     public Func<int, int, bool>? IsTooltipSuppressed { get; init; }
 
     /// <summary>
-    /// 외부 편집 허용 여부(기본 true). 래퍼의 <c>IsEditingAllowed</c> 게이트(MV-005 읽기 전용 등) 주입.
+    /// 외부 편집 허용 여부(기본 true). 래퍼의 <c>IsEditingAllowed</c> 게이트(읽기 전용 등) 주입.
     /// 끄면 의존성 링크 생성·작업 이동/리사이즈·휴식 편집 등 편집 권한이 필요한 경로를 차단한다.
     /// </summary>
     public Func<bool>? IsEditingAllowed { get; init; }
@@ -398,7 +398,7 @@ internal sealed class MouseEventProcessor
         if (_taskDragHandler.IsDragging)
         {
             _taskDragHandler.UpdateDragOffset(e.X, e.Y);
-            // 드래그 임계 도달 시 한 번만 가용 리소스 하이라이트를 시작한다(정정 8.3).
+            // 드래그 임계 도달 시 한 번만 가용 리소스 하이라이트를 시작한다.
             if (MovableResourceHighlightPolicy.ShouldStartHighlight(
                     _movableHighlightShown,
                     _taskDragHandler.MovableResourceIds != null,
@@ -526,7 +526,7 @@ internal sealed class MouseEventProcessor
     }
 
     /// <summary>
-    /// Cancels an in-progress dependency-link drag. Per 정정 8.4 Esc must be preview-independent:
+    /// Cancels an in-progress dependency-link drag. Esc must be preview-independent:
     /// the drag may not have exceeded the 5px threshold yet, so no preview line may exist.
     /// Throw-free: callable when no gesture is active (returns false).
     /// </summary>
@@ -548,8 +548,8 @@ internal sealed class MouseEventProcessor
     private void HandleHeaderHoverMove(MouseEventArgs e, Control canvas)
     {
         ReportHoveredTask?.Invoke(null);
-        int headerArea = _renderer.EffectiveHeaderHeight;
-        var virtualClipRect = new Rectangle(0, 0, canvas.Width, headerArea);
+        int headerHeight = _renderer.EffectiveHeaderHeight;
+        var virtualClipRect = new Rectangle(0, 0, canvas.Width, headerHeight);
 
         // The hidden-gap tooltip is tested only when non-working time is hidden. The header then
         // always shows the resize cursor.
@@ -584,11 +584,10 @@ internal sealed class MouseEventProcessor
 
         if (IsResizeAllowed())
         {
-            int tmp;
-            hoverEdge = _renderer.GetResizeEdge(e.X, e.Y, out tmp);
+            hoverEdge = _renderer.GetResizeEdge(e.X, e.Y, out int resizeTaskId);
             if (hoverEdge != ResizeEdge.None)
             {
-                GanttTask? hoverTask = FindTaskById(tmp);
+                GanttTask? hoverTask = FindTaskById(resizeTaskId);
                 // Summary and milestone bars show the hand cursor even over an edge, because they
                 // cannot be resized.
                 if (hoverTask?.IsSummary == true || hoverTask?.IsMilestoneEffective == true)
@@ -840,7 +839,7 @@ internal sealed class MouseEventProcessor
         NotifyGuideLineClicked(e);
 
         // 러버밴드 후보 드래그 시작(빈 영역). 임계 미달에서 떼면 mouse-up에서 수식키 종류에 따라
-        // 현재 선택을 유지하거나 비운다. 거리 임계는 mouse-move에서 산정한다(정정 8.4).
+        // 현재 선택을 유지하거나 비운다. 거리 임계는 mouse-move에서 산정한다.
         Keys modifiers = GetModifierKeys();
         // The selection at press time is kept as the base that the swept tasks are combined with.
         // The live selection is left alone until commit.
@@ -876,7 +875,7 @@ internal sealed class MouseEventProcessor
 
     /// <summary>
     /// 러버밴드 드래그를 커밋합니다. 임계 이상이면 교차 작업을 선택하고, 임계 미달(빈 영역 클릭)이면 수식키에 따라
-    /// 현재 선택 유지 또는 선택 해제를 수행합니다(정정 8.4). 상태는 항상 리셋됩니다.
+    /// 현재 선택 유지 또는 선택 해제를 수행합니다. 상태는 항상 리셋됩니다.
     /// </summary>
     private void CommitRubberBand(MouseEventArgs e)
     {
@@ -1061,7 +1060,7 @@ internal sealed class MouseEventProcessor
     }
 
     /// <summary>
-    /// 앵커와 같은 이동량으로 컴패니언을 커밋하고, 변경된 작업마다 TaskModified를 발생시킵니다(정정 8.8).
+    /// 앵커와 같은 이동량으로 컴패니언을 커밋하고, 변경된 작업마다 TaskModified를 발생시킵니다.
     /// </summary>
     private void CommitDragCompanions(
         IReadOnlyList<DragCompanion> companions,
@@ -1085,7 +1084,7 @@ internal sealed class MouseEventProcessor
     }
 
     /// <summary>
-    /// 갱신 후 시간/리소스가 바뀐 경우 TaskModified를 발생시킵니다(정정 8.8).
+    /// 갱신 후 시간/리소스가 바뀐 경우 TaskModified를 발생시킵니다.
     /// </summary>
     private void RaiseModifiedIfChanged(
         GanttTask task,
@@ -1125,7 +1124,7 @@ internal sealed class MouseEventProcessor
     }
 
     /// <summary>
-    /// 일괄 이동 컴패니언을 구성합니다(정정 8.8): 선택 집합이 2건 이상이고 앵커를 포함할 때만,
+    /// 일괄 이동 컴패니언을 구성합니다: 선택 집합이 2건 이상이고 앵커를 포함할 때만,
     /// 각 표시 rect는 <see cref="GanttChartRenderer.TryGetTaskBoundsNearest"/>로 산출합니다.
     /// </summary>
     internal IReadOnlyList<DragCompanion> BuildDragCompanions(GanttTask anchor, float anchorX, float anchorY)
@@ -1158,7 +1157,7 @@ internal sealed class MouseEventProcessor
         // The commit context is built from the release Y, which decides the drop-target row.
         TaskDragCommitContext commitContext = CreateDragCommitContext(e.Y);
 
-        // Preview the proposed dates so a listener can validate/cancel (정정 8.4).
+        // Preview the proposed dates so a listener can validate/cancel.
         if (OnTaskModifying != null && Math.Abs(_taskResizeHandler.CurrentResizeOffset) >= 5)
         {
             IWorkCalendarService calendar = commitContext.ResolveCalendar(resizeTask);
@@ -1227,7 +1226,7 @@ internal sealed class MouseEventProcessor
         TaskDragCommitContext commitContext = CreateDragCommitContext(e.Y);
 
         // Preview the proposed move before committing so a listener can validate/cancel
-        // (e.g. forced-dependency check). Only previewed when actually dragging (정정 8.4).
+        // (e.g. forced-dependency check). Only previewed when actually dragging.
         if (OnTaskModifying != null && _taskDragHandler.HasReachedDragThreshold(_renderer))
         {
             (DateTime proposedStart, DateTime proposedEnd) = _taskDragHandler.GetProposedDates(_renderer);
@@ -1249,7 +1248,7 @@ internal sealed class MouseEventProcessor
             OnTaskModifying(moveArgs);
 
             // Mirror the anchor's gate onto each companion (same delta) so listener
-            // cancellation is global (정정 8.8).
+            // cancellation is global.
             TimeSpan delta = proposedStart - originalStart;
             bool anyCancelled = moveArgs.Cancel;
             foreach (DragCompanion companion in companions)
@@ -1283,7 +1282,7 @@ internal sealed class MouseEventProcessor
             {
                 _taskDragHandler.CancelDrag();
 
-                // (정정 8.3) 가용 리소스 하이라이트는 취소 경로에서도 반드시 종료한다.
+                // 가용 리소스 하이라이트는 취소 경로에서도 반드시 종료한다.
                 if (movableHighlightShowing)
                 {
                     OnMovableHighlightEnd?.Invoke();
@@ -1297,7 +1296,7 @@ internal sealed class MouseEventProcessor
         }
 
         // With companions, the conflict refresh is deferred until the last companion has
-        // committed (정정 8.8).
+        // committed.
         bool hasCompanions = companions.Count > 0;
         // While companions exist, conflict refresh is suppressed during each commit and runs once
         // after the last companion. This avoids a refresh per task with half the group moved.
@@ -1305,7 +1304,7 @@ internal sealed class MouseEventProcessor
 
         bool moved = _taskDragHandler.CommitDrag(commitContext);
 
-        // (정정 8.3) 가용 리소스 하이라이트 종료 - 커밋 성공 / 무변화 모두 무조건 소거.
+        // 가용 리소스 하이라이트 종료 - 커밋 성공 / 무변화 모두 무조건 소거.
         if (movableHighlightShowing)
         {
             OnMovableHighlightEnd?.Invoke();
@@ -1740,7 +1739,7 @@ internal sealed class MouseEventProcessor
                     Location = e.Location
                 });
 
-                // 미포함 우클릭만 단일 선택으로 전환한다(포함 시 다중 선택 유지 — 묶음 삭제용). (SG-026 정정 1·5)
+                // 미포함 우클릭만 단일 선택으로 전환한다(포함 시 다중 선택 유지 — 묶음 삭제용).
                 if (!_selectionService.SelectedTaskIds.Contains(clickedTask.Id)
                     && !GetMouseShortcuts().IsHeld(MouseModifierRole.ToggleSelection, GetModifierKeys()))
                 {

@@ -24,7 +24,7 @@ internal sealed class OrderGanttHost : HeaderedAuxGanttHostBase
         SplitContainer panelSplit,
         SplitContainer innerSplit,
         SplitterSyncGate splitterGate)
-        : base(context, panelSplit, innerSplit, defaultHeight: 70, minHeight: 60)
+        : base(context, panelSplit, innerSplit, defaultHeight: GanttConstants.OrderGanttDefaultHeight, minHeight: GanttConstants.OrderGanttMinHeight)
     {
         _splitterGate = splitterGate;
     }

@@ -37,9 +37,9 @@ internal sealed class ResourceRowTooltipController : IDisposable
         // Zero initial delay and no animation because Show is driven manually on every mouse move.
         _toolTip = new GanttToolTip
         {
-            InitialDelay = 0,
-            ReshowDelay = 50,
-            AutoPopDelay = 5000,
+            InitialDelay = GanttConstants.TooltipInitialDelay,
+            ReshowDelay = GanttConstants.TooltipReshowDelay,
+            AutoPopDelay = GanttConstants.TooltipAutoPopDelay,
             ShowAlways = true,
             UseAnimation = false,
             UseFading = false
@@ -148,7 +148,7 @@ internal sealed class ResourceRowTooltipController : IDisposable
         var anchor = _grid.PointToClient(Cursor.Position);
         // Offset from the cursor so the tooltip does not sit under the pointer and trigger its own
         // leave events.
-        _toolTip.Show(text, _grid, anchor.X + 12, anchor.Y + 18, 5000);
+        _toolTip.Show(text, _grid, anchor.X + GanttConstants.TooltipOffsetX, anchor.Y + GanttConstants.TooltipOffsetY, GanttConstants.TooltipAutoPopDelay);
     }
 
     private void HideTooltip()

@@ -179,7 +179,7 @@ internal sealed class TaskDragHandler
         // Doubles keep the squared terms from overflowing int on large offsets; e.g. 3px and 4px
         // give a distance of exactly 5, which counts.
         var distance = Math.Sqrt((double)effectiveDeltaPx * effectiveDeltaPx + (double)totalDeltaY * totalDeltaY);
-        return distance >= 5.0;
+        return distance >= GanttConstants.MinDragDistance;
     }
 
     /// <summary>ドラッグを確定する（タスクタイプに応じた制約処理）</summary>

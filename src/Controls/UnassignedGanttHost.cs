@@ -18,7 +18,7 @@ internal sealed class UnassignedGanttHost : HeaderedAuxGanttHostBase
     private readonly UnassignedSelectionNotifier _selectionNotifier;
     private readonly SplitContainer _rightSplit;
     private UnassignedGanttPlacement _placement;
-    private int _width = 260;
+    private int _width = GanttConstants.UnassignedGanttDefaultWidth;
     private bool _userDraggingWidth;
 
     public UnassignedGanttHost(
@@ -30,7 +30,7 @@ internal sealed class UnassignedGanttHost : HeaderedAuxGanttHostBase
         Action onInitialized,
         Action<UnassignedTaskSelectionChangedEventArgs> raiseSelectionChanged,
         Action? onSelectionStateChanged = null)
-        : base(context, panelSplit, innerSplit, defaultHeight: 90, minHeight: 60)
+        : base(context, panelSplit, innerSplit, defaultHeight: GanttConstants.UnassignedGanttDefaultHeight, minHeight: GanttConstants.UnassignedGanttMinHeight)
     {
         _rightSplit = rightSplit;
         _parking = parking;
@@ -62,7 +62,7 @@ internal sealed class UnassignedGanttHost : HeaderedAuxGanttHostBase
 
     public bool SingleRowMode => _singleRowMode;
 
-    protected override int MinHeight => _singleRowMode ? 40 : base.MinHeight;
+    protected override int MinHeight => _singleRowMode ? GanttConstants.UnassignedGanttSingleRowMinHeight : base.MinHeight;
 
     private int? _selectedTaskId;
     private bool _singleRowMode;
@@ -83,7 +83,7 @@ internal sealed class UnassignedGanttHost : HeaderedAuxGanttHostBase
                 // The height is saved before the switch to one row so turning the mode off
                 // restores the user's height.
                 _heightBeforeSingleRow = Height;
-                SetHeight(40);
+                SetHeight(GanttConstants.UnassignedGanttSingleRowFitHeight);
             }
             else
             {
@@ -165,7 +165,7 @@ internal sealed class UnassignedGanttHost : HeaderedAuxGanttHostBase
     {
         // The stored width is floored at 180 logical pixels; it is applied right away only while
         // docked and visible.
-        _width = Math.Max(180, width);
+        _width = Math.Max(GanttConstants.UnassignedGanttMinWidth, width);
         if (_placement == UnassignedGanttPlacement.Right && IsVisible)
         {
             ApplyWidth();
@@ -183,7 +183,7 @@ internal sealed class UnassignedGanttHost : HeaderedAuxGanttHostBase
         // clamped without it.
         try
         {
-            _rightSplit.Panel2MinSize = ScaleLength(180);
+            _rightSplit.Panel2MinSize = ScaleLength(GanttConstants.UnassignedGanttMinWidth);
         }
         catch (InvalidOperationException)
         {
@@ -245,7 +245,7 @@ internal sealed class UnassignedGanttHost : HeaderedAuxGanttHostBase
         var pixelWidth = UnscaleLength(_rightSplit.Panel2.Width);
         if (pixelWidth > 0)
         {
-            _width = Math.Max(180, pixelWidth);
+            _width = Math.Max(GanttConstants.UnassignedGanttMinWidth, pixelWidth);
         }
     }
 

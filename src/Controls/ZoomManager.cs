@@ -153,16 +153,16 @@ internal sealed class ZoomManager
 
         // This is half the canvas, so the pivot is the time at the view centre: with width 800 and
         // ScrollX 1000 it lies at content pixel 1400.
-        int visibleWidth = canvasWidth / 2;
-        int currentCenterX = context.Renderer.ScrollX + visibleWidth;
+        int halfCanvasWidth = canvasWidth / 2;
+        int currentCenterX = context.Renderer.ScrollX + halfCanvasWidth;
         int currentPpu = context.Renderer.CurrentPixelsPerUnit;
         double contentX = (double)currentCenterX / currentPpu;
         DateTime pivot = context.Renderer.UnitsToDateTime(contentX);
 
         context.Renderer.SetZoom(level);
-        double newPixelPos = context.Renderer.DateTimeToUnits(pivot);
+        double newUnitPos = context.Renderer.DateTimeToUnits(pivot);
         int newPpu = context.Renderer.CurrentPixelsPerUnit;
-        int newScroll = (int)(newPixelPos * newPpu) - visibleWidth;
+        int newScroll = (int)(newUnitPos * newPpu) - halfCanvasWidth;
 
         // Only the lower bound is clamped here; the scroll bar update afterwards handles the
         // range.
@@ -219,8 +219,8 @@ internal sealed class ZoomManager
 
         int currentPpu = context.Renderer.CurrentPixelsPerUnit;
         // Half the canvas width, so the given time lands at the canvas centre.
-        float visibleWidth = context.CanvasWidth / 2f;
-        int newScroll = (int)(context.Renderer.DateTimeToUnits(centerTime) * Math.Max(1, currentPpu) - visibleWidth);
+        float halfCanvasWidth = context.CanvasWidth / 2f;
+        int newScroll = (int)(context.Renderer.DateTimeToUnits(centerTime) * Math.Max(1, currentPpu) - halfCanvasWidth);
         context.ClampAndSetHScroll(newScroll);
     }
 
