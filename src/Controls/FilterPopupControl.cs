@@ -5,6 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 using SyncGantt.Services.FilterService;
+using SyncGantt.Models;
 using SyncGantt.Models.Filter;
 using SyncGantt.Utils;
 
@@ -125,7 +126,7 @@ namespace SyncGantt.Controls
             try
             {
                 this.BackColor = Color.White;
-                this.Size = new Size(280, this.Height);
+                this.Size = new Size(GanttConstants.FilterPopupWidth, this.Height);
                 this.Padding = new Padding(1);
 
                 Font medium = GanttFonts.CreateGdiMediumFont(9f);
@@ -140,8 +141,8 @@ namespace SyncGantt.Controls
                 // The 2 pixels subtracted here are the 1-pixel Padding on each side. For a width
                 // of 280, the panel is 278 wide and the fields are 278 - 24 = 254 wide.
                 int panelWidth = this.Width - 2;
-                int hPad = 12;
-                int vPad = 10;
+                int hPad = GanttConstants.FilterPopupContentPaddingX;
+                int vPad = GanttConstants.FilterPopupContentPaddingTop;
                 int fieldWidth = panelWidth - hPad * 2;
 
                 textSearchModePanel.Width = panelWidth;
@@ -163,7 +164,7 @@ namespace SyncGantt.Controls
 
                 AddBStyleHeaderFooter();
 
-                const int radius = 8;
+                const int radius = GanttConstants.FilterPopupRadius;
                 // This lambda is not detached in Dispose. It also applies only to a radius of 8,
                 // which must match the value used in OnPaintBDesignBorder.
                 this.Resize += (_, __) => ApplyRoundedRegion(radius);
@@ -184,9 +185,9 @@ namespace SyncGantt.Controls
         {
             Font semiBold = GanttFonts.CreateGdiFont(9.5f, FontStyle.Bold);
             Font small = GanttFonts.CreateGdiMediumFont(8.5f);
-            const int hPad = 12;
+            const int hPad = GanttConstants.FilterPopupContentPaddingX;
 
-            Panel header = new Panel { Dock = DockStyle.Top, Height = 34, BackColor = Color.White };
+            Panel header = new Panel { Dock = DockStyle.Top, Height = GanttConstants.FilterPopupHeaderHeight, BackColor = Color.White };
             Label lblTitle = new Label { Text = "필터", Font = semiBold, ForeColor = ColorTranslator.FromHtml("#1A1D23"), AutoSize = true, Location = new Point(hPad + 2, 10) };
             LinkLabel btnClear = new LinkLabel
             {
@@ -231,7 +232,7 @@ namespace SyncGantt.Controls
 
             // The total height is the 34-pixel header, plus the condition panel, plus a fixed 220
             // for the list area. With the normal 62-pixel panel that gives 34 + 62 + 220 = 316.
-            this.Height = 34 + textSearchModePanel.Height + 220;
+            this.Height = GanttConstants.FilterPopupHeaderHeight + textSearchModePanel.Height + GanttConstants.FilterPopupBodyMinHeight;
         }
 
         /// <summary>
@@ -240,7 +241,7 @@ namespace SyncGantt.Controls
         private void OnPaintBDesignBorder(object? sender, PaintEventArgs e)
         {
             using (Pen bp = new Pen(ColorTranslator.FromHtml("#E7E9EF")))
-            using (GraphicsPath gp = RoundedRectHelper.CreatePath(new Rectangle(0, 0, Width - 1, Height - 1), 8))
+            using (GraphicsPath gp = RoundedRectHelper.CreatePath(new Rectangle(0, 0, Width - 1, Height - 1), GanttConstants.FilterPopupRadius))
             {
                 var old = e.Graphics.SmoothingMode;
                 e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
@@ -603,16 +604,19 @@ namespace SyncGantt.Controls
 
             // ItemCheck fires before the CheckedListBox commits the new state. The work is
             // deferred so that UpdateCheckAllState and the filter run after the list reflects the
-            // click. e.NewValue is still read from the captured args.
+            // click. e.NewValue and the clicked item are read before the work is deferred.
+            var clickedObject = filterCheckedListBox.Items[e!.Index];
+            bool newChecked = e.NewValue == CheckState.Checked;
             this.BeginInvoke((MethodInvoker)delegate
             {
                 // Windows CheckedListBox에서 클릭한 항목의 상태를 FilterItem에 반영
                 // e.CurrentValue가 아닌 e.NewValue를 사용하여 클릭한 항목의 새로운 상태 확인
-                if (filterCheckedListBox.Items[e!.Index] is SyncGantt.Models.Filter.FilterItem item)
+                if (clickedObject is SyncGantt.Models.Filter.FilterItem item)
                 {
-                    // This uses NewValue because the item's checked state in the list has not yet
-                    // changed when ItemCheck is raised.
-                    item.IsChecked = (e.NewValue == CheckState.Checked);
+                    // The list may have been rebuilt since ItemCheck was raised, so the item is
+                    // located again and takes the state the list now shows.
+                    int index = filterCheckedListBox.Items.IndexOf(item);
+                    item.IsChecked = index >= 0 ? filterCheckedListBox.GetItemChecked(index) : newChecked;
                 }
 
                 currentState.Mode = SyncGantt.Models.Filter.FilterMode.CheckBoxList;
@@ -656,8 +660,7 @@ namespace SyncGantt.Controls
         {
             if (conditionComboBox.SelectedItem is ComboBoxItem item)
             {
-                var selectedCondition = item.Value;
-                currentState.Condition = selectedCondition;
+                currentState.Condition = item.Value;
                 // 텍스트 검색 모드로 설정
                 currentState.Mode = SyncGantt.Models.Filter.FilterMode.TextSearch;
 
@@ -773,6 +776,8 @@ namespace SyncGantt.Controls
 
         private void RestoreTextSearchMode()
         {
+            string? savedValue = currentState.SearchValue;
+            string? savedValue2 = currentState.SearchValue2;
             for (int i = 0; i < conditionComboBox.Items.Count; i++)
             {
                 if (conditionComboBox.Items[i] is ComboBoxItem item && item.Value == currentState.Condition)
@@ -786,8 +791,10 @@ namespace SyncGantt.Controls
             }
             // The real values are written with WindowText still possibly unset, so a restored
             // value could keep the gray placeholder colour.
-            searchValueTextBox.Text = currentState.SearchValue ?? "";
-            searchValue2TextBox.Text = currentState.SearchValue2 ?? "";
+            searchValueTextBox.Text = savedValue ?? "";
+            searchValue2TextBox.Text = savedValue2 ?? "";
+            currentState.SearchValue = savedValue;
+            currentState.SearchValue2 = savedValue2;
 
             if (currentState.Mode == SyncGantt.Models.Filter.FilterMode.TextSearch)
             {

@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Drawing.Imaging;
 using SkiaSharp;
+using SyncGantt.Models;
 
 namespace SyncGantt.Services;
 
@@ -13,7 +14,7 @@ public sealed class TaskIconImageCache : IDisposable
     /// <summary>
     /// 32 MiB budget, measured by EstimateImageBytes, which counts 4 bytes per pixel.
     /// </summary>
-    private const long CacheMaxBytes = 32L * 1024L * 1024L;
+    private const long CacheMaxBytes = GanttConstants.TaskIconCacheMaxBytes;
 
     /// <summary>
     /// Keys are compared ignoring case, so paths that differ only in case share one entry.
@@ -297,13 +298,21 @@ public sealed class TaskIconImageCache : IDisposable
 
             // Fill and fill-rule are looked up on the element itself first, then on its ancestors,
             // as in SVG.
-            if (string.Equals(FindInheritedValue(element, "fill"), "none", StringComparison.OrdinalIgnoreCase))
+            var fill = FindInheritedValue(element, "fill");
+            if (fill is not null && !IsBlackFill(fill))
                 return false;
 
             paths.Add((data, ResolveFillType(element)));
         }
 
         return paths.Count > 0;
+    }
+
+    private static bool IsBlackFill(string fill)
+    {
+        return string.Equals(fill, "black", StringComparison.OrdinalIgnoreCase)
+            || string.Equals(fill, "#000", StringComparison.OrdinalIgnoreCase)
+            || string.Equals(fill, "#000000", StringComparison.OrdinalIgnoreCase);
     }
 
     private static SKPathFillType ResolveFillType(System.Xml.Linq.XElement pathElement)
@@ -396,7 +405,9 @@ public sealed class TaskIconImageCache : IDisposable
     [
         "transform",
         "stroke",
-        "style"
+        "style",
+        "fill-opacity",
+        "opacity"
     ];
 
     private static string BuildCacheKey(string resolvedPath, int preferredSizePx)
