@@ -374,11 +374,6 @@ namespace SyncGantt.Utils
             else if (operatorStr.Equals("NOT LIKE", StringComparison.OrdinalIgnoreCase))
             {
                 // NOT LIKE는 LIKE의 반대
-                if (valueStr.StartsWith('%') && valueStr.EndsWith('%'))
-                {
-                    string pattern = UnescapeLike(valueStr.Trim('%'));
-                    return !actualValue.Contains(pattern, StringComparison.OrdinalIgnoreCase);
-                }
                 return !CompareString(actualValue, "LIKE", valueStr);
             }
 

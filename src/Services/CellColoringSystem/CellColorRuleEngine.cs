@@ -85,9 +85,8 @@ namespace SyncGantt.Services.CellColoringSystem
         /// <returns>着色結果、対象外の場合はnull</returns>
         public CellColorResult? EvaluateColor(string columnName, object? value, object? rowData = null)
         {
-            // The key holds the value itself alongside its hash, so only equal values share a
-            // cached result.
-            var cacheKey = new CacheKey(columnName, value?.GetHashCode() ?? 0) { Value = value };
+            // The key holds the value itself, so only equal values share a cached result.
+            var cacheKey = new CacheKey(columnName, value);
             
             // キャッシュから取得
             if (_colorCache.TryGetValue(cacheKey, out var cachedResult))
@@ -137,9 +136,6 @@ namespace SyncGantt.Services.CellColoringSystem
         /// <summary>
         /// キャッシュキー構造体
         /// </summary>
-        private readonly record struct CacheKey(string ColumnName, int ValueHash)
-        {
-            public object? Value { get; init; }
-        }
+        private readonly record struct CacheKey(string ColumnName, object? Value);
     }
 }
