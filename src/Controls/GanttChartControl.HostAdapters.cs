@@ -227,14 +227,14 @@ public partial class GanttChartControl : UserControl, IGanttCommandHost, IParkUn
         _scrollSyncManager!.ResetToStart();
     }
 
-    /// <summary>줌 조작용 컨텍스트 생성 (현재 렌더러/캔버스/스크롤바 상태를 스냅샷)</summary>
+    /// <summary>줌 조작용 컨텍스트 생성 (렌더러/캔버스 폭을 스냅샷하고, 스크롤바 표시 여부는 UpdateScrollBars 뒤에도 맞도록 읽을 때마다 조회)</summary>
     private ZoomContext CreateZoomContext() => new ZoomContext
     {
         Renderer = _renderer,
         CanvasWidth = LogicalCanvasWidth,
         UpdateScrollBars = UpdateScrollBars,
         ResetToStart = ResetToStart,
-        IsHScrollBarVisible = _hScrollNeeded,
+        IsHScrollBarVisible = () => _hScrollNeeded,
         AdjustHScrollBarValue = newScrollX =>
         {
             // The value is applied only while the bar is visible. When the bar is hidden,

@@ -183,7 +183,7 @@ internal sealed class ZoomManager
 
         // Without a horizontal scroll bar the whole content fits, so the view is reset to the
         // start instead of centred.
-        if (!context.IsHScrollBarVisible) { context.ResetToStart(); return; }
+        if (!context.IsHScrollBarVisible()) { context.ResetToStart(); return; }
         AdjustScrollForCenterTime(centerTime, context);
     }
 
@@ -194,7 +194,7 @@ internal sealed class ZoomManager
         DateTime centerTime = CalculateViewportCenterTime(context);
         context.UpdateScrollBars();
 
-        if (!context.IsHScrollBarVisible) { context.ResetToStart(); return; }
+        if (!context.IsHScrollBarVisible()) { context.ResetToStart(); return; }
         AdjustScrollForCenterTime(centerTime, context);
     }
 
@@ -211,7 +211,7 @@ internal sealed class ZoomManager
     {
         if (context.CanvasWidth <= 0) return;
 
-        if (!context.IsHScrollBarVisible)
+        if (!context.IsHScrollBarVisible())
         {
             context.ResetToStart();
             return;
@@ -232,7 +232,7 @@ internal sealed class ZoomManager
         int newScroll = (int)Math.Round(newContentX * newPpu - screenX);
 
         // When no scroll bar is shown, the scroll is forced to 0 and the anchor is dropped.
-        if (!context.IsHScrollBarVisible)
+        if (!context.IsHScrollBarVisible())
         {
             context.Renderer.ScrollX = 0;
             context.SetHScrollBarToMinimum();
@@ -252,7 +252,7 @@ internal sealed class ZoomContext
     public required int CanvasWidth { get; init; }
     public required Action UpdateScrollBars { get; init; }
     public required Action ResetToStart { get; init; }
-    public required bool IsHScrollBarVisible { get; init; }
+    public required Func<bool> IsHScrollBarVisible { get; init; }
     public required Action<int> AdjustHScrollBarValue { get; init; }
     public required Action<int> ClampAndSetHScroll { get; init; }
     public required Action<int> ClampAndSetHScrollWithLargeChange { get; init; }
