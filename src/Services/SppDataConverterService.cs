@@ -125,19 +125,24 @@ public class SppDataConverterService
             }
         }
 
-        // If serialization throws, the restore loop below is skipped, and every allocation is left
-        // with null Resource and Task and with emptied resource lists.
-        using (var fs = File.Create(outputPath))
+        // The restore runs in finally, so a save that throws (a bad path, a full disk) still leaves
+        // every allocation linked in memory.
+        try
         {
-            JsonSerializer.Serialize(fs, wrapper, s_saveOptions);
+            using (var fs = File.Create(outputPath))
+            {
+                JsonSerializer.Serialize(fs, wrapper, s_saveOptions);
+            }
         }
-
-        // 직렬화만 제외하고 인메모리 참조는 복구
-        foreach (var (alloc, resource, task) in allocBackup)
+        finally
         {
-            alloc.Resource = resource;
-            alloc.Task = task;
-            resource?.Allocations.Add(alloc);
+            // 직렬화만 제외하고 인메모리 참조는 복구
+            foreach (var (alloc, resource, task) in allocBackup)
+            {
+                alloc.Resource = resource;
+                alloc.Task = task;
+                resource?.Allocations.Add(alloc);
+            }
         }
     }
 

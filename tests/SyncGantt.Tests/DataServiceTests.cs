@@ -100,6 +100,10 @@ public sealed class DataServiceTests : IDisposable
 
         converter.SaveAsJson(data, PathOf("out.json"));
         Assert.Same(weld, data.Resources[1].Allocations.Single().Task);
+        // A save that fails still leaves the allocations linked in memory.
+        Assert.Throws<DirectoryNotFoundException>(() => converter.SaveAsJson(data, PathOf("missing/out.json")));
+        Assert.Same(weld, data.Resources[1].Allocations.Single().Task);
+        Assert.Same(data.Resources[1], weld.ResourceAllocations.Single().Resource);
         var (tasks, settings) = new TasksJsonService().LoadFromFileWithSettings(PathOf("out.json"));
         Assert.Equal(data.Tasks.Select(t => (t.Id, t.StartDate, t.EndDate)), tasks.Select(t => (t.Id, t.StartDate, t.EndDate)));
         Assert.Equal((TaskMoveMode?)TaskMoveMode.Auto, settings!.TaskMoveMode);
