@@ -620,6 +620,9 @@ internal sealed class TaskRenderer : IDisposable
         List<(float left, float right)>? blockedRanges = ResolveIconsAndCaptionBlockedRanges(
             task, taskRect, viewport, out var statusInfos);
 
+        // The pipeline recolours the shared painter for this bar. The frame colours are put back
+        // afterwards, because a later bar on the non-working path paints with them.
+        var (savedBody, savedProgress) = (_taskBarPainter.BarColor, _taskBarPainter.ProgressColor);
         TaskBarPaintingPipeline.Paint(
             canvas,
             task,
@@ -633,6 +636,7 @@ internal sealed class TaskRenderer : IDisposable
             BarFillMode,
             timeProjection,
             ShowSegmentEnvelopeOutline);
+        (_taskBarPainter.BarColor, _taskBarPainter.ProgressColor) = (savedBody, savedProgress);
 
         if (statusInfos != null && statusInfos.Count > 0)
         {

@@ -58,6 +58,13 @@ public class AppearanceTests
         Assert.Equal(Color.Khaki.ToArgb(), rows.GetPixel(r1.Right - 5, r1.Top + 3).ToArgb());
         Assert.NotEqual(Color.Khaki.ToArgb(), rows.GetPixel(r0.Right - 5, r0.Top + 3).ToArgb());
 
+        // A bar split at non-working time keeps its colours when a milestone is drawn before it on the row.
+        host.Chart.ApplyNonWorkingSegmentStyle(host.Chart.GetNonWorkingSegmentStyle() with { DisplayMode = NonWorkingDisplayMode.Line });
+        var split = host.Bar(9);
+        var body = host.Snapshot().GetPixel((int)split.Right - 4, (int)split.Top + 3);
+        tasks[5].IsMilestone = true;
+        Assert.Equal(body, host.Snapshot().GetPixel((int)split.Right - 4, (int)split.Top + 3));
+
         // A shadow with no blur is drawn and the chart still closes cleanly.
         host.Chart.SetTaskBarStyle(new TaskBarStyle { ShadowBlurRadius = 0 });
         host.Snapshot();
