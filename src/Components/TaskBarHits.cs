@@ -299,11 +299,11 @@ internal sealed class TaskBarHits : IReadOnlyDictionary<int, SKRect>
         _derivedStale = false;
 
         // After a shift the same bar can be registered twice, which would inflate RowsOf and
-        // HasTaskInSeveralRows without this check.
+        // HasTaskInSeveralRows without this check. The flag stays set until Clear, because a read
+        // can come between the shift and the draw that appends the second copies.
         if (_mayHaveDuplicates)
         {
             RemoveEarlierDuplicates();
-            _mayHaveDuplicates = false;
         }
 
         _representativeIndex.Clear();
