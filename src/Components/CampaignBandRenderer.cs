@@ -18,7 +18,7 @@ internal sealed class CampaignBandRenderer : IDisposable
         IsAntialias = true
     };
     /// <summary>
-    /// Reused for every band. SetRectRadii overwrites it on each Spine draw, so nothing carries
+    /// Reused for every band. SetRectRadii overwrites it on each Start draw, so nothing carries
     /// over from the previous band.
     /// </summary>
     private readonly SKRoundRect _roundRect = new SKRoundRect();
