@@ -40,26 +40,26 @@ public class ViewTests
         var chart = host.Chart;
         var ppu = chart.GetPixelsPerUnit();
 
+        DateTime TimeAt(Point p) => host.Renderer.UnitsToDateTime((host.Renderer.ScrollX + p.X) / (double)host.Renderer.EffectivePixelsPerUnit);
         var at = ChartHost.Center(host.Bar(2));
-        var underMouse = host.Renderer.UnitsToDateTime((host.Renderer.ScrollX + at.X) / (double)host.Renderer.EffectivePixelsPerUnit);
+        var underMouse = TimeAt(at);
         chart.ActiveModifiers = () => Keys.Control;
         host.Mouse("MouseWheel", at, MouseButtons.None, delta: 120);
         host.Pump();
         Assert.True(chart.GetPixelsPerUnit() > ppu, "Ctrl+wheel up widens the unit");
-        var stillUnder = host.Renderer.UnitsToDateTime((host.Renderer.ScrollX + at.X) / (double)host.Renderer.EffectivePixelsPerUnit);
+        var stillUnder = TimeAt(at);
         Assert.True(Math.Abs((stillUnder - underMouse).TotalHours) < 2, $"the time under the mouse stays put: {underMouse} -> {stillUnder}");
 
         // From a view that shows all content (no horizontal scroll bar), the step that brings the bar back keeps the anchor too.
         var right = new Point(host.Canvas.Width * 3 / 4, at.Y);
         while (ChartHost.Field<bool>(chart, "_hScrollNeeded")) host.Mouse("MouseWheel", right, MouseButtons.None, delta: -120);
-        DateTime UnderRight() => host.Renderer.UnitsToDateTime((host.Renderer.ScrollX + right.X) / (double)host.Renderer.EffectivePixelsPerUnit);
         while (!ChartHost.Field<bool>(chart, "_hScrollNeeded"))
         {
-            var before = UnderRight();
+            var before = TimeAt(right);
             host.Mouse("MouseWheel", right, MouseButtons.None, delta: 120);
             var bar = ChartHost.Field<HScrollBar>(chart, "RightHScrollBar");
-            Assert.True(Math.Abs((UnderRight() - before).TotalHours) < 2 || host.Renderer.ScrollX == bar.Maximum - bar.LargeChange + 1,
-                $"zooming in from a fitting view keeps the time under the mouse, as far as the content reaches: {before} -> {UnderRight()}, scroll {host.Renderer.ScrollX}");
+            Assert.True(Math.Abs((TimeAt(right) - before).TotalHours) < 2 || host.Renderer.ScrollX == bar.Maximum - bar.LargeChange + 1,
+                $"zooming in from a fitting view keeps the time under the mouse, as far as the content reaches: {before} -> {TimeAt(right)}, scroll {host.Renderer.ScrollX}");
         }
 
         var wider = chart.GetPixelsPerUnit();
